@@ -3,6 +3,7 @@ using BepInEx.Configuration;
 using ZabuzaMod.Survivors.Zabuza.Bonds;
 using EntityStates;
 using R2API;
+using RoR2.Skills;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -89,7 +90,7 @@ namespace ZabuzaMod.Survivors.Zabuza
 
         public override string assetBundleName => "zabuzabundle";
         //the name of the prefab we will create. conventionally ending in "Body" - must be unique
-        public override string bodyName => "QuaneniaZabuzaBody";
+        public override string bodyName => "ZabuzaBody";
 
         //name of the ai master for vengeance and goobo. must be unique
         public override string masterName => "QuaneniaZabuzaMonsterMaster";
@@ -448,7 +449,6 @@ namespace ZabuzaMod.Survivors.Zabuza
             Passive.Init();
             Kijin.Init();
             ZabuzaKizuna.Init();
-            ZabuzaGift.Init();
             DamageMeter.Init("Zabuza", IsZabuza);
             DamageMeter.tag = ZabuzaDamage.Tag;
             DamageMeter.bodyNote = body =>

@@ -154,7 +154,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       if (combo == null || !blade) { return; }
 
       // The blade stays pinned at the hilt, pointing down, and grows to its full length.
-      float surfaced = Mathf.SmoothStep(growTime, 1f, (age - combo["forge"]) / growTime);
+      float surfaced = Mathf.SmoothStep(0f, 1f, (age - combo["forge"]) / growTime);
       blade.transform.SetPositionAndRotation(
         KizunaCombos.TruthHilt(combo, target, age),
         Quaternion.LookRotation(Vector3.down, forward));

@@ -622,9 +622,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             int level = Level(body);
             // Any language name starting with "es" gets the Spanish line. Every other language
             // gets the English line.
-            bool spanish = Language.currentLanguageName != null && Language.currentLanguageName.StartsWith("es");
+            bool spanish = RoR2.Language.currentLanguageName != null && RoR2.Language.currentLanguageName.StartsWith("es");
 
-            string desc = Language.GetString("QUANENIA_ZABUZA_KIJIN_DESCRIPTION");
+            string desc = RoR2.Language.GetString("QUANENIA_ZABUZA_KIJIN_DESCRIPTION");
             // DamageScale minus 1 gives the percent shown, so level 10 shows +40%.
             int damage = Mathf.RoundToInt(100f * (DamageScale(body) - 1f));
             int demon = Mathf.RoundToInt(100f * (RechargeScale(body) - 1f));

@@ -2,6 +2,7 @@ using RoR2;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ZabuzaMod.Modules;
 
 namespace ZabuzaMod.Survivors.Zabuza.Components
 {

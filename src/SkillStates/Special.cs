@@ -44,8 +44,8 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             var ray = GetAimRay();
             // The cone widens from 30 to 90 degrees; only when both cones find nothing does a
             // sealed target serve as the fallback.
-            var target = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 30f, livingOnly: true)
-                      ?? Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 90f, livingOnly: true)
+            var target = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 30f, sight: true)
+                      ?? Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 90f, sight: true)
                       ?? ZabuzaKizuna.SealedTarget(characterBody, ray);
             var from = characterBody.footPosition;
             if (target && target.healthComponent && target.healthComponent.body)
@@ -69,7 +69,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             // cancel the upward part of the throw.
             if (characterMotor) characterMotor.Motor.ForceUnground();
             Throw(slamFrame);
-            LaunchFlight.Begin(characterBody, forceRest: true);
+            LaunchFlight.Begin(characterBody, keepControl: true);
         }
 
         // An airborne enemy is aimed at its core, a grounded one at the ground below its

@@ -5,6 +5,7 @@ using RoR2;
 using RoR2.Projectile;
 using System.Collections.Generic;
 using UnityEngine;
+using ZabuzaMod.Modules;
 using ZabuzaMod.Survivors.Zabuza.Components;
 
 namespace ZabuzaMod.Survivors.Zabuza.SkillStates

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using BepInEx.Configuration;
+using RoR2;
+using UnityEngine;
+
+namespace ZabuzaMod.Modules
+{
+    // The mod's settings, kept in the plug-in's .cfg file so a player can rebind them there, and
+    // the input helpers that read them.
+    public static class Config
+    {
+        // Unity's legacy input reports a pad's d-pad as buttons on the common Xbox pad driver:
+        // 5 is up and 6 is down.
+        private const int dPadUpButton = 5;
+        private const int dPadDownButton = 6;
+
+        private static ConfigFile configFile;
+
+        public static void Init(ConfigFile config)
+        {
+            configFile = config;
+        }
+
+        // There is no in-game options menu in this build, so the file is the only place to change
+        // an entry; an entry that needs a restart says so in its description, where the player
+        // reads it.
+        public static ConfigEntry<T> BindAndOptions<T>(string section, string name, T defaultValue, string description, bool restartRequired = false)
+        {
+            if (restartRequired)
+            {
+                description += " (restart required)";
+            }
+            return configFile.Bind(section, name, defaultValue, description);
+        }
+
+        // Pressed this frame: the main key goes down while every modifier is already held.
+        public static bool GetKeyPressed(KeyboardShortcut shortcut)
+        {
+            return Input.GetKeyDown(shortcut.MainKey) && shortcut.Modifiers.All(Input.GetKey);
+        }
+
+        // Up or down on the d-pad of the user's own pad, pressed this frame; local users hold the
+        // pads in the order they joined.
+        public static bool DPadPressed(LocalUser user, bool up)
+        {
+            int pad = LocalUserManager.readOnlyLocalUsersList.IndexOf(user) + 1;
+            int button = up ? dPadUpButton : dPadDownButton;
+            return pad > 0 && Enum.TryParse($"Joystick{pad}Button{button}", out KeyCode key) && Input.GetKeyDown(key);
+        }
+
+        // A key's name shortened the way the game labels its own keys (Alpha1 is 1, Mouse0 is M1,
+        // LeftShift is LShift), followed by the d-pad direction that works as well.
+        public static string KeyLabel(string keyName, bool dPadUp)
+        {
+            string label = keyName;
+            if (label.StartsWith("Alpha"))
+            {
+                label = label.Substring("Alpha".Length);
+            }
+            else if (label.StartsWith("Keypad"))
+            {
+                label = "Num" + label.Substring("Keypad".Length);
+            }
+            else if (label.StartsWith("Mouse") && int.TryParse(label.Substring("Mouse".Length), out int button))
+            {
+                label = "M" + (button + 1);
+            }
+            label = label.Replace("Left", "L").Replace("Right", "R").Replace("Control", "Ctrl");
+            return label + (dPadUp ? "/\u25B2" : "/\u25BC");
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using RoR2;
+
+namespace ZabuzaMod.Modules
+{
+    // Reports every hit the survivor's bodies deal: the damage, what kind of hit it was and
+    // what the body was carrying when it struck, one line each, for whoever listens.
+    public static class DamageMeter
+    {
+        public static Func<DamageInfo, string> tag;
+        public static Func<CharacterBody, string> bodyNote;
+
+        public static event Action<DamageReport, string> Reported;
+
+        private static string label;
+        private static Func<CharacterBody, bool> isMine;
+
+        public static void Init(string meterLabel, Func<CharacterBody, bool> mine)
+        {
+            if (isMine == null)
+            {
+                GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
+            }
+            label = meterLabel;
+            isMine = mine;
+        }
+
+        private static void OnServerDamageDealt(DamageReport report)
+        {
+            CharacterBody attacker = report.attackerBody;
+            if (!attacker || !isMine(attacker))
+            {
+                return;
+            }
+            // An untagged hit reads as the plain label; the note starts with its own separator.
+            string kind = tag?.Invoke(report.damageInfo);
+            string line = label + " " + report.damageDealt.ToString("0.#")
+                + (string.IsNullOrEmpty(kind) ? "" : ": " + kind)
+                + (bodyNote?.Invoke(attacker) ?? "");
+            Reported?.Invoke(report, line);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using BepInEx.Logging;
+
+namespace ZabuzaMod.Modules
+{
+    // The mod's one logger, handed over by the plug-in on Awake. Messages that come before it
+    // (or from a test that never loads the plug-in) are dropped rather than thrown.
+    public static class Log
+    {
+        private static ManualLogSource logSource;
+
+        public static void Init(ManualLogSource source)
+        {
+            logSource = source;
+        }
+
+        public static void Error(string message)
+        {
+            logSource?.LogError(message);
+        }
+
+        public static void ErrorAssetBundle(string assetName, string bundleName)
+        {
+            Error($"failed to load asset {assetName} from bundle {bundleName}");
+        }
+    }
+}

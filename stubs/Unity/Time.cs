@@ -1,0 +1,120 @@
+// Stand-in for Unity's UnityEngine.Time, Input, KeyCode and Debug: the clocks EngineHost advances, the keys it
+// presses, and a log written to the console.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        private static double frameTime;
+        private static double fixedTimeD;
+        private static double unscaledTimeD;
+        private static float frameDelta;
+        private static float unscaledDelta;
+        private static bool inFixedStep;
+
+        public static float fixedDeltaTime { get; set; } = 1f / 60f;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+
+        // Inside FixedUpdate Unity reports the fixed clock and step, as here.
+        public static float time => (float)timeAsDouble;
+        public static double timeAsDouble => inFixedStep ? fixedTimeD : frameTime;
+        public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
+        public static float fixedTime => (float)fixedTimeD;
+        public static float unscaledTime => (float)unscaledTimeD;
+        public static float unscaledDeltaTime => unscaledDelta;
+
+        internal static void BeginFrame(float unscaled)
+        {
+            frameCount++;
+            unscaledDelta = unscaled;
+            unscaledTimeD += unscaled;
+            frameDelta = unscaled * timeScale;
+            frameTime += frameDelta;
+        }
+
+        // The fixed clock catches up with the frame clock one step at a time.
+        internal static bool NextFixedStep()
+        {
+            if (fixedTimeD + fixedDeltaTime <= frameTime + 1e-7)
+            {
+                fixedTimeD += fixedDeltaTime;
+                inFixedStep = true;
+                return true;
+            }
+            inFixedStep = false;
+            return false;
+        }
+
+        internal static void EndFixedSteps() => inFixedStep = false;
+
+        internal static void Reset()
+        {
+            frameTime = fixedTimeD = unscaledTimeD = 0;
+            frameDelta = unscaledDelta = 0f;
+            inFixedStep = false;
+            frameCount = 0;
+            fixedDeltaTime = 1f / 60f;
+            timeScale = 1f;
+        }
+    }
+
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> released = new HashSet<KeyCode>();
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => released.Contains(key);
+
+        internal static void Set(KeyCode key, bool down)
+        {
+            if (down ? held.Add(key) : held.Remove(key))
+            {
+                (down ? pressed : released).Add(key);
+            }
+        }
+
+        // A press or release is seen for the one frame that follows it.
+        internal static void EndFrame()
+        {
+            pressed.Clear();
+            released.Clear();
+        }
+
+        internal static void Reset()
+        {
+            held.Clear();
+            EndFrame();
+        }
+    }
+
+    public enum KeyCode
+    {
+        None,
+        Backspace, Tab, Return, Escape, Space, Delete, Insert, Home, End, PageUp, PageDown,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
+        Mouse0, Mouse1, Mouse2, Mouse3, Mouse4,
+        Joystick1Button5, Joystick1Button6,
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+        public static void Log(object message, Object context) => Console.WriteLine(message);
+        public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
+        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
+    }
+}
