@@ -18,7 +18,11 @@ using ZabuzaMod.Survivors.Zabuza;
 public static class Program
 {
     private static readonly List<CharacterBody> bodies = new List<CharacterBody>();
+    private static readonly Dictionary<string, GameObject> partnerBodies = new Dictionary<string, GameObject>();
     private static DifficultyIndex difficulty = DifficultyIndex.Normal;
+    private static string survivor;
+    private static int skin;
+    private static GameObject display;
 
     public static int Main(string[] args)
     {
@@ -43,10 +47,16 @@ public static class Program
         GlobalEventManager.onCharacterDeathGlobal += report => Console.WriteLine("  death " + Name(report.victimBody)
             + (report.attackerBody ? " by " + Name(report.attackerBody) : ""));
         DamageMeter.Reported += (report, line) => Console.WriteLine("  meter " + line);
+        // What a partner mod would hear of the mod's own signals.
+        foreach (string key in new[] { "Zabuza.WaterCloneBurst", "Zabuza.ChilledCut" })
+        {
+            Kizuna.On(key, signal => Console.WriteLine("  signal " + key + " from " + Name(signal.source)
+                + (signal.other ? " on " + Name(signal.other) : "") + " at " + signal.point));
+        }
         PipHud.Shown += (body, slot, text) => Console.WriteLine("  hud " + Name(body) + " slot " + slot + ": " + text);
         PrintSurvivor();
         NewRun();
-        Console.WriteLine("Commands: help, status, spawn, aim, move, jump, sprint, press, hold, release, key, wait, hurt, run, end, select, language, token, combo, partner, quit");
+        Console.WriteLine("Commands: help, status, hud, spawn, aim, move, jump, sprint, press, hold, release, key, wait, hurt, wall, run, end, select, skin, language, token, combo, partner, mist, quit");
         string input;
         while ((input = Console.ReadLine()) != null)
         {
@@ -89,8 +99,9 @@ public static class Program
         bodies.Clear();
         GameHost.StartRun(difficulty);
         GameHost.BeginStage();
-        bodies.Add(GameHost.SpawnPlayer(ZabuzaSurvivor.instance.bodyName));
-        Console.WriteLine("Zabuza is #0. Try: spawn CommandoBody Monster ahead 4, press primary, wait 1, status");
+        bodies.Add(GameHost.SpawnPlayer(survivor ?? ZabuzaSurvivor.instance.bodyName));
+        WearSkin();
+        Console.WriteLine("Zabuza is #0, arriving (his intro takes 6 s). Try: wait 6, spawn CommandoBody Monster ahead 4, press primary, wait 1, status");
     }
 
     private static void Run(string[] w)
@@ -102,6 +113,9 @@ public static class Program
                 break;
             case "status":
                 Status();
+                break;
+            case "hud":
+                Hud();
                 break;
             case "spawn":
                 Spawn(w);
@@ -136,10 +150,20 @@ public static class Program
                 break;
             case "hurt":
                 CharacterBody hurt = Body(w[1]);
-                hurt.healthComponent.TakeDamage(new DamageInfo { damage = Number(w[2]), position = hurt.corePosition, procCoefficient = 0f });
+                // "by #ID" makes it a blow of that body (a partner character's), "primary" its primary, "wind" KizunaMod's wind mark.
+                int by = Array.IndexOf(w, "by");
+                DamageInfo blow = new DamageInfo { damage = Number(w[2]), position = hurt.corePosition, procCoefficient = 0f,
+                    attacker = by > 0 ? Body(w[by + 1]).gameObject : null,
+                    damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, w.Contains("primary") ? DamageSource.Primary : DamageSource.NoneSpecified) };
+                if (w.Contains("wind"))
+                {
+                    blow.AddModdedDamageType(KizunaMarks.wind);
+                }
+                hurt.healthComponent.TakeDamage(blow);
                 break;
             case "run":
                 difficulty = (DifficultyIndex)Enum.Parse(typeof(DifficultyIndex), w[1], true);
+                survivor = w.Length > 2 ? w[2] : null;
                 NewRun();
                 break;
             case "end":
@@ -147,10 +171,14 @@ public static class Program
                 NewRun();
                 break;
             case "select":
-                GameHost.ShowCharacterSelect(ZabuzaSurvivor.instance.bodyName);
+                display = GameHost.ShowCharacterSelect(ZabuzaSurvivor.instance.bodyName);
+                WearSkin();
                 break;
             case "unselect":
                 GameHost.HideCharacterSelect();
+                break;
+            case "skin":
+                Skin((int)Number(w[1]));
                 break;
             case "language":
                 GameHost.SetLanguage(w[1]);
@@ -161,8 +189,14 @@ public static class Program
             case "combo":
                 Console.WriteLine("  combo " + w[1] + (KizunaHost.StartCombo(w[1], Body("0"), w.Skip(3).Select(Body).ToArray(), Body(w[2])) ? " started" : " not started"));
                 break;
+            case "mist":
+                Console.WriteLine("  " + ZabuzaMod.Survivors.Zabuza.Components.Passive.ShowMist(w[1], w[2] == "on"));
+                break;
             case "partner":
                 Partner(w);
+                break;
+            case "wall":
+                Wall(w);
                 break;
             default:
                 Console.WriteLine("  ? unknown command; try help");
@@ -171,20 +205,62 @@ public static class Program
     }
 
     private const string Help = @"  status                          every body: place, health, buffs, skills; what enemies see of Zabuza
-  spawn BODY TEAM [ahead M] [side M] [at x,y,z] [hp N]   e.g. spawn CommandoBody Monster ahead 4 hp 500
+  spawn BODY TEAM [ahead M] [side M] [at x,y,z] [hp N] [boss]   e.g. spawn CommandoBody Monster ahead 4 hp 500;
+                                  an unknown BODY (HakuBody, MinatoBody...) is a plain body under that name
+                                  a body with an AI master of its own gets it (ZabuzaBody Player: a bot Zabuza on your side)
   aim #ID | x,y,z | down DEG       aim at a body, a point, or down by degrees along the facing
   move x,z | stop                 walk along a direction
   jump | sprint on|off            one jump press; sprint held or let go
-  press|hold|release primary|secondary|utility|special
+  press|hold|release primary|secondary|utility|special|jump
+  hud                             the demon's HUD slot: picture, tint, cooldown, key label, tooltip
   key KEY                         press a keyboard key (the demon key is X)
   wait SECONDS                    let the game run
-  hurt #ID AMOUNT                 the world hurts a body
-  run DIFFICULTY                  a new run (Easy, Normal, Hard = Monsoon)
+  hurt #ID AMOUNT [by #ID] [primary] [wind]   the world (or a body's blow) hurts a body
+  wall [ahead M] [high H] [wide W]   a wall box across Zabuza's aim (2 m ahead of his feet, 4 high, 6 wide)
+  run DIFFICULTY [BODY]           a new run (Easy, Normal, Hard = Monsoon), as Zabuza or as another body (CommandoBody)
   end win|obliterate|lose         end the run (achievements), then a new one
   select | unselect               show Zabuza in character select, or leave it
+  skin N                          choose Zabuza's skin (0 default, 1 Kirigakure Uniform once unlocked), worn from now on
   language NAME | token TOKEN     en, es-ES, es-419, ...; print a token
   combo NAME #TARGET #PARTNER...  start a Kizuna combo for Zabuza
-  partner check KEY #ID on|off | count KEY #ID N | signal KEY #ID [#OTHER]   stand in for a partner mod";
+  partner check KEY #ID on|off | count KEY #ID N | signal KEY #ID [#OTHER] | react KEY #ID RADIUS   stand in for a partner mod
+  mist NAMES on|off               show or hide the named parts of every mist cloud (Ground,Banks,Air,Wind,Curls,Haze)";
+
+    // The lobby's loadout offers a skin only once the user has its unlockable; the host has no loadout, so the choice
+    // is kept here and worn by the player's Zabuza and the display from now on.
+    private static void Skin(int index)
+    {
+        SkinDef def = index >= 0 && index < ZabuzaSkins.skins.Length ? ZabuzaSkins.skins[index] : throw new ArgumentException("no skin " + index);
+        if (def.unlockableDef && !GameHost.localUser.userProfile.HasUnlockable(def.unlockableDef))
+        {
+            Console.WriteLine("  " + RoR2.Language.GetString(def.nameToken) + " is locked (" + def.unlockableDef.cachedName + ")");
+            return;
+        }
+        skin = index;
+        WearSkin();
+        foreach (ModelSkinController worn in SkinControllers())
+        {
+            Console.WriteLine("  " + worn.name + " wears " + RoR2.Language.GetString(def.nameToken) + ": " + string.Join(", ",
+                worn.GetComponentsInChildren<SkinnedMeshRenderer>(true).Select(part => part.name + (part.gameObject.activeSelf ? " shown" : " hidden"))));
+        }
+    }
+
+    private static void WearSkin()
+    {
+        foreach (ModelSkinController worn in SkinControllers())
+        {
+            worn.ApplySkin(skin);
+        }
+    }
+
+    // Another survivor's model wears skins of its own, so only models carrying Zabuza's are dressed.
+    private static IEnumerable<ModelSkinController> SkinControllers()
+    {
+        CharacterBody player = GameHost.playerBody;
+        ModelSkinController[] controllers = { player ? player.modelLocator.modelTransform.GetComponent<ModelSkinController>() : null,
+            display ? display.GetComponent<ModelSkinController>() : null };
+        return controllers.Where(controller => controller && controller.skins.SequenceEqual(ZabuzaSkins.skins));
+    }
 
     // A press lasts one fixed step, so the game sees the button go down and come up again.
     private static void Press(Action down, Action up)
@@ -194,8 +270,17 @@ public static class Program
         up();
     }
 
-    private static void Button(string slot, bool down) =>
-        GameHost.SetSkill((SkillSlot)Enum.Parse(typeof(SkillSlot), slot, true), down);
+    private static void Button(string slot, bool down)
+    {
+        if (slot == "jump")
+        {
+            GameHost.SetJump(down);
+        }
+        else
+        {
+            GameHost.SetSkill((SkillSlot)Enum.Parse(typeof(SkillSlot), slot, true), down);
+        }
+    }
 
     private static void Spawn(string[] w)
     {
@@ -204,6 +289,9 @@ public static class Program
         Vector3 right = Vector3.Cross(Vector3.up, forward);
         Vector3 place = player ? player.footPosition : Vector3.zero;
         float health = 0f;
+        // "boss" stands alone: the game's boss flag on the master, which the bosses' rules read.
+        bool boss = w.Contains("boss");
+        w = w.Where(word => word != "boss").ToArray();
         for (int i = 3; i + 1 < w.Length; i += 2)
         {
             switch (w[i])
@@ -215,7 +303,15 @@ public static class Program
                 default: throw new ArgumentException("unknown spawn word " + w[i]);
             }
         }
-        CharacterBody body = GameHost.SpawnBody(w[1], (TeamIndex)Enum.Parse(typeof(TeamIndex), w[2], true), place);
+        // A body the catalog lacks (a partner character such as HakuBody) is the plain body copied under that name,
+        // since Kizuna knows partners by their body's name.
+        GameObject prefab = BodyCatalog.FindBodyPrefab(w[1]);
+        if (!prefab && !partnerBodies.TryGetValue(w[1], out prefab))
+        {
+            partnerBodies[w[1]] = prefab = PrefabAPI.InstantiateClone(BodyCatalog.FindBodyPrefab("CommandoBody"), w[1], false);
+        }
+        CharacterBody body = GameHost.SpawnBody(prefab, (TeamIndex)Enum.Parse(typeof(TeamIndex), w[2], true), place);
+        body.master.isBoss = boss;
         if (health > 0f)
         {
             body.baseMaxHealth = health;
@@ -225,6 +321,30 @@ public static class Program
         }
         bodies.Add(body);
         Console.WriteLine("  #" + (bodies.Count - 1) + " " + Name(body) + " at " + body.footPosition);
+    }
+
+    // A box of the world layer, as the stage's ground is, so it goes with the stage.
+    private static void Wall(string[] w)
+    {
+        CharacterBody player = Body("0");
+        Vector3 forward = Flat(player.inputBank.aimDirection).normalized;
+        float ahead = 2f, high = 4f, wide = 6f;
+        for (int i = 1; i + 1 < w.Length; i += 2)
+        {
+            switch (w[i])
+            {
+                case "ahead": ahead = Number(w[i + 1]); break;
+                case "high": high = Number(w[i + 1]); break;
+                case "wide": wide = Number(w[i + 1]); break;
+                default: throw new ArgumentException("unknown wall word " + w[i]);
+            }
+        }
+        GameObject wall = new GameObject("Wall");
+        wall.layer = LayerIndex.world.intVal;
+        wall.transform.SetParent(Stage.instance ? Stage.instance.transform : null, false);
+        wall.transform.SetPositionAndRotation(player.footPosition + forward * (ahead + 0.5f) + Vector3.up * (high * 0.5f), Quaternion.LookRotation(forward));
+        wall.AddComponent<BoxCollider>().size = new Vector3(wide, high, 1f);
+        Console.WriteLine("  wall " + wide + " wide, top at " + (player.footPosition.y + high).ToString("0.##") + ", near face at " + (player.footPosition + forward * ahead));
     }
 
     private static void Aim(string[] w)
@@ -248,12 +368,32 @@ public static class Program
         {
             case "check": KizunaHost.SetCheck(w[2], Body(w[3]), w[4] == "on"); break;
             case "count": KizunaHost.SetCount(w[2], Body(w[3]), (int)Number(w[4])); break;
+            case "react": KizunaHost.React(w[2], Body(w[3]), Number(w[4])); break;
             case "signal":
                 CharacterBody source = Body(w[3]);
                 KizunaHost.Raise(w[2], source, w.Length > 4 ? Body(w[4]) : null, source.corePosition);
                 break;
-            default: throw new ArgumentException("partner check|count|signal");
+            default: throw new ArgumentException("partner check|count|signal|react");
         }
+    }
+
+    // The demon's slot as the HUD draws it, read from the HUD's objects.
+    private static void Hud()
+    {
+        Transform slot = GameHost.hud ? GameHost.hud.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == "ZabuzaKijinSlot") : null;
+        if (!slot || !slot.gameObject.activeSelf)
+        {
+            Console.WriteLine("  no demon slot");
+            return;
+        }
+        UnityEngine.UI.Image picture = slot.Find("IconPanel").GetComponent<UnityEngine.UI.Image>();
+        float special = GameHost.hud.skillIcons[3].transform.localPosition.y;
+        RoR2.UI.TooltipProvider tip = slot.GetComponent<RoR2.UI.TooltipProvider>();
+        Console.WriteLine("  slot " + (picture.sprite ? picture.sprite.name : "none") + " " + (slot.localPosition.y - special).ToString("0.#")
+            + " above the special, tint " + picture.color + ", cooldown \"" + slot.Find("CooldownText").GetComponent<TMPro.TextMeshProUGUI>().text
+            + "\", key \"" + slot.Find("SkillKeyText").GetComponent<TMPro.TextMeshProUGUI>().text + "\""
+            + (slot.Find("IsReadyPanel").gameObject.activeSelf ? ", ready" : ""));
+        Console.WriteLine("  tooltip " + RoR2.Language.GetString(tip.titleToken) + ": " + tip.overrideBodyText.Replace("\n\n", " | "));
     }
 
     private static void Status()
@@ -290,7 +430,7 @@ public static class Program
             {
                 BaseAI ai = body.master ? body.master.GetComponent<BaseAI>() : null;
                 GameObject target = ai ? ai.currentEnemy.gameObject : null;
-                Console.WriteLine("     sees Zabuza: " + body.GetVisibilityLevel(zabuza) + ", targets " + (target ? Name(target.GetComponent<CharacterBody>()) : "nobody"));
+                Console.WriteLine("     sees Zabuza: " + zabuza.GetVisibilityLevel(body) + ", targets " + (target ? Name(target.GetComponent<CharacterBody>()) : "nobody"));
             }
         }
     }

@@ -50,10 +50,14 @@ namespace ZabuzaMod.Modules
         }
 
         // A key's name shortened the way the game labels its own keys (Alpha1 is 1, Mouse0 is M1,
-        // LeftShift is LShift), followed by the d-pad direction that works as well.
-        public static string KeyLabel(string keyName, bool dPadUp)
+        // LeftShift is LShift) when shortForm is set; otherwise the name as the config file writes it.
+        public static string KeyLabel(string keyName, bool shortForm)
         {
             string label = keyName;
+            if (!shortForm)
+            {
+                return label;
+            }
             if (label.StartsWith("Alpha"))
             {
                 label = label.Substring("Alpha".Length);
@@ -67,7 +71,7 @@ namespace ZabuzaMod.Modules
                 label = "M" + (button + 1);
             }
             label = label.Replace("Left", "L").Replace("Right", "R").Replace("Control", "Ctrl");
-            return label + (dPadUp ? "/\u25B2" : "/\u25BC");
+            return label;
         }
     }
 }

@@ -27,8 +27,8 @@ namespace ZabuzaMod.Modules
 
         private static void OnServerDamageDealt(DamageReport report)
         {
-            CharacterBody attacker = report.attackerBody;
-            if (!attacker || !isMine(attacker))
+            CharacterBody attacker = Mine(report.attackerBody);
+            if (!attacker)
             {
                 return;
             }
@@ -38,6 +38,18 @@ namespace ZabuzaMod.Modules
                 + (string.IsNullOrEmpty(kind) ? "" : ": " + kind)
                 + (bodyNote?.Invoke(attacker) ?? "");
             Reported?.Invoke(report, line);
+        }
+
+        // A minion's hits count for the body that owns it, so a summon's tagged hits ("Water clone") reach the meter.
+        private static CharacterBody Mine(CharacterBody body)
+        {
+            if (!body || isMine(body))
+            {
+                return body;
+            }
+            CharacterMaster owner = body.master && body.master.minionOwnership ? body.master.minionOwnership.ownerMaster : null;
+            CharacterBody ownerBody = owner ? owner.GetBody() : null;
+            return ownerBody && isMine(ownerBody) ? ownerBody : null;
         }
     }
 }

@@ -104,11 +104,12 @@ namespace KizunaMod
             return shared.TryGetValue(key, out var effect) && effect ? effect : null;
         }
 
-        // The catalog name when the body is catalogued, else the prefab's name its clone carries.
+        // The name of the prefab the body was spawned from: a partner body cloned from another prefab keeps the
+        // catalog index it was copied with, but not its name.
         internal static string NameOf(CharacterBody body)
         {
-            var name = body.bodyIndex != BodyIndex.None ? BodyCatalog.GetBodyName(body.bodyIndex) : null;
-            return string.IsNullOrEmpty(name) ? body.gameObject.name.Replace("(Clone)", "") : name;
+            var name = body.gameObject.name;
+            return name.EndsWith("(Clone)") ? name.Substring(0, name.Length - "(Clone)".Length) : name;
         }
 
         public static bool Is(CharacterBody body, string character)

@@ -54,6 +54,8 @@ namespace RoR2.CharacterAI
 
     public class BaseAI : MonoBehaviour
     {
+        // Serializable so that Instantiate gives every copy its own target instead of sharing the prefab's.
+        [System.Serializable]
         public class Target
         {
             public GameObject gameObject { get; internal set; }

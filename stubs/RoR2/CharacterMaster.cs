@@ -132,7 +132,10 @@ namespace RoR2
             {
                 master.inventory.CopyItemsFrom(inventoryToCopy, inventoryItemCopyFilter ?? Inventory.defaultItemCopyFilterDelegate);
             }
-            CharacterBody spawned = master.SpawnBody(position, rotation);
+            // The summon stands on the position: its capsule's foot goes there, as for any spawn.
+            CapsuleCollider capsule = master.bodyPrefab ? master.bodyPrefab.GetComponent<CapsuleCollider>() : null;
+            Vector3 center = capsule ? position + Vector3.up * (capsule.height * 0.5f * master.bodyPrefab.transform.localScale.y - capsule.center.y) : position;
+            CharacterBody spawned = master.SpawnBody(center, rotation);
             if (spawned && summoner)
             {
                 // A summon fights at its summoner's level.

@@ -175,17 +175,22 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = Array.Empty<SkinDef>();
+        public int currentSkinIndex = -1;
 
-        // The host has no loadout, so every model wears its first (default) skin.
+        // The host has no loadout, so a model wears its first (default) skin unless one was applied before it started.
         private void Start()
         {
-            ApplySkin(0);
+            if (currentSkinIndex < 0)
+            {
+                ApplySkin(0);
+            }
         }
 
         public void ApplySkin(int skinIndex)
         {
             if (skinIndex >= 0 && skinIndex < skins.Length && skins[skinIndex])
             {
+                currentSkinIndex = skinIndex;
                 skins[skinIndex].Apply(gameObject);
             }
         }

@@ -46,6 +46,8 @@ namespace RoR2
         // Safe to call again after EngineHost.Reset: it only remakes what is gone.
         public static void Boot()
         {
+            // The game's own physics setting, not Unity's default (the mod's Decapitation throw counts on 30).
+            Physics.gravity = new Vector3(0f, -30f, 0f);
             if (!RoR2Application.instance)
             {
                 new GameObject("RoR2Application").AddComponent<RoR2Application>();
@@ -58,6 +60,7 @@ namespace RoR2
             LocalUserManager.AddUser(localUser);
             DifficultyCatalog.AddTokens();
             Language.SetToken(Language.english, "COMMANDO_BODY_NAME", "Commando");
+            Language.SetToken(Language.english, "DEFAULT_SKIN", "Default");
             Addressables.Register(GameAssetPathsBetter.RoR2_Base_Commando.CommandoBody_prefab, PlainBody);
             Addressables.Register(GameAssetPathsBetter.RoR2_Base_Commando.CommandoMonsterMaster_prefab, PlainMaster);
             Addressables.Register(GameAssetPathsBetter.RoR2_Base_Bandit2.Bandit2ShivProjectile_prefab, ShivProjectile);

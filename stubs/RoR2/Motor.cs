@@ -1,4 +1,4 @@
-// Stand-in for the game's character movement and model pieces: CharacterMotor (velocity, gravity, walls and the
+// Stand-in for the game's character movement and model pieces: CharacterMotor (velocity, gravity, hard landings, walls and the
 // ground of the world layer, jumps), KinematicCharacterMotor (only ForceUnground), CharacterDirection (facing),
 // InputBankTest (buttons and aim, pushed once a fixed step by whoever controls the body), ModelLocator,
 // CharacterModel, ChildLocator and AimAnimator.
@@ -38,6 +38,7 @@ namespace RoR2
     {
         private const float groundSnap = 0.3f;
         private const float wallNormalMaxY = 0.7f;
+        private const float safeFallSpeed = 25f;
 
         public Vector3 velocity;
         public Vector3 moveDirection;
@@ -86,9 +87,16 @@ namespace RoR2
             float speed = body ? body.moveSpeed : 7f;
             float acceleration = body ? body.acceleration : 80f;
             var target = new Vector3(moveDirection.x, 0f, moveDirection.z) * speed;
-            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), target,
-                acceleration * (isGrounded ? 1f : airControl) * dt);
-            velocity = new Vector3(flat.x, velocity.y, flat.z);
+            // A forced unground counts as airborne from the step it was asked for. In the air, control only steers
+            // toward a move input: with none, a throw or a knock keeps its flat speed until the landing.
+            var kinematic = GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
+            bool grounded = isGrounded && !(kinematic && kinematic.mustUngroundTime > 0f);
+            if (grounded || target.sqrMagnitude > 0f)
+            {
+                Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), target,
+                    acceleration * (grounded ? 1f : airControl) * dt);
+                velocity = new Vector3(flat.x, velocity.y, flat.z);
+            }
             if (!isGrounded && gravityParameters.CheckShouldUseGravity())
             {
                 velocity += Physics.gravity * dt;
@@ -146,10 +154,26 @@ namespace RoR2
                 && hit.normal.y >= wallNormalMaxY)
             {
                 transform.position += Vector3.up * (hit.point.y - (transform.position.y - toFeet));
+                if (!was)
+                {
+                    Landed(body, -velocity.y);
+                }
                 velocity.y = 0f;
                 isGrounded = true;
                 jumpCount = 0;
             }
+        }
+
+        // A hard landing hurts: each m/s of downward speed past the safe limit costs 2% of full health, dealt by the
+        // world, unless the body is flagged to ignore fall damage. Ordinary jumps never reach the limit.
+        private void Landed(CharacterBody body, float speed)
+        {
+            HealthComponent health = body ? body.healthComponent : null;
+            if (!health || speed <= safeFallSpeed || (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0)
+            {
+                return;
+            }
+            health.TakeDamage(new DamageInfo { damage = health.fullHealth * 0.02f * (speed - safeFallSpeed), position = body.footPosition, procCoefficient = 0f });
         }
     }
 

@@ -154,7 +154,8 @@ namespace UnityEngine
                         Scene.building--;
                     }
                 case "Material":
-                    return new Material(Shader.Find("Standard")) { name = entry.name };
+                    // Unity's standard shader gives every material a main colour, white until painted.
+                    return new Material(Shader.Find("Standard")) { name = entry.name, color = Color.white };
                 case "Texture":
                 case "Texture2D":
                     return new Texture2D(4, 4) { name = entry.name };

@@ -577,7 +577,6 @@ namespace UnityEngine
         private readonly Dictionary<int, float> values = new Dictionary<int, float>();
         private readonly List<string> layerNames = new List<string> { "Base Layer" };
         private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-        private readonly HashSet<(int layer, int state)> played = new HashSet<(int, int)>();
 
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
@@ -632,10 +631,14 @@ namespace UnityEngine
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
         public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
 
-        public bool HasState(int layerIndex, int stateID) => played.Contains((layerIndex, stateID));
+        // The placeholder models carry no controller, so there are no states: playing one that is not there does
+        // nothing (Unity only logs a warning), and the mod's state checks find none.
+        public bool HasState(int layerIndex, int stateID) => false;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => played.Add((Math.Max(0, layer), stateNameHash));
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
+        {
+        }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
     }
 }

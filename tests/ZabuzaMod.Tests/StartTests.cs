@@ -25,6 +25,9 @@ namespace ZabuzaMod.Tests
         public void FirstSwingHitsAMonsterForTwoHundredTwentyPercent()
         {
             CharacterBody zabuza = ModHost.Stage();
+            // no crit, so the swing deals its coefficient times his damage
+            zabuza.baseCrit = 0f;
+            zabuza.RecalculateStats();
             CharacterBody monster = ModHost.Monster(new UnityEngine.Vector3(0f, 0f, 4f));
             DamageReport hit = null;
             void Seen(DamageReport report) => hit = hit ?? report;
