@@ -398,7 +398,7 @@ public static class Program
 
     private static void Status()
     {
-        CharacterBody zabuza = Body("0");
+        CharacterBody zabuza = bodies.Count > 0 ? bodies[0] : null;
         for (int i = 0; i < bodies.Count; i++)
         {
             CharacterBody body = bodies[i];

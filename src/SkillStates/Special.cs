@@ -69,7 +69,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             // cancel the upward part of the throw.
             if (characterMotor) characterMotor.Motor.ForceUnground();
             Throw(slamFrame);
-            LaunchFlight.Begin(characterBody, keepControl: true);
+            LaunchFlight.Begin(characterBody, keepControl: false);
         }
 
         // An airborne enemy is aimed at its core, a grounded one at the ground below its

@@ -87,16 +87,13 @@ namespace RoR2
             float speed = body ? body.moveSpeed : 7f;
             float acceleration = body ? body.acceleration : 80f;
             var target = new Vector3(moveDirection.x, 0f, moveDirection.z) * speed;
-            // A forced unground counts as airborne from the step it was asked for. In the air, control only steers
-            // toward a move input: with none, a throw or a knock keeps its flat speed until the landing.
+            // A forced unground counts as airborne from the step it was asked for, so a launch is not braked by the
+            // ground's grip on its first step.
             var kinematic = GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
             bool grounded = isGrounded && !(kinematic && kinematic.mustUngroundTime > 0f);
-            if (grounded || target.sqrMagnitude > 0f)
-            {
-                Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), target,
-                    acceleration * (grounded ? 1f : airControl) * dt);
-                velocity = new Vector3(flat.x, velocity.y, flat.z);
-            }
+            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), target,
+                acceleration * (grounded ? 1f : airControl) * dt);
+            velocity = new Vector3(flat.x, velocity.y, flat.z);
             if (!isGrounded && gravityParameters.CheckShouldUseGravity())
             {
                 velocity += Physics.gravity * dt;
