@@ -101,7 +101,9 @@ public static class Program
         GameHost.BeginStage();
         bodies.Add(GameHost.SpawnPlayer(survivor ?? ZabuzaSurvivor.instance.bodyName));
         WearSkin();
-        Console.WriteLine("Zabuza is #0, arriving (his intro takes 6 s). Try: wait 6, spawn CommandoBody Monster ahead 4, press primary, wait 1, status");
+        Console.WriteLine(survivor == null
+            ? "Zabuza is #0, arriving (his intro takes 6 s). Try: wait 6, spawn CommandoBody Monster ahead 4, press primary, wait 1, status"
+            : survivor + " is #0.");
     }
 
     private static void Run(string[] w)
