@@ -23,14 +23,9 @@ namespace ZabuzaMod.Modules
         }
 
         // There is no in-game options menu in this build, so the file is the only place to change
-        // an entry; an entry that needs a restart says so in its description, where the player
-        // reads it.
-        public static ConfigEntry<T> BindAndOptions<T>(string section, string name, T defaultValue, string description, bool restartRequired = false)
+        // an entry.
+        public static ConfigEntry<T> BindAndOptions<T>(string section, string name, T defaultValue, string description)
         {
-            if (restartRequired)
-            {
-                description += " (restart required)";
-            }
             return configFile.Bind(section, name, defaultValue, description);
         }
 

@@ -54,14 +54,9 @@ namespace ZabuzaMod.Modules
             skillDefs.Add(skillDef);
         }
 
-        // The same state may be registered by two callers (a bond part is also a state); the
-        // catalog wants each type once.
         public static void AddEntityState(Type entityState)
         {
-            if (!entityStates.Contains(entityState))
-            {
-                entityStates.Add(entityState);
-            }
+            entityStates.Add(entityState);
         }
 
         public static BuffDef CreateAndAddBuff(string buffName, Sprite buffIcon, Color buffColor, bool canStack, bool isDebuff)

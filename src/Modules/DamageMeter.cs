@@ -17,12 +17,9 @@ namespace ZabuzaMod.Modules
 
         public static void Init(string meterLabel, Func<CharacterBody, bool> mine)
         {
-            if (isMine == null)
-            {
-                GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
-            }
             label = meterLabel;
             isMine = mine;
+            GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
         }
 
         private static void OnServerDamageDealt(DamageReport report)

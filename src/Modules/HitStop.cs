@@ -15,11 +15,8 @@ namespace ZabuzaMod.Modules
 
         public static void Init(Func<CharacterBody, bool> mine)
         {
-            if (isMine == null)
-            {
-                GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
-            }
             isMine = mine;
+            GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
         }
 
         private static void OnServerDamageDealt(DamageReport report)

@@ -42,10 +42,10 @@ namespace ZabuzaMod.Modules
 
         private static string Text(Source source, CharacterBody body)
         {
-            int filled = Mathf.Clamp(source.filled != null ? source.filled(body) : 0, 0, source.pips);
+            int filled = Mathf.Clamp(source.filled(body), 0, source.pips);
             string row = new string('●', filled) + new string('○', source.pips - filled);
-            string points = source.points != null ? source.points(body).ToString() : "";
-            return row.Length > 0 && points.Length > 0 ? row + " " + points : row + points;
+            string points = source.points(body).ToString();
+            return row.Length > 0 ? row + " " + points : points;
         }
 
         private class Pips : MonoBehaviour
@@ -100,7 +100,7 @@ namespace ZabuzaMod.Modules
                     return label;
                 }
                 SkillIcon[] icons = hud.skillIcons;
-                if (icons == null || source.slot < 0 || source.slot >= icons.Length || !icons[source.slot])
+                if (source.slot >= icons.Length || !icons[source.slot])
                 {
                     return null;
                 }

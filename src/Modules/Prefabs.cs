@@ -46,26 +46,17 @@ namespace ZabuzaMod.Modules
         }
 
         // The template's model is thrown away and the mod's goes in its place, under the model
-        // base that the direction component turns.
+        // base that the direction component already turns.
         private static void SetupModel(GameObject bodyPrefab, GameObject modelPrefab)
         {
             ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
-            if (modelLocator.modelTransform)
-            {
-                UnityEngine.Object.DestroyImmediate(modelLocator.modelTransform.gameObject, true);
-            }
+            UnityEngine.Object.DestroyImmediate(modelLocator.modelTransform.gameObject, true);
             Transform modelBase = modelLocator.modelBaseTransform;
             GameObject model = UnityEngine.Object.Instantiate(modelPrefab, modelBase, false);
             model.name = modelPrefab.name;
             model.transform.localPosition = Vector3.zero;
             model.transform.localRotation = Quaternion.identity;
             modelLocator.modelTransform = model.transform;
-
-            CharacterDirection direction = bodyPrefab.GetComponent<CharacterDirection>();
-            if (direction)
-            {
-                direction.targetTransform = modelBase;
-            }
             SetupHurtBoxes(bodyPrefab, model);
         }
 
@@ -171,36 +162,24 @@ namespace ZabuzaMod.Modules
                 UnityEngine.Object.DestroyImmediate(machine, true);
             }
             CharacterDeathBehavior death = bodyPrefab.GetComponent<CharacterDeathBehavior>();
-            if (death)
-            {
-                death.deathStateMachine = null;
-                death.idleStateMachine = new EntityStateMachine[0];
-            }
+            death.deathStateMachine = null;
+            death.idleStateMachine = new EntityStateMachine[0];
         }
 
         // The main machine runs movement, so death replaces its state.
         public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
         {
-            EntityStateMachine machine = AddMachine(bodyPrefab, machineName, mainStateType, initialStateType);
-            CharacterDeathBehavior death = bodyPrefab.GetComponent<CharacterDeathBehavior>();
-            if (death)
-            {
-                death.deathStateMachine = machine;
-            }
+            bodyPrefab.GetComponent<CharacterDeathBehavior>().deathStateMachine = AddMachine(bodyPrefab, machineName, mainStateType, initialStateType);
         }
 
         // A side machine idles while none of its skills runs, and death sends it back to idle so no
         // skill outlives the body.
         public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName)
         {
-            EntityStateMachine machine = AddMachine(bodyPrefab, machineName, typeof(Idle), typeof(Idle));
             CharacterDeathBehavior death = bodyPrefab.GetComponent<CharacterDeathBehavior>();
-            if (death)
-            {
-                List<EntityStateMachine> idle = new List<EntityStateMachine>(death.idleStateMachine);
-                idle.Add(machine);
-                death.idleStateMachine = idle.ToArray();
-            }
+            List<EntityStateMachine> idle = new List<EntityStateMachine>(death.idleStateMachine);
+            idle.Add(AddMachine(bodyPrefab, machineName, typeof(Idle), typeof(Idle)));
+            death.idleStateMachine = idle.ToArray();
         }
 
         private static EntityStateMachine AddMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)

@@ -121,7 +121,8 @@ namespace ZabuzaMod.Modules
         }
     }
 
-    // The settings of one skill def; the defaults are those of a plain one-charge skill.
+    // The settings of one skill def; the defaults are a primary's: one stock, none of it needed
+    // or spent, restocked whole, interruptible by anything.
     public class SkillDefInfo
     {
         public string skillName;
@@ -136,14 +137,14 @@ namespace ZabuzaMod.Modules
         public float baseRechargeInterval;
         public int baseMaxStock = 1;
         public int rechargeStock = 1;
-        public int requiredStock = 1;
-        public int stockToConsume = 1;
+        public int requiredStock;
+        public int stockToConsume;
         public bool fullRestockOnAssign = true;
 
         public bool mustKeyPress;
         public bool isCombatSkill = true;
         public bool canceledFromSprinting;
-        public bool cancelSprintingOnActivation = true;
+        public bool cancelSprintingOnActivation;
 
         public SkillDefInfo()
         {
@@ -160,8 +161,6 @@ namespace ZabuzaMod.Modules
             this.skillIcon = skillIcon;
             this.activationState = activationState;
             this.activationStateMachineName = activationStateMachineName;
-            requiredStock = 0;
-            stockToConsume = 0;
             cancelSprintingOnActivation = !agile;
         }
     }

@@ -40,7 +40,7 @@ namespace ZabuzaMod.Modules
         // Called while the speaker is disabled or being destroyed, so it only needs the reference.
         public static void Hush(GameObject speaker)
         {
-            if (!ReferenceEquals(speaker, null) && lines.TryGetValue(speaker, out Line current) && Time.unscaledTime < current.until)
+            if (lines.TryGetValue(speaker, out Line current) && Time.unscaledTime < current.until)
             {
                 AkSoundEngine.StopPlayingID(current.playing);
                 current.until = 0f;

@@ -54,7 +54,7 @@ namespace BepInEx.Configuration
         public object DefaultValue { get; }
         public abstract object BoxedValue { get; set; }
 
-        internal string GetSerializedValue() => ConfigFile.Write(BoxedValue, SettingType);
+        internal string GetSerializedValue() => ConfigFile.Write(BoxedValue);
 
         internal void SetSerializedValue(string text)
         {
@@ -121,11 +121,6 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             return Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-        }
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
-        {
-            return Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
         }
 
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
@@ -208,7 +203,7 @@ namespace BepInEx.Configuration
                             text.AppendLine("## " + line.entry.Description.Description.Replace("\n", "\n## "));
                         }
                         text.AppendLine("# Setting type: " + line.entry.SettingType.Name);
-                        text.AppendLine("# Default value: " + Write(line.entry.DefaultValue, line.entry.SettingType));
+                        text.AppendLine("# Default value: " + Write(line.entry.DefaultValue));
                     }
                     text.AppendLine(line.key + " = " + line.value).AppendLine();
                 }
@@ -216,7 +211,7 @@ namespace BepInEx.Configuration
             File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
-        internal static string Write(object value, Type type)
+        internal static string Write(object value)
         {
             if (value is IFormattable formattable)
             {
@@ -270,12 +265,6 @@ namespace BepInEx.Configuration
 
         public KeyCode MainKey { get; }
         public IEnumerable<KeyCode> Modifiers => modifiers ?? Enumerable.Empty<KeyCode>();
-
-        public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
-
-        private bool ModifiersHeld() => Modifiers.All(key => Input.GetKey(key));
 
         // Modifiers first and the main key last, joined by " + ", e.g. "LeftControl + X".
         public override string ToString()

@@ -12,15 +12,9 @@ namespace BepInEx.Logging
 
         public string SourceName { get; }
 
-        public void LogError(object data) => Write("Error  ", data);
-        public void LogWarning(object data) => Write("Warning", data);
-        public void LogMessage(object data) => Write("Message", data);
-        public void LogInfo(object data) => Write("Info   ", data);
-        public void LogDebug(object data) => Write("Debug  ", data);
-
-        private void Write(string level, object data)
+        public void LogError(object data)
         {
-            Console.WriteLine("[" + level + ":" + SourceName.PadLeft(10) + "] " + data);
+            Console.WriteLine("[Error  :" + SourceName.PadLeft(10) + "] " + data);
         }
     }
 }

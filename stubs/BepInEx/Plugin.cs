@@ -23,24 +23,13 @@ namespace BepInEx
         public Version Version { get; }
     }
 
+    // Only one assembly's plug-ins are loaded here, so nothing is ordered or checked by its dependencies.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        [Flags]
-        public enum DependencyFlags
+        public BepInDependency(string DependencyGUID)
         {
-            HardDependency = 1,
-            SoftDependency = 2
         }
-
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
-
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
     }
 
     public class PluginInfo

@@ -6,12 +6,10 @@ using UnityEngine;
 
 namespace KizunaMod
 {
+    // Only the name and the key text are read back here; no UI shows the icon, description or colour.
     public struct KizunaSkillKey
     {
-        public Sprite icon;
         public string nameToken;
-        public string descriptionToken;
-        public Color color;
         public string keyText;
     }
 
@@ -26,7 +24,7 @@ namespace KizunaMod
 
         public static KizunaSkillKey Key(Sprite icon, string nameToken, string descriptionToken, Color color, string keyText)
         {
-            return new KizunaSkillKey { icon = icon, nameToken = nameToken, descriptionToken = descriptionToken, color = color, keyText = keyText };
+            return new KizunaSkillKey { nameToken = nameToken, keyText = keyText };
         }
     }
 }

@@ -24,8 +24,7 @@ namespace On.RoR2.UI
             foreach (hook_Awake hook in awake)
             {
                 orig_Awake inner = chain;
-                hook_Awake outer = hook;
-                chain = s => outer(inner, s);
+                chain = s => hook(inner, s);
             }
             chain(self);
         }

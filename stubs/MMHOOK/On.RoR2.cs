@@ -28,8 +28,7 @@ namespace On.RoR2
             foreach (var hook in visibility)
             {
                 var inner = chain;
-                var outer = hook;
-                chain = (s, o) => outer(inner, s, o);
+                chain = (s, o) => hook(inner, s, o);
             }
             return chain(self, observer);
         }
@@ -57,8 +56,7 @@ namespace On.RoR2
             foreach (var hook in takeDamage)
             {
                 var inner = chain;
-                var outer = hook;
-                chain = (s, d) => outer(inner, s, d);
+                chain = (s, d) => hook(inner, s, d);
             }
             chain(self, damageInfo);
         }

@@ -10,16 +10,9 @@ namespace R2API
 
         public class StatHookEventArgs
         {
-            public float baseDamageAdd;
             public float damageMultAdd;
-            public float baseAttackSpeedAdd;
             public float attackSpeedMultAdd;
-            public float baseMoveSpeedAdd;
             public float moveSpeedMultAdd;
-            public float critAdd;
-            public float armorAdd;
-            public float baseRegenAdd;
-            public float regenMultAdd;
         }
 
         internal static StatHookEventArgs Collect(RoR2.CharacterBody body)

@@ -23,7 +23,6 @@ namespace RoR2
     public enum AttackerFiltering
     {
         Default,
-        AlwaysHitSelf,
         NeverHitSelf
     }
 
@@ -101,8 +100,6 @@ namespace RoR2
         public NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
         public bool isCrit;
         public float procCoefficient = 1f;
-        public ProcChainMask procChainMask;
-        public DamageColorIndex damageColorIndex;
 
         private readonly List<HealthComponent> ignored = new List<HealthComponent>();
 
@@ -154,11 +151,9 @@ namespace RoR2
                     damage = damage,
                     crit = isCrit,
                     damageType = damageType,
-                    damageColorIndex = damageColorIndex,
                     position = position,
                     force = forceVector + away.normalized * pushAwayForce,
                     procCoefficient = procCoefficient,
-                    procChainMask = procChainMask,
                     inflictedHurtbox = hurtBox
                 }, hurtBox.healthComponent);
             }
@@ -173,8 +168,7 @@ namespace RoR2
         public enum FalloffModel
         {
             None,
-            Linear,
-            SweetSpot
+            Linear
         }
 
         public struct Result
@@ -194,9 +188,7 @@ namespace RoR2
         public Vector3 bonusForce;
         public bool crit;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
         public float procCoefficient = 1f;
-        public ProcChainMask procChainMask;
 
         public Result Fire()
         {
@@ -236,27 +228,17 @@ namespace RoR2
                     damage = baseDamage * falloff,
                     crit = crit,
                     damageType = damageType,
-                    damageColorIndex = damageColorIndex,
                     position = at,
                     force = away * baseForce * falloff + bonusForce,
                     procCoefficient = procCoefficient,
-                    procChainMask = procChainMask,
                     inflictedHurtbox = pair.Value.box
                 }, pair.Key);
             }
             return new Result { hitCount = nearest.Count };
         }
 
-        private float Falloff(float distance)
-        {
-            float t = radius > 0f ? Mathf.Clamp01(distance / radius) : 0f;
-            switch (falloffModel)
-            {
-                case FalloffModel.Linear: return 1f - t;
-                case FalloffModel.SweetSpot: return t > 0.5f ? 0.25f : 1f;
-                default: return 1f;
-            }
-        }
+        private float Falloff(float distance) =>
+            falloffModel == FalloffModel.Linear ? 1f - (radius > 0f ? Mathf.Clamp01(distance / radius) : 0f) : 1f;
     }
 
     // A thick ray: each bullet sweeps a sphere of its radius along the aim, offers every hurt box it meets (nearest
@@ -275,7 +257,6 @@ namespace RoR2
             public Vector3 point;
             public Vector3 surfaceNormal;
             public float distance;
-            public Collider collider;
             public HurtBox hitHurtBox;
             public GameObject entityObject;
         }
@@ -295,16 +276,13 @@ namespace RoR2
         public uint bulletCount = 1;
         public float damage = 1f;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
         public FalloffModel falloffModel = FalloffModel.DefaultBullet;
         public float force;
         public bool isCrit;
         public float maxDistance = 200f;
         public float procCoefficient = 1f;
-        public ProcChainMask procChainMask;
         public float radius;
         public bool smartCollision;
-        public LayerMask hitMask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
         public LayerMask stopperMask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
         public GameObject hitEffectPrefab;
         public GameObject tracerEffectPrefab;
@@ -342,6 +320,7 @@ namespace RoR2
             {
                 stopAt = wall.distance;
             }
+            LayerMask hitMask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
             RaycastHit[] hits = radius > 0f
                 ? Physics.SphereCastAll(origin, radius, direction, stopAt, hitMask, QueryTriggerInteraction.Ignore)
                 : Physics.RaycastAll(origin, direction, stopAt, hitMask, QueryTriggerInteraction.Ignore);
@@ -385,7 +364,6 @@ namespace RoR2
                 point = point,
                 surfaceNormal = normal,
                 distance = distance,
-                collider = collider,
                 hitHurtBox = hurtBox,
                 entityObject = victim ? victim.gameObject : collider.gameObject
             };
@@ -435,11 +413,9 @@ namespace RoR2
                 damage = attack.damage * falloff,
                 crit = attack.isCrit,
                 damageType = attack.damageType,
-                damageColorIndex = attack.damageColorIndex,
                 position = hitInfo.point,
                 force = hitInfo.direction * attack.force * falloff,
                 procCoefficient = attack.procCoefficient,
-                procChainMask = attack.procChainMask,
                 inflictedHurtbox = hitInfo.hitHurtBox
             }, victim);
             return true;
@@ -452,7 +428,6 @@ namespace RoR2
     {
         public enum SortMode
         {
-            None,
             Distance,
             Angle
         }
@@ -461,7 +436,6 @@ namespace RoR2
         public bool filterByLoS = true;
         public Vector3 searchOrigin;
         public Vector3 searchDirection;
-        public float minDistanceFilter;
         public float maxDistanceFilter = float.PositiveInfinity;
         public float maxAngleFilter = 180f;
         public SortMode sortMode = SortMode.Distance;
@@ -482,7 +456,7 @@ namespace RoR2
                 Vector3 to = box.transform.position - searchOrigin;
                 float distance = to.magnitude;
                 float angle = searchDirection.sqrMagnitude > 0f && distance > 0f ? Vector3.Angle(searchDirection, to) : 0f;
-                if (distance < minDistanceFilter || distance > maxDistanceFilter || angle > maxAngleFilter)
+                if (distance > maxDistanceFilter || angle > maxAngleFilter)
                 {
                     continue;
                 }

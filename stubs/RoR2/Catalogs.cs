@@ -1,11 +1,10 @@
 // Stand-in for the game's catalogs: every loaded content pack's bodies, masters, projectiles, survivors, buffs,
-// skills, entity states, effects, unlockables and network sounds, indexed in load order once content is loaded.
+// effects, unlockables and network sounds, indexed in load order once content is loaded.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using RoR2.Audio;
 using RoR2.ContentManagement;
-using RoR2.Skills;
 using UnityEngine;
 
 namespace RoR2
@@ -38,8 +37,6 @@ namespace RoR2
 
         public static GameObject GetBodyPrefab(BodyIndex bodyIndex) => Catalogs.At(bodyPrefabs, (int)bodyIndex);
 
-        public static string GetBodyName(BodyIndex bodyIndex) => GetBodyPrefab(bodyIndex)?.name;
-
         internal static void Set(GameObject[] prefabs)
         {
             bodyPrefabs = prefabs;
@@ -65,14 +62,7 @@ namespace RoR2
 
         public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(def => def.desiredSortPosition);
 
-        internal static void Set(SurvivorDef[] defs)
-        {
-            survivorDefs = defs;
-            for (int i = 0; i < defs.Length; i++)
-            {
-                defs[i].survivorIndex = (SurvivorIndex)i;
-            }
-        }
+        internal static void Set(SurvivorDef[] defs) => survivorDefs = defs;
     }
 
     public static class BuffCatalog
@@ -93,35 +83,13 @@ namespace RoR2
         }
     }
 
-    public static class EntityStateCatalog
-    {
-        private static Type[] stateTypes = Array.Empty<Type>();
-
-        public static int GetStateIndex(Type stateType) => Array.IndexOf(stateTypes, stateType);
-
-        internal static void Set(Type[] types) => stateTypes = types;
-    }
-
     public static class EffectCatalog
     {
         private static EffectDef[] effectDefs = Array.Empty<EffectDef>();
 
         public static int effectCount => effectDefs.Length;
 
-        public static EffectIndex FindEffectIndexFromPrefab(GameObject effectPrefab)
-        {
-            int i = Array.FindIndex(effectDefs, def => def.prefab && def.prefab == effectPrefab);
-            return i < 0 ? EffectIndex.Invalid : (EffectIndex)i;
-        }
-
-        internal static void Set(EffectDef[] defs)
-        {
-            effectDefs = defs;
-            for (int i = 0; i < defs.Length; i++)
-            {
-                defs[i].index = (EffectIndex)i;
-            }
-        }
+        internal static void Set(EffectDef[] defs) => effectDefs = defs;
     }
 
     public static class ProjectileCatalog
@@ -129,9 +97,6 @@ namespace RoR2
         private static GameObject[] projectilePrefabs = Array.Empty<GameObject>();
 
         public static int projectileCount => projectilePrefabs.Length;
-
-        public static int GetProjectileIndex(GameObject projectileObject) =>
-            Array.FindIndex(projectilePrefabs, prefab => prefab == projectileObject || prefab.name == projectileObject.name);
 
         internal static void Set(GameObject[] prefabs) => projectilePrefabs = prefabs;
     }
@@ -142,14 +107,7 @@ namespace RoR2
 
         public static UnlockableDef GetUnlockableDef(string name) => unlockableDefs.FirstOrDefault(def => def.cachedName == name);
 
-        internal static void Set(UnlockableDef[] defs)
-        {
-            unlockableDefs = defs;
-            for (int i = 0; i < defs.Length; i++)
-            {
-                defs[i].index = (UnlockableIndex)i;
-            }
-        }
+        internal static void Set(UnlockableDef[] defs) => unlockableDefs = defs;
     }
 
     public static class NetworkSoundEventCatalog
@@ -179,8 +137,6 @@ namespace RoR2
             ProjectileCatalog.Set(All(packs, pack => pack.projectilePrefabs));
             SurvivorCatalog.Set(All(packs, pack => pack.survivorDefs));
             BuffCatalog.Set(All(packs, pack => pack.buffDefs));
-            SkillCatalog.Set(All(packs, pack => pack.skillDefs), All(packs, pack => pack.skillFamilies));
-            EntityStateCatalog.Set(All(packs, pack => pack.entityStateTypes));
             EffectCatalog.Set(All(packs, pack => pack.effectDefs));
             UnlockableCatalog.Set(All(packs, pack => pack.unlockableDefs));
             NetworkSoundEventCatalog.Set(All(packs, pack => pack.networkSoundEventDefs));
@@ -189,24 +145,5 @@ namespace RoR2
         // A null entry, or the same asset registered twice, would shift every later index; both are left out.
         private static T[] All<T>(IReadOnlyList<ContentPack> packs, Func<ContentPack, NamedAssetCollection<T>> pick) =>
             packs.SelectMany(pack => pick(pack)).Where(item => item != null && !(item is UnityEngine.Object o && !o)).Distinct().ToArray();
-    }
-}
-
-namespace RoR2.Skills
-{
-    public static class SkillCatalog
-    {
-        private static SkillDef[] skillDefs = Array.Empty<SkillDef>();
-        private static SkillFamily[] skillFamilies = Array.Empty<SkillFamily>();
-
-        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
-
-        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
-
-        internal static void Set(SkillDef[] defs, SkillFamily[] families)
-        {
-            skillDefs = defs;
-            skillFamilies = families;
-        }
     }
 }

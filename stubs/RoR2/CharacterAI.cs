@@ -9,20 +9,17 @@ namespace RoR2.CharacterAI
     {
         public enum AimType
         {
-            None,
             AtMoveTarget
         }
 
         public enum ButtonPressType
         {
             Hold,
-            Abstain,
             TapContinuous
         }
 
         public enum MovementType
         {
-            Stop,
             ChaseMoveTarget
         }
 
@@ -44,9 +41,9 @@ namespace RoR2.CharacterAI
         public bool activationRequiresTargetLoS;
         public bool activationRequiresAimTargetLoS;
         public bool activationRequiresAimConfirmation;
-        public MovementType movementType = MovementType.ChaseMoveTarget;
+        public MovementType movementType;
         public float moveInputScale = 1f;
-        public AimType aimType = AimType.AtMoveTarget;
+        public AimType aimType;
         public ButtonPressType buttonPressType;
 
         public int timesSelected { get; internal set; }
@@ -183,11 +180,11 @@ namespace RoR2.CharacterAI
             {
                 Vector3 to = enemy.corePosition - self.corePosition;
                 var flat = new Vector3(to.x, 0f, to.z);
-                if (driver.movementType == AISkillDriver.MovementType.ChaseMoveTarget && flat.magnitude > closeEnough)
+                if (flat.magnitude > closeEnough)
                 {
                     move = flat.normalized * driver.moveInputScale;
                 }
-                if (driver.aimType == AISkillDriver.AimType.AtMoveTarget && to.sqrMagnitude > 0f)
+                if (to.sqrMagnitude > 0f)
                 {
                     bank.aimDirection = Vector3.RotateTowards(bank.aimDirection, to.normalized,
                         aimVectorMaxSpeed * Mathf.Deg2Rad * Time.fixedDeltaTime, 0f);

@@ -12,7 +12,6 @@ namespace RoR2
 {
     public enum VisibilityLevel
     {
-        Invisible,
         Cloaked,
         Revealed,
         Visible
@@ -23,7 +22,6 @@ namespace RoR2
         [Flags]
         public enum BodyFlags : uint
         {
-            None = 0,
             IgnoreFallDamage = 1
         }
 
@@ -57,16 +55,10 @@ namespace RoR2
         public float baseAttackSpeed = 1f;
         public float baseCrit = 1f;
         public float baseMoveSpeed = 7f;
-        public float baseAcceleration = 80f;
-        public float baseJumpPower = 15f;
         public int baseJumpCount = 1;
         public float levelMaxHealth;
         public float levelRegen;
-        public float levelArmor;
         public float levelDamage;
-        public float levelAttackSpeed;
-        public float levelCrit;
-        public float levelMoveSpeed;
         public float level = 1f;
         public float sprintingSpeedMultiplier = 1.45f;
 
@@ -85,8 +77,9 @@ namespace RoR2
         public float attackSpeed { get; private set; } = 1f;
         public float crit { get; private set; }
         public float moveSpeed { get; private set; }
-        public float acceleration { get; private set; }
-        public float jumpPower { get; private set; }
+        // No caller changes these, so they stay at the game's base values.
+        public float acceleration => 80f;
+        public float jumpPower => 15f;
         public int maxJumpCount { get; private set; }
         public float critMultiplier => 2f;
 
@@ -227,18 +220,16 @@ namespace RoR2
             RecalculateStatsAPI.StatHookEventArgs args = RecalculateStatsAPI.Collect(this);
             float oldMaxHealth = maxHealth;
             maxHealth = baseMaxHealth + levelMaxHealth * levelBonus;
-            regen = (baseRegen + levelRegen * levelBonus + args.baseRegenAdd) * (1f + args.regenMultAdd);
-            armor = baseArmor + levelArmor * levelBonus + args.armorAdd;
-            damage = (baseDamage + levelDamage * levelBonus + args.baseDamageAdd) * (1f + args.damageMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * levelBonus + args.baseAttackSpeedAdd) * (1f + args.attackSpeedMultAdd);
-            crit = baseCrit + levelCrit * levelBonus + args.critAdd;
-            moveSpeed = (baseMoveSpeed + levelMoveSpeed * levelBonus + args.baseMoveSpeedAdd) * (1f + args.moveSpeedMultAdd);
+            regen = baseRegen + levelRegen * levelBonus;
+            armor = baseArmor;
+            damage = (baseDamage + levelDamage * levelBonus) * (1f + args.damageMultAdd);
+            attackSpeed = baseAttackSpeed * (1f + args.attackSpeedMultAdd);
+            crit = baseCrit;
+            moveSpeed = baseMoveSpeed * (1f + args.moveSpeedMultAdd);
             if (sprinting)
             {
                 moveSpeed *= sprintingSpeedMultiplier;
             }
-            acceleration = baseAcceleration;
-            jumpPower = baseJumpPower;
             maxJumpCount = baseJumpCount;
             HealthComponent health = healthComponent;
             if (health)
@@ -274,7 +265,7 @@ namespace RoR2
 
         public void AddBuff(BuffIndex buffIndex)
         {
-            BuffDef def = BuffDef.Find(buffIndex);
+            BuffDef def = BuffCatalog.GetBuffDef(buffIndex);
             if (def && (def.canStack || GetBuffCount(buffIndex) == 0))
             {
                 SetBuffCount(buffIndex, GetBuffCount(buffIndex) + 1);
@@ -362,7 +353,7 @@ namespace RoR2
             {
                 timedBuffs.RemoveAll(t => t.buffIndex == buffIndex);
             }
-            BuffDef def = BuffDef.Find(buffIndex);
+            BuffDef def = BuffCatalog.GetBuffDef(buffIndex);
             GameHost.Note("buff " + Util.GetBestBodyName(gameObject) + " " + (def ? def.name : ((int)buffIndex).ToString()) + " " + count);
             RecalculateStats();
         }

@@ -75,11 +75,9 @@ namespace RoR2.ContentManagement
 
     public class LoadStaticContentAsyncArgs
     {
-        public float progress { get; private set; }
-
+        // The load runs at once with no loading screen, so the progress is not shown.
         public void ReportProgress(float progress)
         {
-            this.progress = progress;
         }
     }
 

@@ -32,7 +32,6 @@ namespace RoR2
         Secondary = 2,
         Utility = 4,
         Special = 8,
-        Equipment = 16,
         Skill = Primary | Secondary | Utility | Special
     }
 
@@ -44,13 +43,12 @@ namespace RoR2
     public struct DamageTypeCombo
     {
         public DamageType damageType;
-        public DamageTypeExtended damageTypeExtended;
         public DamageSource damageSource;
 
+        // No extended type acts here, so only the plain type and the source are kept.
         public DamageTypeCombo(DamageType damageType, DamageTypeExtended damageTypeExtended, DamageSource damageSource)
         {
             this.damageType = damageType;
-            this.damageTypeExtended = damageTypeExtended;
             this.damageSource = damageSource;
         }
 
@@ -58,16 +56,12 @@ namespace RoR2
         public static DamageTypeCombo GenericSecondary => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary);
         public static DamageTypeCombo GenericSpecial => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Special);
 
-        public static implicit operator DamageTypeCombo(DamageType damageType) =>
-            new DamageTypeCombo(damageType, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
-
         public override string ToString() => damageType + "/" + damageSource;
     }
 
     // Which procs a chain of hits has already set off; nothing here sets off procs, so it only travels along.
     public struct ProcChainMask
     {
-        public uint mask;
     }
 
     public class DamageInfo
@@ -95,23 +89,19 @@ namespace RoR2
         public readonly TeamIndex victimTeamIndex;
         public readonly GameObject attacker;
         public readonly CharacterBody attackerBody;
-        public readonly CharacterMaster attackerMaster;
         public readonly TeamIndex attackerTeamIndex;
         public readonly float damageDealt;
-        public readonly float combinedHealthBeforeDamage;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
         {
             this.damageInfo = damageInfo;
             this.victim = victim;
             this.damageDealt = damageDealt;
-            this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
             victimBody = victim ? victim.body : null;
             victimMaster = victimBody ? victimBody.master : null;
             victimTeamIndex = victim ? TeamComponent.GetObjectTeam(victim.gameObject) : TeamIndex.None;
             attacker = damageInfo.attacker;
             attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
-            attackerMaster = attackerBody ? attackerBody.master : null;
             attackerTeamIndex = attacker ? TeamComponent.GetObjectTeam(attacker) : TeamIndex.None;
         }
     }

@@ -7,11 +7,6 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum SurvivorIndex
-    {
-        None = -1
-    }
-
     public class SurvivorDef : ScriptableObject
     {
         public string cachedName;
@@ -24,13 +19,6 @@ namespace RoR2
         public string mainEndingEscapeFailureFlavorToken;
         public float desiredSortPosition;
         public UnlockableDef unlockableDef;
-
-        public SurvivorIndex survivorIndex { get; internal set; } = SurvivorIndex.None;
-    }
-
-    public enum UnlockableIndex
-    {
-        None = -1
     }
 
     public class UnlockableDef : ScriptableObject
@@ -38,25 +26,14 @@ namespace RoR2
         public string cachedName;
         public string nameToken;
         public Sprite achievementIcon;
-
-        public UnlockableIndex index { get; internal set; } = UnlockableIndex.None;
     }
 
-    public enum EffectIndex
-    {
-        Invalid = -1
-    }
-
+    // Effects are spawned from their prefabs directly; the catalog only counts the defs.
     public class EffectDef
     {
         public EffectDef(GameObject prefab)
         {
-            this.prefab = prefab;
         }
-
-        public GameObject prefab;
-
-        public EffectIndex index { get; internal set; } = EffectIndex.Invalid;
     }
 
     public class NetworkSoundEventDef : ScriptableObject
@@ -85,33 +62,17 @@ namespace RoR2
             public bool shouldActivate;
         }
 
-        [Serializable]
-        public struct MeshReplacement
-        {
-            public Renderer renderer;
-            public Mesh mesh;
-        }
-
         public string nameToken;
         public Sprite icon;
         public UnlockableDef unlockableDef;
         public GameObject rootObject;
-        public SkinDef[] baseSkins = Array.Empty<SkinDef>();
         public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
         public GameObjectActivation[] gameObjectActivations = Array.Empty<GameObjectActivation>();
-        public MeshReplacement[] meshReplacements = Array.Empty<MeshReplacement>();
 
         // The skin is authored against rootObject; each object it names is found in the given model by the same path,
-        // so a skin made on the prefab applies to every instance of it. Base skins go first, this one over them.
+        // so a skin made on the prefab applies to every instance of it.
         public void Apply(GameObject modelObject)
         {
-            foreach (SkinDef baseSkin in baseSkins)
-            {
-                if (baseSkin)
-                {
-                    baseSkin.Apply(modelObject);
-                }
-            }
             if (rendererInfos.Length > 0)
             {
                 CharacterModel model = modelObject.GetComponent<CharacterModel>();
@@ -137,20 +98,6 @@ namespace RoR2
                 if (found)
                 {
                     found.gameObject.SetActive(activation.shouldActivate);
-                }
-            }
-            foreach (MeshReplacement replacement in meshReplacements)
-            {
-                Transform found = replacement.renderer ? Map(replacement.renderer.transform, modelObject) : null;
-                SkinnedMeshRenderer skinned = found ? found.GetComponent<SkinnedMeshRenderer>() : null;
-                MeshFilter filter = found ? found.GetComponent<MeshFilter>() : null;
-                if (skinned)
-                {
-                    skinned.sharedMesh = replacement.mesh;
-                }
-                else if (filter)
-                {
-                    filter.sharedMesh = replacement.mesh;
                 }
             }
         }

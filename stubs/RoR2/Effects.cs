@@ -16,14 +16,10 @@ namespace RoR2
         public uint genericUInt;
         public GameObject rootObject;
 
-        private GameObject networkedObject;
-
+        // Nothing here reads the reference back: it only lets a networked client find the object.
         public void SetNetworkedObjectReference(GameObject networkedObject)
         {
-            this.networkedObject = networkedObject;
         }
-
-        public GameObject ResolveNetworkedObjectReference() => networkedObject;
 
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
@@ -67,8 +63,6 @@ namespace RoR2
     {
         public enum VFXPriority
         {
-            Low,
-            Medium,
             Always
         }
 
@@ -121,19 +115,12 @@ namespace RoR2
 
     public class ShakeEmitter : MonoBehaviour
     {
-        public Wave wave;
-        public float duration;
-        public float radius;
-
         public static ShakeEmitter CreateSimpleShakeEmitter(Vector3 position, Wave wave, float duration, float radius,
             bool scaleShakeRadiusWithLocalScale)
         {
             GameHost.Note("shake " + position + " " + wave.amplitude.ToString("0.##"));
             var emitter = new GameObject("ShakeEmitter").AddComponent<ShakeEmitter>();
             emitter.transform.position = position;
-            emitter.wave = wave;
-            emitter.duration = duration;
-            emitter.radius = radius;
             Object.Destroy(emitter.gameObject, duration);
             return emitter;
         }

@@ -1,7 +1,6 @@
 // Stand-in for the game's EntityStateMachine: runs one EntityState at a time (OnEnter, FixedUpdate, Update, OnExit),
 // takes a queued next state at the start of its next fixed step, and writes each change to GameHost's record as
-// "state <body> <machine> <state>". Also NetworkStateMachine (only its list: one machine runs everything) and
-// SetStateOnHurt (a Stun1s hit stuns for 1 s, a Freeze2s hit freezes for 2 s).
+// "state <body> <machine> <state>". Also SetStateOnHurt (a Stun1s hit stuns for 1 s, a Freeze2s hit freezes for 2 s).
 using EntityStates;
 using UnityEngine;
 
@@ -108,11 +107,6 @@ namespace RoR2
         public bool HasPendingState() => nextState != null;
 
         public bool IsInMainState() => state != null && mainStateType.stateType != null && state.GetType() == mainStateType.stateType;
-    }
-
-    public class NetworkStateMachine : MonoBehaviour
-    {
-        public EntityStateMachine[] stateMachines = new EntityStateMachine[0];
     }
 
     public class SetStateOnHurt : MonoBehaviour

@@ -88,7 +88,6 @@ namespace RoR2
                 damage *= 1f - armor / (100f + Mathf.Abs(armor));
             }
             damage = Mathf.Max(0f, damage);
-            float before = combinedHealth;
             float toBarrier = Mathf.Min(barrier, damage);
             barrier -= toBarrier;
             health -= damage - toBarrier;
@@ -105,7 +104,7 @@ namespace RoR2
             {
                 attackerBody.MarkInCombat();
             }
-            var report = new DamageReport(damageInfo, this, damage, before);
+            var report = new DamageReport(damageInfo, this, damage);
             SetStateOnHurt hurt = GetComponent<SetStateOnHurt>();
             if (hurt)
             {

@@ -3,7 +3,6 @@
 // InputBankTest (buttons and aim, pushed once a fixed step by whoever controls the body), ModelLocator,
 // CharacterModel, ChildLocator and AimAnimator.
 using System;
-using RoR2;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -25,11 +24,9 @@ namespace RoR2
     public struct CharacterGravityParameters
     {
         public int environmentalAntiGravityGranterCount;
-        public int antiGravityNeutralizerCount;
         public int channeledAntiGravityGranterCount;
 
-        public bool CheckShouldUseGravity() =>
-            antiGravityNeutralizerCount > 0 || environmentalAntiGravityGranterCount <= 0 && channeledAntiGravityGranterCount <= 0;
+        public bool CheckShouldUseGravity() => environmentalAntiGravityGranterCount <= 0 && channeledAntiGravityGranterCount <= 0;
     }
 
     // The body's transform is the middle of its capsule (a CapsuleCollider on the body gives height and radius). It
@@ -39,13 +36,13 @@ namespace RoR2
         private const float groundSnap = 0.3f;
         private const float wallNormalMaxY = 0.7f;
         private const float safeFallSpeed = 25f;
+        private const float mass = 100f;
 
         public Vector3 velocity;
         public Vector3 moveDirection;
         // Movement for this step only, on top of the velocity; used up by the next fixed step.
         public Vector3 rootMotion;
         public float airControl = 0.25f;
-        public float mass = 100f;
         public CharacterGravityParameters gravityParameters;
         public int jumpCount;
 
@@ -73,7 +70,7 @@ namespace RoR2
 
         public void ApplyForce(Vector3 force)
         {
-            velocity += force / Mathf.Max(1f, mass);
+            velocity += force / mass;
             if (force.y > 0f)
             {
                 ForceUnground();
@@ -177,7 +174,6 @@ namespace RoR2
     public class CharacterDirection : MonoBehaviour
     {
         public Transform targetTransform;
-        public Animator modelAnimator;
         public float turnSpeed = 360f;
         public Vector3 moveVector;
 
@@ -346,33 +342,8 @@ namespace RoR2
 
     public class ChildLocator : MonoBehaviour
     {
-        [Serializable]
-        public struct NameTransformPair
-        {
-            public string name;
-            public Transform transform;
-        }
-
-        public NameTransformPair[] transformPairs = new NameTransformPair[0];
-
-        // Its pairs first, then the descendants by name, so a model only needs its objects named right.
-        public Transform FindChild(string childName)
-        {
-            foreach (NameTransformPair pair in transformPairs)
-            {
-                if (pair.name == childName && pair.transform)
-                {
-                    return pair.transform;
-                }
-            }
-            return Search(transform, childName);
-        }
-
-        public GameObject FindChildGameObject(string childName)
-        {
-            Transform child = FindChild(childName);
-            return child ? child.gameObject : null;
-        }
+        // The descendants by name, so a model only needs its objects named right.
+        public Transform FindChild(string childName) => Search(transform, childName);
 
         public T FindChildComponent<T>(string childName)
         {

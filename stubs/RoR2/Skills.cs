@@ -166,9 +166,8 @@ namespace RoR2.Skills
         }
 
         public Variant[] variants = new Variant[0];
-        public uint defaultVariantIndex;
 
-        public SkillDef defaultSkillDef => defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
+        public SkillDef defaultSkillDef => variants.Length > 0 ? variants[0].skillDef : null;
     }
 
     public class SkillDef : ScriptableObject

@@ -33,20 +33,8 @@ namespace RoR2.UI
             {
                 if (icon)
                 {
-                    icon.targetSkill = skills ? SkillOf(skills, icon.targetSkillSlot) : null;
+                    icon.targetSkill = skills ? skills.GetSkill(icon.targetSkillSlot) : null;
                 }
-            }
-        }
-
-        private static GenericSkill SkillOf(SkillLocator skills, SkillSlot slot)
-        {
-            switch (slot)
-            {
-                case SkillSlot.Primary: return skills.primary;
-                case SkillSlot.Secondary: return skills.secondary;
-                case SkillSlot.Utility: return skills.utility;
-                case SkillSlot.Special: return skills.special;
-                default: return null;
             }
         }
     }

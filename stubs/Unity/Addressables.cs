@@ -19,68 +19,45 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
-            string k = key is AssetReference reference ? reference.RuntimeKey as string : key as string;
+            string k = key as string;
             if (k == null || !built.TryGetValue(k, out Object asset) || !asset)
             {
                 if (k == null || !factories.TryGetValue(k, out Func<Object> factory))
                 {
                     Debug.LogError("Addressables: no asset is known for the key '" + k + "'");
-                    return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed);
+                    return new AsyncOperationHandle<TObject>(default);
                 }
                 built[k] = asset = factory();
             }
             if (asset is TObject result)
             {
-                return new AsyncOperationHandle<TObject>(result, AsyncOperationStatus.Succeeded);
+                return new AsyncOperationHandle<TObject>(result);
             }
             Debug.LogError($"Addressables: the asset at '{k}' is not a {typeof(TObject).Name}");
-            return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed);
+            return new AsyncOperationHandle<TObject>(default);
         }
     }
 
-    public class AssetReference
+    // Nothing loads through a reference here (the mod only blanks a projectile's ghost with one), so it keeps no key.
+    public class AssetReferenceT<TObject> where TObject : Object
     {
-        public AssetReference(string guid)
-        {
-            AssetGUID = guid;
-        }
-
-        public string AssetGUID { get; }
-        public virtual object RuntimeKey => AssetGUID;
-        public bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
-    }
-
-    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
-    {
-        public AssetReferenceT(string guid) : base(guid)
+        public AssetReferenceT(string guid)
         {
         }
-
-        public AsyncOperationHandle<TObject> LoadAssetAsync() => Addressables.LoadAssetAsync<TObject>(RuntimeKey);
     }
 }
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus
-    {
-        None,
-        Succeeded,
-        Failed,
-    }
-
     // Every load here finishes at once, so the handle is done when it is returned.
     public struct AsyncOperationHandle<TObject>
     {
-        public AsyncOperationHandle(TObject result, AsyncOperationStatus status)
+        public AsyncOperationHandle(TObject result)
         {
             Result = result;
-            Status = status;
         }
 
         public TObject Result { get; }
-        public AsyncOperationStatus Status { get; }
-        public bool IsDone => true;
         public TObject WaitForCompletion() => Result;
     }
 }

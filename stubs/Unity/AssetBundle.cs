@@ -84,48 +84,17 @@ namespace UnityEngine
             return entry;
         }
 
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-
-        public Object LoadAsset(string name, Type type)
+        public T LoadAsset<T>(string name) where T : Object
         {
             string wanted = Path.GetFileNameWithoutExtension(name);
             foreach (Entry entry in entries)
             {
-                if (!string.Equals(entry.name, wanted, StringComparison.OrdinalIgnoreCase))
-                {
-                    continue;
-                }
-                Object asset = Built(entry);
-                // A texture imported as a sprite is both: each can be loaded as the other, as from a real bundle.
-                if (asset is Sprite sprite && !type.IsInstanceOfType(asset) && type.IsAssignableFrom(typeof(Texture2D)))
-                {
-                    return sprite.texture;
-                }
-                if (asset is Texture2D texture && !type.IsInstanceOfType(asset) && type == typeof(Sprite))
-                {
-                    return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-                }
-                if (type.IsInstanceOfType(asset))
+                if (string.Equals(entry.name, wanted, StringComparison.OrdinalIgnoreCase) && Built(entry) is T asset)
                 {
                     return asset;
                 }
             }
             return null;
-        }
-
-        public string[] GetAllAssetNames() => entries.ConvertAll(e => e.name.ToLowerInvariant()).ToArray();
-
-        public bool Contains(string name) => entries.Exists(e => string.Equals(e.name, Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase));
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-            {
-                foreach (Object asset in built.Values) DestroyImmediate(asset, true);
-            }
-            built.Clear();
         }
 
         private Object Built(Entry entry)
@@ -155,24 +124,16 @@ namespace UnityEngine
                     }
                 case "Material":
                     // Unity's standard shader gives every material a main colour, white until painted.
-                    return new Material(Shader.Find("Standard")) { name = entry.name, color = Color.white };
+                    var material = new Material(Shader.Find("Standard")) { name = entry.name };
+                    material.SetColor("_Color", Color.white);
+                    return material;
                 case "Texture":
-                case "Texture2D":
                     return new Texture2D(4, 4) { name = entry.name };
                 case "Sprite":
-                    return Sprite.Create(new Texture2D(4, 4) { name = entry.name }, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
-                case "Shader":
-                    return Shader.Find(entry.name);
+                    return new Sprite { name = entry.name };
             }
-            Type type = FindType(entry.type, typeof(Object));
-            if (type == null)
-            {
-                Debug.LogError("Unknown asset type in bundle: " + entry.type);
-                return null;
-            }
-            Object made = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
-            made.name = entry.name;
-            return made;
+            Debug.LogError("Unknown asset type in bundle: " + entry.type);
+            return null;
         }
 
         private GameObject BuildObject(Entry entry, Transform parent)
@@ -193,7 +154,7 @@ namespace UnityEngine
                 if (spec.Length == 0) continue;
                 int open = spec.IndexOf('(');
                 string typeName = (open >= 0 ? spec.Substring(0, open) : spec).Trim();
-                Type type = FindType(typeName, typeof(Component));
+                Type type = FindType(typeName);
                 if (type == null)
                 {
                     Debug.LogError($"Unknown component '{typeName}' on '{entry.name}' in bundle {name}");
@@ -220,6 +181,7 @@ namespace UnityEngine
             return go;
         }
 
+        // Numbers, booleans and strings, or a vector written "(x,y,z)".
         private void SetMember(object target, string member, string text)
         {
             Type type = target.GetType();
@@ -231,38 +193,15 @@ namespace UnityEngine
                 Debug.LogError($"No settable member '{member}' on {type.Name} in bundle {name}");
                 return;
             }
-            object value = Convert(text, valueType);
+            object value = valueType == typeof(Vector3) ? ParseVector(text) : Convert.ChangeType(text.Trim('"'), valueType, CultureInfo.InvariantCulture);
             if (field != null) field.SetValue(target, value);
             else property.SetValue(target, value);
         }
 
-        // Numbers, booleans, strings, enums, vectors and colours written "(x,y,z)"; an engine object type takes the
-        // name of another asset of this bundle.
-        private object Convert(string text, Type type)
-        {
-            string plain = text.Trim('"');
-            if (type == typeof(string)) return plain;
-            if (type == typeof(bool)) return bool.Parse(plain);
-            if (type.IsEnum) return Enum.Parse(type, plain, true);
-            if (type == typeof(Vector3)) return ParseVector(text);
-            if (type == typeof(Vector2)) return (Vector2)ParseVector(text);
-            if (type == typeof(Quaternion)) return Quaternion.Euler(ParseVector(text));
-            if (type == typeof(Color))
-            {
-                float[] c = ParseFloats(text);
-                return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1f);
-            }
-            if (typeof(Object).IsAssignableFrom(type)) return LoadAsset(plain, type);
-            return System.Convert.ChangeType(plain, type, CultureInfo.InvariantCulture);
-        }
-
-        private static float[] ParseFloats(string text) =>
-            Array.ConvertAll(text.Trim().Trim('(', ')').Split(','), s => float.Parse(s.Trim(), CultureInfo.InvariantCulture));
-
         private static Vector3 ParseVector(string text)
         {
-            float[] v = ParseFloats(text);
-            return new Vector3(v[0], v.Length > 1 ? v[1] : 0f, v.Length > 2 ? v[2] : 0f);
+            float[] v = Array.ConvertAll(text.Trim().Trim('(', ')').Split(','), s => float.Parse(s.Trim(), CultureInfo.InvariantCulture));
+            return new Vector3(v[0], v[1], v[2]);
         }
 
         private static List<string> SplitTop(string text, char separator)
@@ -284,10 +223,10 @@ namespace UnityEngine
             return parts;
         }
 
-        // Looks a simple type name up among the loaded assemblies; assemblies loaded later are searched on a miss.
-        private static Type FindType(string simpleName, Type baseType)
+        // Looks a component's simple type name up among the loaded assemblies; assemblies loaded later are searched on a miss.
+        private static Type FindType(string simpleName)
         {
-            if (componentTypes.TryGetValue(simpleName, out Type found) && baseType.IsAssignableFrom(found))
+            if (componentTypes.TryGetValue(simpleName, out Type found))
             {
                 return found;
             }
@@ -304,7 +243,7 @@ namespace UnityEngine
                 }
                 foreach (Type t in types)
                 {
-                    if (t != null && t.Name == simpleName && baseType.IsAssignableFrom(t) && !t.IsAbstract)
+                    if (t != null && t.Name == simpleName && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
                     {
                         componentTypes[simpleName] = t;
                         return t;

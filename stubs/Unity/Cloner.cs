@@ -19,27 +19,11 @@ namespace UnityEngine
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
-            if (original is Component component)
-            {
-                var map = CloneTree(component.gameObject, parent, worldSpace, pose, asAsset);
-                return map[component];
-            }
-            if (original is GameObject go)
-            {
-                return CloneTree(go, parent, worldSpace, pose, asAsset)[go];
-            }
-            if (original is Material material)
-            {
-                return new Material(material) { name = material.name + "(Clone)" };
-            }
-            var copy = (Object)memberwiseClone.Invoke(original, null);
-            copy.instanceId = Object.NextId();
-            CopyFields(original, copy, new Dictionary<Object, Object>());
-            copy.name = original.name + "(Clone)";
-            return copy;
+            // Every caller instantiates a GameObject (a prefab or a live object), so only hierarchies are copied.
+            return CloneTree((GameObject)original, parent, worldSpace, pose, asAsset);
         }
 
-        private static Dictionary<Object, Object> CloneTree(GameObject original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose, bool asAsset)
+        private static GameObject CloneTree(GameObject original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose, bool asAsset)
         {
             var map = new Dictionary<Object, Object>();
             Scene.building++;
@@ -83,7 +67,7 @@ namespace UnityEngine
                 Scene.building--;
             }
             Scene.Sync(root);
-            return map;
+            return root;
         }
 
         private static GameObject CopyObject(GameObject original, Dictionary<Object, Object> map)

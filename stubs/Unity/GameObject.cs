@@ -21,15 +21,9 @@ namespace UnityEngine
         {
         }
 
+        // Callers only name a RectTransform here: a UI object is made with it from the start.
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
-            foreach (Type type in components)
-            {
-                if (type != typeof(RectTransform) && type != typeof(Transform))
-                {
-                    AddComponent(type);
-                }
-            }
         }
 
         internal GameObject(string name, bool rect)
@@ -42,7 +36,6 @@ namespace UnityEngine
         }
 
         public Transform transform => transformComponent;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => active;
@@ -73,19 +66,16 @@ namespace UnityEngine
             {
                 return null;
             }
+            // A UI component's RectTransform requirement: UI objects are made with one (see the constructor above).
             if (type == typeof(RectTransform))
             {
-                return transformComponent as RectTransform ?? ((Transform)transformComponent).BecomeRect();
+                return transformComponent as RectTransform;
             }
-            foreach (object attribute in type.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                var require = (RequireComponent)attribute;
-                foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                if (!GetComponent(require.m_Type0))
                 {
-                    if (needed != null && !GetComponent(needed))
-                    {
-                        AddComponent(needed);
-                    }
+                    AddComponent(require.m_Type0);
                 }
             }
             var component = (Component)Activator.CreateInstance(type, true);
@@ -116,12 +106,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => Scene.Cast<T>(GetComponents(typeof(T)));
 
         public Component[] GetComponents(Type type) => components.FindAll(type.IsInstanceOfType).ToArray();
@@ -134,25 +118,21 @@ namespace UnityEngine
             return found.Length > 0 ? (T)(object)found[0] : default;
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            Component[] found = Scene.InChildren(this, type, includeInactive, true);
-            return found.Length > 0 ? found[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Scene.Cast<T>(Scene.InChildren(this, typeof(T), includeInactive, false));
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Scene.InChildren(this, type, includeInactive, false);
-
         public T GetComponentInParent<T>()
         {
-            Component[] found = Scene.InParent(this, typeof(T), true);
-            return found.Length > 0 ? (T)(object)found[0] : default;
+            for (Transform t = transformComponent; t != null; t = t.parentTransform)
+            {
+                if (t.gameObject.GetComponent(typeof(T)) is T found)
+                {
+                    return found;
+                }
+            }
+            return default;
         }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Scene.Cast<T>(Scene.InParent(this, typeof(T), false));
 
         // Unity's Find looks at active objects in the scene only.
         public static GameObject Find(string name)

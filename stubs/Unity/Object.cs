@@ -19,8 +19,6 @@ namespace UnityEngine
             set => objectName = value;
         }
 
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         // A destroyed object keeps its C# reference but compares equal to null, as in Unity.
@@ -41,8 +39,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
@@ -50,9 +46,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Cloner.Clone(original, null, true, (position, rotation));
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Cloner.Clone(original, parent, true, (position, rotation));
 
         // For the stand-ins that make prefabs at run time (R2API's PrefabAPI): a copy that stays out of the scene loop
         // (no Awake, no Update) until it is instantiated itself, like an asset.
@@ -78,18 +71,7 @@ namespace UnityEngine
             }
         }
 
-        // There is one scene and no scene loading, so nothing is unloaded anyway.
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] found = FindObjectsOfType<T>();
-            return found.Length > 0 ? found[0] : null;
-        }
 
         public static Object[] FindObjectsOfType(Type type)
         {

@@ -1,7 +1,6 @@
 // Stand-in for Unity's physics queries (UnityEngine.Physics, Collider kinds, Rigidbody, RaycastHit): real ray, sphere
-// cast and overlap geometry against the sphere, box and capsule colliders of live objects, with layer masks and the
-// trigger rule. Nothing is simulated: rigid bodies only hold their values.
-using System;
+// cast and overlap geometry against the sphere, box and capsule colliders of live objects, with layer masks. Nothing
+// is simulated: rigid bodies only hold their values.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,8 +18,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider ? collider.transform : null;
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
     public static class Physics
@@ -30,52 +27,44 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, out _);
+            Cast(origin, 0f, direction, maxDistance, layerMask, out _);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(ray.origin, 0f, ray.direction, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+            Cast(origin, 0f, direction, maxDistance, layerMask, out hitInfo);
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            CastAll(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            CastAll(origin, 0f, direction, maxDistance, layerMask).ToArray();
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+            Cast(origin, radius, direction, maxDistance, layerMask, out hitInfo);
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            CastAll(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            CastAll(origin, radius, direction, maxDistance, layerMask).ToArray();
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Live(layerMask, queryTriggerInteraction).FindAll(c => c.DistanceTo(position) <= radius).ToArray();
+            Live(layerMask).FindAll(c => c.DistanceTo(position) <= radius).ToArray();
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var box = new Box(center, orientation, halfExtents);
-            return Live(layerMask, queryTriggerInteraction).FindAll(c => c.Overlaps(box)).ToArray();
+            return Live(layerMask).FindAll(c => c.Overlaps(box)).ToArray();
         }
 
-        // The colliders a query sees: on live active objects, switched on, in the mask, triggers as asked.
-        private static List<Collider> Live(int layerMask, QueryTriggerInteraction triggers)
-        {
-            bool hitTriggers = triggers == QueryTriggerInteraction.Collide || (triggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            return Scene.colliders.FindAll(c => c.onEnabled && !c.destroyed && (layerMask & (1 << c.gameObject.layer)) != 0
-                && (hitTriggers || !c.isTrigger));
-        }
+        // The colliders a query sees: on live active objects, switched on, in the mask. Nothing here makes a trigger
+        // collider, so the queries' trigger choice changes nothing.
+        private static List<Collider> Live(int layerMask) =>
+            Scene.colliders.FindAll(c => c.onEnabled && !c.destroyed && (layerMask & (1 << c.gameObject.layer)) != 0);
 
-        private static List<RaycastHit> CastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
+        private static List<RaycastHit> CastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             Vector3 dir = direction.normalized;
@@ -83,7 +72,7 @@ namespace UnityEngine
             {
                 return hits;
             }
-            foreach (Collider c in Live(layerMask, triggers))
+            foreach (Collider c in Live(layerMask))
             {
                 if (c.Cast(origin, dir, radius, out float distance, out Vector3 normal) && distance <= maxDistance)
                 {
@@ -95,9 +84,9 @@ namespace UnityEngine
             return hits;
         }
 
-        private static bool Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction triggers, out RaycastHit hit)
+        private static bool Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, out RaycastHit hit)
         {
-            List<RaycastHit> hits = CastAll(origin, radius, direction, maxDistance, layerMask, triggers);
+            List<RaycastHit> hits = CastAll(origin, radius, direction, maxDistance, layerMask);
             hit = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
         }
@@ -242,19 +231,6 @@ namespace UnityEngine
 
         internal override bool isOn => enabledFlag;
 
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector3 c = Center;
-                Vector3 e = Extents;
-                return new Bounds(c, e * 2f);
-            }
-        }
-
         public Vector3 ClosestPoint(Vector3 position)
         {
             float d = DistanceTo(position);
@@ -262,7 +238,6 @@ namespace UnityEngine
         }
 
         internal virtual Vector3 Center => transform.position;
-        internal virtual Vector3 Extents => Vector3.zero;
         internal virtual float DistanceTo(Vector3 p) => (p - Center).magnitude;
         // The point of the shape's core (centre, segment or box) nearest to p: the direction a contact lies in.
         internal virtual Vector3 Centre(Vector3 p) => Center;
@@ -290,13 +265,10 @@ namespace UnityEngine
             }
             return box.Distance(Vector3.LerpUnclamped(a, b, (lo + hi) / 2f));
         }
-
-        internal static float MaxAbs(float a, float b) => Mathf.Max(Mathf.Abs(a), Mathf.Abs(b));
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
         internal float WorldRadius
@@ -308,8 +280,6 @@ namespace UnityEngine
             }
         }
 
-        internal override Vector3 Center => transform.TransformPoint(center);
-        internal override Vector3 Extents => Vector3.one * WorldRadius;
         internal override float DistanceTo(Vector3 p) => Mathf.Max(0f, (p - Center).magnitude - WorldRadius);
         internal override bool Overlaps(Box box) => box.Distance(Center) <= WorldRadius;
 
@@ -338,21 +308,6 @@ namespace UnityEngine
 
         internal override Vector3 Center => transform.TransformPoint(center);
 
-        internal override Vector3 Extents
-        {
-            get
-            {
-                Box b = WorldBox;
-                Vector3 e = Vector3.zero;
-                for (int i = 0; i < 3; i++)
-                {
-                    Vector3 a = b.Axis(i) * b.half[i];
-                    e += new Vector3(Mathf.Abs(a.x), Mathf.Abs(a.y), Mathf.Abs(a.z));
-                }
-                return e;
-            }
-        }
-
         internal override float DistanceTo(Vector3 p) => WorldBox.Distance(p);
         internal override Vector3 Centre(Vector3 p) => WorldBox.Closest(p);
         internal override bool Overlaps(Box box) => WorldBox.Overlaps(box);
@@ -365,42 +320,29 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        // 0, 1, 2: the capsule lies along the local X, Y or Z axis.
-        public int direction { get; set; } = 1;
 
-        private Vector3 LocalAxis => direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-
+        // Every capsule here stands along its local Y axis (Unity's default direction).
         internal float WorldRadius
         {
             get
             {
                 Vector3 s = transform.lossyScale;
-                return radius * (direction == 0 ? MaxAbs(s.y, s.z) : direction == 2 ? MaxAbs(s.x, s.y) : MaxAbs(s.x, s.z));
+                return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z));
             }
         }
 
         // The two end points of the core segment, in world space.
         internal void Segment(out Vector3 a, out Vector3 b)
         {
-            float along = Mathf.Abs(Vector3.Scale(transform.lossyScale, LocalAxis).magnitude);
+            float along = Mathf.Abs(transform.lossyScale.y);
             float half = Mathf.Max(0f, height * along * 0.5f - WorldRadius);
-            Vector3 axis = transform.rotation * LocalAxis;
+            Vector3 axis = transform.rotation * Vector3.up;
             Vector3 c = Center;
             a = c - axis * half;
             b = c + axis * half;
         }
 
         internal override Vector3 Center => transform.TransformPoint(center);
-
-        internal override Vector3 Extents
-        {
-            get
-            {
-                Segment(out Vector3 a, out Vector3 b);
-                Vector3 d = (b - a) * 0.5f;
-                return new Vector3(Mathf.Abs(d.x), Mathf.Abs(d.y), Mathf.Abs(d.z)) + Vector3.one * WorldRadius;
-            }
-        }
 
         internal override Vector3 Centre(Vector3 p)
         {
@@ -466,14 +408,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public bool useGravity { get; set; }
     }
 }

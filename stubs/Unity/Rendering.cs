@@ -8,73 +8,34 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp,
-        Mirror,
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear,
     }
 
     public enum LineAlignment
     {
         View,
-        TransformZ,
     }
 
     public enum LineTextureMode
     {
         Stretch,
-        Tile,
     }
 
     public enum ParticleSystemSimulationSpace
     {
         Local,
         World,
-        Custom,
     }
 
     public enum ParticleSystemStopBehavior
     {
         StopEmittingAndClear,
         StopEmitting,
-    }
-
-    // Material and property block values, keyed by Shader.PropertyToID.
-    internal sealed class PropertySheet
-    {
-        internal Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        internal Dictionary<int, float> floats = new Dictionary<int, float>();
-        internal Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
-        internal Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-
-        internal bool Has(int id) => colors.ContainsKey(id) || floats.ContainsKey(id) || vectors.ContainsKey(id) || textures.ContainsKey(id);
-
-        internal PropertySheet Copy() => new PropertySheet
-        {
-            colors = new Dictionary<int, Color>(colors),
-            floats = new Dictionary<int, float>(floats),
-            vectors = new Dictionary<int, Vector4>(vectors),
-            textures = new Dictionary<int, Texture>(textures),
-        };
-
-        internal Color Color(int id) => colors.TryGetValue(id, out Color c) ? c : default;
-        internal float Float(int id) => floats.TryGetValue(id, out float f) ? f : 0f;
-        internal Vector4 Vector(int id) => vectors.TryGetValue(id, out Vector4 v) ? v : default;
-        internal Texture Texture(int id) => textures.TryGetValue(id, out Texture t) ? t : null;
     }
 
     public class Shader : Object
@@ -102,10 +63,13 @@ namespace UnityEngine
         }
     }
 
+    // Without a real shader, the properties a material has are the ones it was given, keyed by Shader.PropertyToID.
     public class Material : Object
     {
-        private PropertySheet sheet = new PropertySheet();
-        private HashSet<string> keywords = new HashSet<string>();
+        private Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        private Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
+        // Nothing reads a float back (no shader), only that the material has it.
+        private HashSet<int> floats = new HashSet<int>();
 
         public Material(Shader shader)
         {
@@ -116,102 +80,68 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
-            renderQueue = source.renderQueue;
-            sheet = source.sheet.Copy();
-            keywords = new HashSet<string>(source.keywords);
+            colors = new Dictionary<int, Color>(source.colors);
+            textures = new Dictionary<int, Texture>(source.textures);
+            floats = new HashSet<int>(source.floats);
         }
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = 2000;
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        public string[] shaderKeywords
+        // No shader is compiled here, so nothing reads a keyword back.
+        public void EnableKeyword(string keyword)
         {
-            get => new List<string>(keywords).ToArray();
-            set => keywords = new HashSet<string>(value ?? new string[0]);
         }
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-
-        // Without a real shader, the properties a material has are the ones it was given.
-        public bool HasProperty(string name) => sheet.Has(Shader.PropertyToID(name));
-        public bool HasProperty(int id) => sheet.Has(id);
+        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
+        public bool HasProperty(int id) => colors.ContainsKey(id) || textures.ContainsKey(id) || floats.Contains(id);
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int id, Color value) => sheet.colors[id] = value;
-        public Color GetColor(string name) => sheet.Color(Shader.PropertyToID(name));
-        public Color GetColor(int id) => sheet.Color(id);
+        public void SetColor(int id, Color value) => colors[id] = value;
+        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
+        public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : default;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int id, float value) => sheet.floats[id] = value;
-        public float GetFloat(string name) => sheet.Float(Shader.PropertyToID(name));
-        public float GetFloat(int id) => sheet.Float(id);
+        public void SetFloat(int id, float value) => floats.Add(id);
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int id, int value) => SetFloat(id, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetVector(string name, Vector4 value) => sheet.vectors[Shader.PropertyToID(name)] = value;
-        public Vector4 GetVector(string name) => sheet.Vector(Shader.PropertyToID(name));
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int id, Texture value) => sheet.textures[id] = value;
-        public Texture GetTexture(string name) => sheet.Texture(Shader.PropertyToID(name));
-        public Texture GetTexture(int id) => sheet.Texture(id);
-
-        public void CopyPropertiesFromMaterial(Material source)
-        {
-            sheet = source.sheet.Copy();
-            keywords = new HashSet<string>(source.keywords);
-        }
+        public void SetTexture(int id, Texture value) => textures[id] = value;
+        public Texture GetTexture(string name) => textures.TryGetValue(Shader.PropertyToID(name), out Texture t) ? t : null;
     }
 
+    // Nothing reads a block's values back (nothing is drawn), so neither the block nor a renderer keeps them.
     public sealed class MaterialPropertyBlock
     {
-        internal PropertySheet sheet = new PropertySheet();
+        public void SetColor(string name, Color value)
+        {
+        }
 
-        public bool isEmpty => sheet.colors.Count + sheet.floats.Count + sheet.vectors.Count + sheet.textures.Count == 0;
-        public void Clear() => sheet = new PropertySheet();
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int id, Color value) => sheet.colors[id] = value;
-        public Color GetColor(string name) => sheet.Color(Shader.PropertyToID(name));
-        public Color GetColor(int id) => sheet.Color(id);
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int id, float value) => sheet.floats[id] = value;
-        public float GetFloat(string name) => sheet.Float(Shader.PropertyToID(name));
-        public float GetFloat(int id) => sheet.Float(id);
-        public void SetVector(int id, Vector4 value) => sheet.vectors[id] = value;
-        public Vector4 GetVector(int id) => sheet.Vector(id);
-        public void SetTexture(string name, Texture value) => sheet.textures[Shader.PropertyToID(name)] = value;
-        public Texture GetTexture(string name) => sheet.Texture(Shader.PropertyToID(name));
+        public void SetColor(int id, Color value)
+        {
+        }
+
+        public void SetFloat(int id, float value)
+        {
+        }
     }
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
+    // Nothing samples a texture here, so the pixels it is given are not kept.
     public class Texture2D : Texture
     {
         private static Texture2D white;
-        private Color[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        public Texture2D(int width, int height)
         {
         }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
-            format = textureFormat;
-            pixels = new Color[Math.Max(0, width * height)];
         }
-
-        public TextureFormat format { get; }
 
         public static Texture2D whiteTexture
         {
@@ -220,7 +150,6 @@ namespace UnityEngine
                 if (!white)
                 {
                     white = new Texture2D(4, 4) { name = "UnityWhite" };
-                    for (int i = 0; i < white.pixels.Length; i++) white.pixels[i] = Color.white;
                 }
                 return white;
             }
@@ -228,14 +157,12 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color)
         {
-            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
 
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
+        public void SetPixels32(Color32[] colors)
+        {
+        }
 
-        // There is no GPU copy to upload to; the pixels are already where readers find them.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
         }
@@ -243,64 +170,25 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture ? texture.name : "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture ? texture.name : "" };
     }
 
+    // No mesh here carries vertices (the placeholder art has none), so a mesh is its box and its one sub-mesh.
     public class Mesh : Object
     {
-        private Vector3[] points = new Vector3[0];
-
-        public Vector3[] vertices
-        {
-            get => (Vector3[])points.Clone();
-            set
-            {
-                points = (Vector3[])value.Clone();
-                RecalculateBounds();
-            }
-        }
-
-        public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public int subMeshCount { get; set; } = 1;
-        public int vertexCount => points.Length;
-
-        public void RecalculateBounds()
-        {
-            if (points.Length == 0)
-            {
-                bounds = default;
-                return;
-            }
-            var b = new Bounds(points[0], Vector3.zero);
-            foreach (Vector3 p in points) b.Encapsulate(p);
-            bounds = b;
-        }
-
-        public void Clear()
-        {
-            points = new Vector3[0];
-            triangles = new int[0];
-            bounds = default;
-        }
+        public int subMeshCount { get; } = 1;
     }
 
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Renderer : Component
     {
         private bool enabledFlag = true;
         private Material[] materials = new Material[0];
-        private PropertySheet block;
-        private Material instance;
 
         public bool enabled
         {
@@ -317,8 +205,8 @@ namespace UnityEngine
 
         internal override bool isOn => enabledFlag;
 
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
+        public ShadowCastingMode shadowCastingMode { get; set; }
+        public bool receiveShadows { get; set; }
 
         public Material sharedMaterial
         {
@@ -332,28 +220,16 @@ namespace UnityEngine
 
         public Material[] sharedMaterials
         {
-            get => (Material[])materials.Clone();
             set => materials = (Material[])(value ?? new Material[0]).Clone();
         }
 
-        // Unity gives a renderer its own copy of a shared material the first time .material is read.
-        public Material material
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
-            get
-            {
-                Material shared = sharedMaterial;
-                if (shared && shared != instance)
-                {
-                    sharedMaterial = instance = new Material(shared) { name = shared.name + " (Instance)" };
-                }
-                return sharedMaterial;
-            }
-            set => sharedMaterial = value;
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.sheet = block != null ? block.Copy() : new PropertySheet();
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties?.sheet.Copy();
-        public bool HasPropertyBlock() => block != null;
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+        }
 
         internal virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
 
@@ -386,31 +262,21 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
 
         internal override Mesh BoundsMesh => sharedMesh;
 
         // Nothing is skinned, so the baked pose is the shared mesh as it is (scaled by the object when asked).
         public void BakeMesh(Mesh mesh, bool useScale)
         {
-            mesh.Clear();
+            mesh.bounds = default;
             if (!sharedMesh)
             {
                 return;
             }
             Vector3 scale = useScale ? transform.lossyScale : Vector3.one;
-            mesh.vertices = Array.ConvertAll(sharedMesh.vertices, v => Vector3.Scale(v, scale));
-            mesh.triangles = (int[])sharedMesh.triangles.Clone();
-            mesh.subMeshCount = sharedMesh.subMeshCount;
-            if (sharedMesh.vertexCount == 0)
-            {
-                Bounds b = sharedMesh.bounds;
-                mesh.bounds = new Bounds(Vector3.Scale(b.center, scale), Vector3.Scale(b.size, scale));
-            }
+            Bounds b = sharedMesh.bounds;
+            mesh.bounds = new Bounds(Vector3.Scale(b.center, scale), Vector3.Scale(b.size, scale));
         }
-
-        public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
     }
 
     public class ParticleSystemRenderer : Renderer
@@ -421,32 +287,23 @@ namespace UnityEngine
     {
         public LineAlignment alignment { get; set; }
         public bool emitting { get; set; } = true;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
+        public Color startColor { get; set; }
+        public Color endColor { get; set; }
+        public float minVertexDistance { get; set; }
         public LineTextureMode textureMode { get; set; }
-        public float time { get; set; } = 5f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve(new Keyframe(0f, 1f));
-        public float widthMultiplier { get; set; } = 1f;
-
-        public void Clear()
-        {
-        }
+        public float time { get; set; }
+        public AnimationCurve widthCurve { get; set; }
+        public float widthMultiplier { get; set; }
     }
 
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public Color color { get; set; } = Color.white;
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
+        public float fieldOfView { get; set; }
 
         // As in Unity: the first live, enabled camera tagged "MainCamera".
         public static Camera main
@@ -472,48 +329,24 @@ namespace UnityEngine
         internal ParticleSystemSimulationSpace simulationSpace;
         internal float rateOverTimeMultiplier = 10f;
 
-        public bool isPlaying { get; private set; }
-        public bool isEmitting { get; private set; }
-        public int particleCount => particles.Length;
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
-        public void Play() => Play(true);
-
+        // Nothing emits here, so playing changes nothing a caller can read; only a clearing stop empties the particles.
         public void Play(bool withChildren)
         {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                system.isPlaying = true;
-                system.isEmitting = true;
-            }
         }
-
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
-            foreach (ParticleSystem system in Systems(withChildren))
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
             {
-                system.isEmitting = false;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
+                foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
                 {
-                    system.isPlaying = false;
                     system.particles = new Particle[0];
                 }
             }
         }
-
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                system.particles = new Particle[0];
-            }
-        }
-
-        private ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         public int GetParticles(Particle[] into)
         {
@@ -538,7 +371,7 @@ namespace UnityEngine
             }
 
             public int maxParticles { get => system.maxParticles; set => system.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => system.simulationSpace; set => system.simulationSpace = value; }
+            public ParticleSystemSimulationSpace simulationSpace => system.simulationSpace;
         }
 
         public struct EmissionModule
@@ -556,7 +389,6 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
             public Vector3 rotation3D { get; set; }
             public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
@@ -567,19 +399,15 @@ namespace UnityEngine
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
-    // Holds parameter values and the states it was told to play; there is no controller or clip to run.
+    // Holds parameter values; there is no controller or clip to run.
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, string> names = new Dictionary<int, string>();
         private readonly Dictionary<int, float> values = new Dictionary<int, float>();
-        private readonly List<string> layerNames = new List<string> { "Base Layer" };
-        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
 
         public AnimatorControllerParameter[] parameters
         {
@@ -613,33 +441,14 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => values[Remember(name)] = value;
-        public void SetFloat(int id, float value) => values[id] = value;
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => values.TryGetValue(id, out float v) ? v : 0f;
-        public void SetBool(string name, bool value) => SetFloat(name, value ? 1f : 0f);
-        public void SetBool(int id, bool value) => SetFloat(id, value ? 1f : 0f);
-        public bool GetBool(string name) => GetFloat(name) != 0f;
-        public void SetInteger(string name, int value) => SetFloat(name, value);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public void SetTrigger(string name) => SetFloat(name, 1f);
-        public void ResetTrigger(string name) => SetFloat(name, 0f);
-        public int layerCount => layerNames.Count;
 
-        public int GetLayerIndex(string layerName) => layerNames.IndexOf(layerName);
-        public string GetLayerName(int layerIndex) => layerNames[layerIndex];
+        // Without a controller there is only the base layer.
+        public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
 
-        public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
-        public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
-
-        // The placeholder models carry no controller, so there are no states: playing one that is not there does
-        // nothing (Unity only logs a warning), and the mod's state checks find none.
+        // The placeholder models carry no controller, so there are no states: the mod's state checks find none.
         public bool HasState(int layerIndex, int stateID) => false;
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
-        {
-        }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
     }
 }
 
@@ -649,7 +458,5 @@ namespace UnityEngine.Rendering
     {
         Off,
         On,
-        TwoSided,
-        ShadowsOnly,
     }
 }

@@ -271,7 +271,6 @@ namespace UnityEngine
                 RunStarts();
                 Run("FixedUpdate");
             }
-            Time.EndFixedSteps();
             RunStarts();
             Run("Update");
             Run("LateUpdate");
@@ -324,23 +323,6 @@ namespace UnityEngine
                     if (firstOnly && found.Count > 0) return;
                 }
             }
-        }
-
-        internal static Component[] InParent(GameObject go, Type type, bool firstOnly)
-        {
-            var found = new List<Component>();
-            for (Transform t = go.transformComponent; t != null; t = t.parentTransform)
-            {
-                foreach (Component c in t.gameObject.components)
-                {
-                    if (type.IsInstanceOfType(c))
-                    {
-                        found.Add(c);
-                        if (firstOnly) return found.ToArray();
-                    }
-                }
-            }
-            return found.ToArray();
         }
     }
 }

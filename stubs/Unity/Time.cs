@@ -9,29 +9,22 @@ namespace UnityEngine
     {
         private static double frameTime;
         private static double fixedTimeD;
-        private static double unscaledTimeD;
         private static float frameDelta;
-        private static float unscaledDelta;
         private static bool inFixedStep;
 
-        public static float fixedDeltaTime { get; set; } = 1f / 60f;
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
+        public static float fixedDeltaTime { get; } = 1f / 60f;
 
         // Inside FixedUpdate Unity reports the fixed clock and step, as here.
         public static float time => (float)timeAsDouble;
         public static double timeAsDouble => inFixedStep ? fixedTimeD : frameTime;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float fixedTime => (float)fixedTimeD;
-        public static float unscaledTime => (float)unscaledTimeD;
-        public static float unscaledDeltaTime => unscaledDelta;
+        // Nothing changes the time scale (it stays 1), so the unscaled clock is the frame clock.
+        public static float unscaledTime => (float)frameTime;
 
         internal static void BeginFrame(float unscaled)
         {
-            frameCount++;
-            unscaledDelta = unscaled;
-            unscaledTimeD += unscaled;
-            frameDelta = unscaled * timeScale;
+            frameDelta = unscaled;
             frameTime += frameDelta;
         }
 
@@ -48,16 +41,11 @@ namespace UnityEngine
             return false;
         }
 
-        internal static void EndFixedSteps() => inFixedStep = false;
-
         internal static void Reset()
         {
-            frameTime = fixedTimeD = unscaledTimeD = 0;
-            frameDelta = unscaledDelta = 0f;
+            frameTime = fixedTimeD = 0;
+            frameDelta = 0f;
             inFixedStep = false;
-            frameCount = 0;
-            fixedDeltaTime = 1f / 60f;
-            timeScale = 1f;
         }
     }
 
@@ -108,13 +96,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void Log(object message, Object context) => Console.WriteLine(message);
-        public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
     }
 }

@@ -33,20 +33,11 @@ namespace UnityEngine
             set => localRotation = parentTransform != null ? Quaternion.Inverse(parentTransform.rotation) * value : value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-
         // Unity's lossyScale ignores the skew that rotated, unevenly scaled parents give; so does this product.
         public Vector3 lossyScale => parentTransform != null ? Vector3.Scale(parentTransform.lossyScale, localScl) : localScl;
 
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-
-        public Matrix4x4 localToWorldMatrix =>
-            parentTransform != null ? parentTransform.localToWorldMatrix * Matrix4x4.TRS(localPos, localRot, localScl) : Matrix4x4.TRS(localPos, localRot, localScl);
-
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -60,21 +51,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRot) * (inParent - localPos), localScl);
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 inParent = localRot * Vector3.Scale(localScl, v);
-            return parentTransform != null ? parentTransform.TransformVector(inParent) : inParent;
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 inParent = parentTransform != null ? parentTransform.InverseTransformVector(v) : v;
-            return Divide(Quaternion.Inverse(localRot) * inParent, localScl);
-        }
-
         private static Vector3 Divide(Vector3 v, Vector3 s) =>
             new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 
@@ -84,31 +60,11 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public void Rotate(Vector3 eulers) => localRotation = localRot * Quaternion.Euler(eulers);
-        public void Rotate(Vector3 axis, float angle) => localRotation = localRot * Quaternion.AngleAxis(angle, axis);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            if (worldPosition != position)
-            {
-                rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-            }
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position);
-
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform != null ? parentTransform.root : this;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -141,19 +97,14 @@ namespace UnityEngine
             return false;
         }
 
-        public int GetSiblingIndex() => parentTransform != null ? parentTransform.children.IndexOf(this) : 0;
-
-        public void SetSiblingIndex(int index)
+        public void SetAsFirstSibling()
         {
             if (parentTransform != null)
             {
                 parentTransform.children.Remove(this);
-                parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
+                parentTransform.children.Insert(0, this);
             }
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         // A path of child names separated by '/', inactive children included, as Unity's Transform.Find.
         public Transform Find(string path)
@@ -178,30 +129,6 @@ namespace UnityEngine
         }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
-        // AddComponent<RectTransform>() swaps the plain transform for a rect one, keeping the pose and the children.
-        internal RectTransform BecomeRect()
-        {
-            var rect = new RectTransform();
-            rect.gameObject = gameObject;
-            rect.localPos = localPos;
-            rect.localRot = localRot;
-            rect.localScl = localScl;
-            rect.parentTransform = parentTransform;
-            if (parentTransform != null)
-            {
-                parentTransform.children[parentTransform.children.IndexOf(this)] = rect;
-            }
-            foreach (Transform child in children)
-            {
-                child.parentTransform = rect;
-                rect.children.Add(child);
-            }
-            gameObject.components[gameObject.components.IndexOf(this)] = rect;
-            gameObject.transformComponent = rect;
-            destroyed = true;
-            return rect;
-        }
     }
 
     public sealed class RectTransform : Transform
@@ -210,7 +137,7 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; } = new Vector2(0.5f, 0.5f);
 
         // Offsets are the edges relative to the anchors; in Unity they are derived from size, pivot and position.
         public Vector2 offsetMin
@@ -283,6 +210,5 @@ namespace UnityEngine
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
     }
 }

@@ -1,22 +1,5 @@
-// Stand-in for Unity's UI (UnityEngine.Canvas, UnityEngine.UI, UnityEngine.EventSystems) and TextMeshPro's text:
+// Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.EventSystems) and TextMeshPro's text:
 // components that hold what they are given and draw nothing.
-namespace UnityEngine
-{
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace,
-    }
-
-    [RequireComponent(typeof(RectTransform))]
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-    }
-}
-
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
@@ -24,7 +7,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -48,7 +30,6 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
@@ -60,7 +41,6 @@ namespace TMPro
     public class TMP_Text : UnityEngine.UI.Graphic
     {
         public string text { get; set; } = "";
-        public float fontSize { get; set; } = 36f;
     }
 
     public class TextMeshProUGUI : TMP_Text

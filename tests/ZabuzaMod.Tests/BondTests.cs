@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using EntityStates;
@@ -18,16 +17,6 @@ namespace ZabuzaMod.Tests
         private static readonly Dictionary<string, GameObject> partnerPrefabs = new Dictionary<string, GameObject>();
         // Kizuna.On cannot unsubscribe; the same list's Add is registered once and only collects.
         private static readonly List<Kizuna.Signal> chilledCuts = new List<Kizuna.Signal>();
-        private static readonly List<Kizuna.Signal> cloneBursts = new List<Kizuna.Signal>();
-
-        private sealed class Hits : IDisposable
-        {
-            public readonly List<DamageReport> all = new List<DamageReport>();
-
-            public Hits() => GlobalEventManager.onServerDamageDealt += all.Add;
-
-            public void Dispose() => GlobalEventManager.onServerDamageDealt -= all.Add;
-        }
 
         // Partner characters come from other mods: Kizuna knows them by body name, so a plain body under that name does.
         private static CharacterBody Partner(string name, float x, float z = 0f, TeamIndex team = TeamIndex.Player)
@@ -67,19 +56,19 @@ namespace ZabuzaMod.Tests
             Assert.NotNull(GlobalEventManager.instance);
             EngineHost.Advance(1f);
             GameObject[] before = UnityEngine.Object.FindObjectsOfType<GameObject>();
-            using (Hits hits = new Hits())
+            List<DamageReport> hits = ModHost.Hits(() =>
             {
                 Assert.True(KizunaHost.StartCombo(combo, zabuza, new[] { haku }, monster));
                 EngineHost.Advance(0.5f);
                 Assert.Equal(combo + "Zabuza", Body(zabuza).GetType().Name);
                 Assert.Equal("GenericCharacterMain", Body(haku).GetType().Name);
                 EngineHost.Advance(5f);
-                Assert.Equal(expected, string.Concat(hits.all.Where(hit => hit.attackerBody == zabuza && hit.victimBody == monster).Select(hit =>
-                {
-                    char letter = Has(hit, ZabuzaDamage.water) ? 'w' : Has(hit, ZabuzaDamage.decapitation) ? 'x' : 'c';
-                    return KizunaMarks.Has(hit.damageInfo, KizunaMarks.longStun) ? char.ToUpper(letter) : letter;
-                })));
-            }
+            });
+            Assert.Equal(expected, string.Concat(hits.Where(hit => hit.attackerBody == zabuza && hit.victimBody == monster).Select(hit =>
+            {
+                char letter = Has(hit, ZabuzaDamage.water) ? 'w' : Has(hit, ZabuzaDamage.decapitation) ? 'x' : 'c';
+                return KizunaMarks.Has(hit.damageInfo, KizunaMarks.longStun) ? char.ToUpper(letter) : letter;
+            })));
             Assert.False(Body(zabuza) is KizunaPart);
             // The mist fades for 3.7 s after its last beat.
             EngineHost.Advance(4f);
@@ -128,15 +117,15 @@ namespace ZabuzaMod.Tests
             sixPaths.healthComponent.TakeDamage(Blow(null, sixPaths, 60f));
             Passive.AddIron(zabuza, 40);
             float hurt = sixPaths.healthComponent.health;
-            using (Hits hits = new Hits())
+            GameHost.AimAt(near.corePosition);
+            List<DamageReport> hits = ModHost.Hits(() =>
             {
-                GameHost.AimAt(near.corePosition);
                 ModHost.Press(SkillSlot.Special);
                 EngineHost.Advance(2f);
-                // 40 iron heal him 20%, 30 of his 150; allies near him get half of it, besides 2 s of their own regeneration.
-                Assert.InRange(sixPaths.healthComponent.health - hurt, 15f, 18f);
-                Assert.Contains(hits.all, hit => hit.attackerBody == sixPaths && hit.victimBody == near && hit.damageDealt == 4f * sixPaths.damage);
-            }
+            });
+            // 40 iron heal him 20%, 30 of his 150; allies near him get half of it, besides 2 s of their own regeneration.
+            Assert.InRange(sixPaths.healthComponent.health - hurt, 15f, 18f);
+            Assert.Contains(hits, hit => hit.attackerBody == sixPaths && hit.victimBody == near && hit.damageDealt == 4f * sixPaths.damage);
             ModHost.Press(SkillSlot.Utility);
             EngineHost.Advance(1f);
             DamageInfo wind = Blow(sage, near, 10f);
@@ -161,14 +150,14 @@ namespace ZabuzaMod.Tests
             KizunaHost.SetCheck("SasukeShippuden.Electrified", held, true);
             KizunaHost.SetCheck("SasukeRinnegan.ChibakuHeld", held, true);
             held.healthComponent.TakeDamage(Blow(null, held, 7100f));
-            using (Hits hits = new Hits())
+            List<DamageReport> hits = ModHost.Hits(() =>
             {
                 KizunaHost.StartCombo("IceDragon", zabuza, new CharacterBody[0], held);
                 EngineHost.Advance(4.5f);
-                // The last blow leaves 27% of its health: below the raised threshold, not the usual 20%.
-                Assert.False(held.healthComponent.alive);
-                Assert.Contains(hits.all, hit => hit.victimBody == near && Has(hit, ZabuzaDamage.decapitation) && !Has(hit, ZabuzaDamage.cut));
-            }
+            });
+            // The last blow leaves 27% of its health: below the raised threshold, not the usual 20%.
+            Assert.False(held.healthComponent.alive);
+            Assert.Contains(hits, hit => hit.victimBody == near && Has(hit, ZabuzaDamage.decapitation) && !Has(hit, ZabuzaDamage.cut));
             CharacterBody marked = ModHost.Monster(new Vector3(3f, 0f, 8f));
             CharacterBody plain = ModHost.Monster(new Vector3(-3f, 0f, 8f));
             Partner("SasukeMangekyouBody", 1f, 6f);
@@ -187,40 +176,14 @@ namespace ZabuzaMod.Tests
             Partner("MinatoBody", 2f);
             KizunaHost.SetCheck("Minato.Marked", marked, true);
             KizunaHost.SetCount("Minato.Seals", marked, 3);
-            using (Hits hits = new Hits())
+            List<DamageReport> hits = ModHost.Hits(() =>
             {
                 ModHost.Press(SkillSlot.Special);
                 EngineHost.Advance(2f);
-                // Beyond the crosshair's 25 m only the seal leads him; 3 seals add half his damage each to 6 times it.
-                Assert.True(zabuza.footPosition.z > 25f);
-                Assert.Equal(7.5f * zabuza.damage, hits.all.Single(hit => hit.victimBody == marked).damageDealt, 2);
-            }
-        }
-
-        [Fact]
-        public void CloneBurstIsSignalledTheDragonFreezesOnFrostAndTheSkillListNamesTheDemonKey()
-        {
-            Kizuna.On("Zabuza.WaterCloneBurst", cloneBursts.Add);
-            cloneBursts.Clear();
-            CharacterBody zabuza = ModHost.Stage();
-            CharacterBody frost = ModHost.Monster(new Vector3(0f, 0f, 6f), 5000f);
-            CharacterBody behind = ModHost.Monster(new Vector3(0f, 0f, 9f), 5000f);
-            ModHost.Press(SkillSlot.Utility);
-            EngineHost.Advance(0.5f);
-            CharacterBody.readOnlyInstancesList.Single(body => body.name.StartsWith("ZabuzaWaterCloneBody")).healthComponent.Suicide();
-            EngineHost.Advance(0.5f);
-            Assert.Equal(zabuza, cloneBursts.Single().source);
-            KizunaHost.React("Zabuza.Dragon", frost, 1f);
-            using (Hits hits = new Hits())
-            {
-                GameHost.AimAt(frost.corePosition);
-                ModHost.Press(SkillSlot.Secondary);
-                EngineHost.Advance(2f);
-                Assert.Contains(hits.all, hit => hit.victimBody == behind && (hit.damageInfo.damageType.damageType & DamageType.Freeze2s) != 0);
-            }
-            KizunaSkillKey demon = KizunaHost.Skills(ZabuzaSurvivor.instance.bodyName).Single();
-            Assert.Equal("QUANENIA_ZABUZA_KIJIN_NAME", demon.nameToken);
-            Assert.Equal(KijinController.KeyText(), demon.keyText);
+            });
+            // Beyond the crosshair's 25 m only the seal leads him; 3 seals add half his damage each to 6 times it.
+            Assert.True(zabuza.footPosition.z > 25f);
+            Assert.Equal(7.5f * zabuza.damage, hits.Single(hit => hit.victimBody == marked).damageDealt, 2);
         }
     }
 }

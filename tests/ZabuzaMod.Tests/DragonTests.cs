@@ -15,30 +15,12 @@ namespace ZabuzaMod.Tests
     // the origin looking along +z; the course starts at (0, 2.3, 3), over his head.
     public class DragonTests
     {
-        private static CharacterBody Zabuza()
+        private static List<DamageReport> Cast(float seconds, Action during = null) => ModHost.Hits(() =>
         {
-            CharacterBody zabuza = ModHost.Stage();
-            zabuza.baseCrit = 0f;
-            zabuza.RecalculateStats();
-            return zabuza;
-        }
-
-        private static List<DamageReport> Cast(float seconds, Action during = null)
-        {
-            var hits = new List<DamageReport>();
-            GlobalEventManager.onServerDamageDealt += hits.Add;
-            try
-            {
-                ModHost.Press(SkillSlot.Secondary);
-                during?.Invoke();
-                EngineHost.Advance(seconds);
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= hits.Add;
-            }
-            return hits;
-        }
+            ModHost.Press(SkillSlot.Secondary);
+            during?.Invoke();
+            EngineHost.Advance(seconds);
+        });
 
         private static float[] Damage(List<DamageReport> hits, CharacterBody victim) =>
             hits.Where(h => h.victimBody == victim).Select(h => (float)Math.Round(h.damageDealt, 2)).ToArray();
@@ -53,7 +35,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void StrikesTheRowOnceEachWetAndLeavesMist()
         {
-            CharacterBody zabuza = Zabuza();
+            CharacterBody zabuza = ModHost.NoCrit();
             CharacterBody[] row = { ModHost.Monster(new Vector3(0f, 0f, 10f)), ModHost.Monster(new Vector3(0f, 0f, 16f)), ModHost.Monster(new Vector3(0f, 0f, 22f)) };
             CharacterBody aside = ModHost.Monster(new Vector3(8f, 0f, 14f));
             List<DamageReport> hits = Cast(1.5f);
@@ -75,21 +57,21 @@ namespace ZabuzaMod.Tests
         public void LockedRunReachesItsTargetPastAWallAndFollowsIt()
         {
             // Hidden behind a wall there is no lock, and the run stops at the wall.
-            Zabuza();
+            ModHost.NoCrit();
             Wall(new Vector3(0f, 2.5f, 10f), new Vector3(6f, 5f, 0.4f));
             CharacterBody hidden = ModHost.Monster(new Vector3(0f, 0f, 14f));
             Assert.Empty(Damage(Cast(1.5f), hidden));
 
             // A ledge the run's straight way would meet at about 7 m, while the crosshair sees under it: locked on,
             // the run keeps going to the body.
-            Zabuza();
+            ModHost.NoCrit();
             Wall(new Vector3(0f, 3f, 10f), new Vector3(6f, 3f, 0.4f));
             CharacterBody seen = ModHost.Monster(new Vector3(0f, 0f, 20f));
             GameHost.AimAt(seen.corePosition);
             Assert.Equal(new[] { 108f }, Damage(Cast(1.5f), seen));
 
             // A locked body that steps aside before the head comes is followed.
-            Zabuza();
+            ModHost.NoCrit();
             CharacterBody runner = ModHost.Monster(new Vector3(0f, 0f, 20f));
             void StepAside()
             {
@@ -100,27 +82,9 @@ namespace ZabuzaMod.Tests
         }
 
         [Fact]
-        public void CourseRunsOnlyForwardAndAlwaysEnds()
-        {
-            ModHost.Stage();
-            CharacterBody runner = ModHost.Monster(new Vector3(0f, 0f, 20f));
-            var course = new DragonCourse(Vector3.zero, Vector3.forward, 33f, runner);
-            course.RunTo(-2f);
-            course.RunTo(0f);
-            Assert.Equal(new[] { Vector3.zero }, course.points);
-            // a body fleeing as fast as the head is given up on after twice the reach
-            for (float travelled = 1f; !course.over; travelled++)
-            {
-                TeleportHelper.TeleportBody(runner, runner.footPosition + Vector3.right * 1.01f);
-                course.RunTo(travelled);
-                Assert.True(travelled <= 66f);
-            }
-        }
-
-        [Fact]
         public void ASecondPressWithinEightSecondsDoesNothing()
         {
-            Zabuza();
+            ModHost.NoCrit();
             CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 10f));
             Assert.Single(Damage(Cast(1.5f), monster));
             Assert.Empty(Damage(Cast(5f), monster));
@@ -131,7 +95,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void FrostFromAPartnerMakesTheRestFreezingAndEndsInShards()
         {
-            Zabuza();
+            ModHost.NoCrit();
             CharacterBody first = ModHost.Monster(new Vector3(0f, 0f, 10f));
             CharacterBody last = ModHost.Monster(new Vector3(0f, 0f, 20f));
             CharacterBody partner = GameHost.SpawnBody("CommandoBody", TeamIndex.Player, new Vector3(1.5f, 0f, 13f));

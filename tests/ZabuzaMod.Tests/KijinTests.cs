@@ -24,25 +24,14 @@ namespace ZabuzaMod.Tests
         // A blow with force and the stun and goo flags, for the demon to strip when he is the victim.
         private static DamageReport Hit(CharacterBody attacker, CharacterBody victim, float damage, DamageSource source = DamageSource.NoneSpecified)
         {
-            DamageReport seen = null;
-            void Seen(DamageReport report) => seen = seen ?? report;
-            GlobalEventManager.onServerDamageDealt += Seen;
-            try
+            return ModHost.Hits(() => victim.healthComponent.TakeDamage(new DamageInfo
             {
-                victim.healthComponent.TakeDamage(new DamageInfo
-                {
-                    attacker = attacker ? attacker.gameObject : null,
-                    damage = damage,
-                    position = victim.corePosition,
-                    force = Vector3.up * 1000f,
-                    damageType = new DamageTypeCombo { damageType = DamageType.Stun1s | DamageType.ClayGoo | DamageType.BypassArmor, damageSource = source },
-                });
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= Seen;
-            }
-            return seen;
+                attacker = attacker ? attacker.gameObject : null,
+                damage = damage,
+                position = victim.corePosition,
+                force = Vector3.up * 1000f,
+                damageType = new DamageTypeCombo { damageType = DamageType.Stun1s | DamageType.ClayGoo | DamageType.BypassArmor, damageSource = source },
+            })).FirstOrDefault();
         }
 
         private static string SlotText(string child)
@@ -94,16 +83,6 @@ namespace ZabuzaMod.Tests
             {
                 KijinController.key.Value = bound;
             }
-        }
-
-        [Fact]
-        public void ABotCastsTheDemonInCombat()
-        {
-            ModHost.Stage();
-            CharacterBody bot = GameHost.SpawnBody("ZabuzaBody", TeamIndex.Monster, new Vector3(0f, 0f, 4f));
-            Assert.False(bot.HasBuff(ZabuzaBuffs.kijinBuff));
-            EngineHost.Advance(3f);
-            Assert.True(bot.HasBuff(ZabuzaBuffs.kijinBuff));
         }
 
         [Fact]

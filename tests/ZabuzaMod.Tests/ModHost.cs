@@ -1,6 +1,7 @@
 // Test helper: starts the mod once per process the way the example host does (BepInEx stand-in, content, run,
 // stage, the player's Zabuza), and gives each test a fresh stage.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using BepInEx.Bootstrap;
 using RoR2;
@@ -45,6 +46,31 @@ namespace ZabuzaMod.Tests
                 EngineHost.Advance(6f);
             }
             return zabuza;
+        }
+
+        // No crit rolls, so each of his hits deals exactly its coefficient times his damage.
+        public static CharacterBody NoCrit()
+        {
+            CharacterBody zabuza = Stage();
+            zabuza.baseCrit = 0f;
+            zabuza.RecalculateStats();
+            return zabuza;
+        }
+
+        // The hits the game deals while the action runs.
+        public static List<DamageReport> Hits(Action action)
+        {
+            var hits = new List<DamageReport>();
+            GlobalEventManager.onServerDamageDealt += hits.Add;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                GlobalEventManager.onServerDamageDealt -= hits.Add;
+            }
+            return hits;
         }
 
         public static CharacterBody Monster(Vector3 feet, float health = 1000f, string body = "CommandoBody")

@@ -53,7 +53,6 @@ namespace ZabuzaMod.Tests
         {
             CharacterBody zabuza = ModHost.Stage();
             CharacterBody far = ModHost.Monster(new Vector3(0f, 0f, 15f));
-            CharacterBody near = ModHost.Monster(new Vector3(0f, 0f, 5f));
             EngineHost.Advance(1f);
             Assert.Equal(zabuza.gameObject, Target(far));
             ModHost.Press(SkillSlot.Utility);
@@ -65,30 +64,16 @@ namespace ZabuzaMod.Tests
             Assert.False(zabuza.HasBuff(ZabuzaBuffs.mistRushBuff));
             Assert.Equal(VisibilityLevel.Cloaked, zabuza.GetVisibilityLevel(far));
             Assert.NotEqual(zabuza.gameObject, Target(far));
-            Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(near));
+            // only enemies beyond 10 m lose him
+            Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(ModHost.Monster(zabuza.footPosition + new Vector3(0f, 0f, 9.5f))));
+            Assert.Equal(VisibilityLevel.Cloaked, zabuza.GetVisibilityLevel(ModHost.Monster(zabuza.footPosition + new Vector3(0f, 0f, 10.5f))));
             Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(Ally(new Vector3(-15f, 0f, 0f))));
-        }
-
-        [Fact]
-        public void HiddenIsCloakedOnlyToEnemiesBeyondTenMetres()
-        {
-            CharacterBody zabuza = ModHost.Stage();
-            CharacterBody inside = ModHost.Monster(new Vector3(0f, 0f, 9.5f));
-            CharacterBody beyond = ModHost.Monster(new Vector3(0f, 0f, 10.5f));
-            CharacterBody ally = Ally(new Vector3(0f, 0f, -20f));
-            Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(beyond));
-            zabuza.AddBuff(ZabuzaBuffs.hiddenBuff);
-            Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(inside));
-            Assert.Equal(VisibilityLevel.Cloaked, zabuza.GetVisibilityLevel(beyond));
-            Assert.Equal(VisibilityLevel.Visible, zabuza.GetVisibilityLevel(ally));
         }
 
         [Fact]
         public void FirstCutOnEachEnemyFromACloudIsASureCritWithThreeIron()
         {
-            CharacterBody zabuza = ModHost.Stage();
-            zabuza.baseCrit = 0f;
-            zabuza.RecalculateStats();
+            CharacterBody zabuza = ModHost.NoCrit();
             CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 4f));
             var crits = new List<bool>();
             var iron = new List<int>();
@@ -163,35 +148,8 @@ namespace ZabuzaMod.Tests
             {
                 DamageMeter.Reported -= Metered;
             }
-            EngineHost.Advance(5.1f);
-            Assert.False(monster.HasBuff(ZabuzaBuffs.wetBuff));
-            Hit(zabuza, monster, 10f, DamageType.Generic, ZabuzaDamage.cut);
-            Assert.Equal(6, Passive.Iron(zabuza));
-            EngineHost.Advance(5f);
-            Assert.Equal(1, Passive.Iron(zabuza));
-            EngineHost.Advance(5.1f);
-            Assert.Equal(0, Passive.Iron(zabuza));
-        }
-
-        [Fact]
-        public void DragonLeavesASurvivorWetForFiveSecondsButNotTheDead()
-        {
-            CharacterBody zabuza = ModHost.Stage();
-            CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 8f));
-            float wetAt = -1f;
-            void Seen(DamageReport report) => wetAt = report.victimBody == monster && monster.HasBuff(ZabuzaBuffs.wetBuff) ? Time.fixedTime : wetAt;
-            GlobalEventManager.onServerDamageDealt += Seen;
-            try
-            {
-                ModHost.Press(SkillSlot.Secondary);
-                EngineHost.Advance(3f);
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= Seen;
-            }
-            Assert.True(wetAt > 0f);
-            EngineHost.Advance(wetAt + 4.9f - Time.fixedTime);
+            // the water hit leaves a survivor wet for 5 s, and never the dead
+            EngineHost.Advance(4.9f);
             Assert.True(monster.HasBuff(ZabuzaBuffs.wetBuff));
             EngineHost.Advance(0.2f);
             Assert.False(monster.HasBuff(ZabuzaBuffs.wetBuff));
@@ -199,6 +157,12 @@ namespace ZabuzaMod.Tests
             Hit(zabuza, weak, 100f, DamageType.Generic, ZabuzaDamage.water);
             Assert.False(weak.healthComponent.alive);
             Assert.False(weak.HasBuff(ZabuzaBuffs.wetBuff));
+            Hit(zabuza, monster, 10f, DamageType.Generic, ZabuzaDamage.cut);
+            Assert.Equal(6, Passive.Iron(zabuza));
+            EngineHost.Advance(5f);
+            Assert.Equal(1, Passive.Iron(zabuza));
+            EngineHost.Advance(5.1f);
+            Assert.Equal(0, Passive.Iron(zabuza));
         }
     }
 }

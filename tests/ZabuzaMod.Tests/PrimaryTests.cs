@@ -14,15 +14,6 @@ namespace ZabuzaMod.Tests
     // so a swing deals its coefficient times 12. Crit is set to nothing so no hit doubles.
     public class PrimaryTests
     {
-        private static CharacterBody Zabuza(float attackSpeed = 1f)
-        {
-            CharacterBody zabuza = ModHost.Stage();
-            zabuza.baseCrit = 0f;
-            zabuza.baseAttackSpeed = attackSpeed;
-            zabuza.RecalculateStats();
-            return zabuza;
-        }
-
         // The hits dealt while the action runs, with the time each came and the attacker's height then.
         private static List<(DamageReport report, float time, float height)> Hits(Action action)
         {
@@ -69,7 +60,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void ThreeSwingsHitBothMonstersThenAPauseStartsOver()
         {
-            Zabuza();
+            ModHost.NoCrit();
             CharacterBody near = ModHost.Monster(new Vector3(0f, 0f, 3f));
             CharacterBody far = ModHost.Monster(new Vector3(1f, 0f, 4f));
             var hits = Hits(() =>
@@ -102,7 +93,9 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void AttackSpeedShortensTheWindowAndTheEarlyExit()
         {
-            Zabuza(2f);
+            CharacterBody zabuza = ModHost.NoCrit();
+            zabuza.baseAttackSpeed = 2f;
+            zabuza.RecalculateStats();
             CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 3f));
             float start = Time.fixedTime;
             var hits = Hits(() =>
@@ -121,7 +114,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void AirSlashesAlternateAndAHitHopsUp()
         {
-            CharacterBody zabuza = Zabuza();
+            CharacterBody zabuza = ModHost.NoCrit();
             // pressed on the way down, so the hop turns the fall around
             Jump(0.6f);
             CharacterBody monster = Hovering(zabuza.footPosition + new Vector3(0f, 0f, 3f));
@@ -146,7 +139,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void DiveLandsOnTheGroundAlongItsFixedLineAndSlamsWithoutFallDamage()
         {
-            CharacterBody zabuza = Zabuza();
+            CharacterBody zabuza = ModHost.NoCrit();
             // beside the landing point, more than 2 m from the path, so the dive reaches the ground at full speed
             CharacterBody monster = ModHost.Monster(new Vector3(3f, 0f, 3.5f));
             Jump(0.5f);
@@ -178,7 +171,7 @@ namespace ZabuzaMod.Tests
         [Fact]
         public void DiveNeedsASteepAimLandsOnAnEnemyInItsWayAndComesOncePerAirtime()
         {
-            CharacterBody zabuza = Zabuza();
+            CharacterBody zabuza = ModHost.NoCrit();
             Jump(0.1f);
             AimDown(30f);
             ModHost.Press(SkillSlot.Primary);

@@ -1,3 +1,4 @@
+using System.Linq;
 using R2API;
 using RoR2;
 using UnityEngine;
@@ -10,11 +11,10 @@ namespace ZabuzaMod.Tests
 {
     public class SpecialTests
     {
-        // No crit rolls and no regeneration, so damage and heal are exact.
+        // No regeneration either, so damage and heal are exact.
         private static CharacterBody Stage()
         {
-            CharacterBody zabuza = ModHost.Stage();
-            zabuza.baseCrit = 0f;
+            CharacterBody zabuza = ModHost.NoCrit();
             zabuza.baseRegen = 0f;
             zabuza.levelRegen = 0f;
             zabuza.RecalculateStats();
@@ -38,19 +38,11 @@ namespace ZabuzaMod.Tests
             zabuza.healthComponent.TakeDamage(new DamageInfo { damage = 60f, position = zabuza.corePosition, procCoefficient = 0f });
             float before = zabuza.healthComponent.health;
             GameHost.AimAt(monster.corePosition);
-            DamageReport slam = null;
-            void Seen(DamageReport report) => slam = report.victimBody == monster ? report : slam;
-            GlobalEventManager.onServerDamageDealt += Seen;
-            try
+            DamageReport slam = ModHost.Hits(() =>
             {
                 ModHost.Press(SkillSlot.Special);
                 EngineHost.Advance(1f);
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= Seen;
-            }
-            Assert.NotNull(slam);
+            }).Last(report => report.victimBody == monster);
             Assert.Equal((6f + 0.5f * iron) * zabuza.damage, slam.damageDealt, 2);
             Assert.Equal(DamageSource.Special, slam.damageInfo.damageType.damageSource);
             Assert.True(DamageAPI.HasModdedDamageType(slam.damageInfo, ZabuzaDamage.decapitation));

@@ -1,7 +1,9 @@
 using System.Linq;
+using KizunaMod;
 using RoR2;
 using Xunit;
 using ZabuzaMod.Survivors.Zabuza;
+using ZabuzaMod.Survivors.Zabuza.Components;
 
 namespace ZabuzaMod.Tests
 {
@@ -19,29 +21,22 @@ namespace ZabuzaMod.Tests
             string[] skills = survivor.bodyPrefab.GetComponents<GenericSkill>()
                 .Select(skill => Language.GetString(skill.skillFamily.variants[0].skillDef.skillNameToken)).ToArray();
             Assert.Equal(new[] { "Kenjutsu", "Suiryudan", "Kirigakure no Jutsu", "Decapitation", "Kirigakure no Kijin" }, skills);
+            // KizunaMod's skill list names the demon and its key
+            KizunaSkillKey demon = KizunaHost.Skills(ZabuzaSurvivor.instance.bodyName).Single();
+            Assert.Equal("QUANENIA_ZABUZA_KIJIN_NAME", demon.nameToken);
+            Assert.Equal(KijinController.KeyText(), demon.keyText);
         }
 
         [Fact]
         public void FirstSwingHitsAMonsterForTwoHundredTwentyPercent()
         {
-            CharacterBody zabuza = ModHost.Stage();
-            // no crit, so the swing deals its coefficient times his damage
-            zabuza.baseCrit = 0f;
-            zabuza.RecalculateStats();
+            CharacterBody zabuza = ModHost.NoCrit();
             CharacterBody monster = ModHost.Monster(new UnityEngine.Vector3(0f, 0f, 4f));
-            DamageReport hit = null;
-            void Seen(DamageReport report) => hit = hit ?? report;
-            GlobalEventManager.onServerDamageDealt += Seen;
-            try
+            DamageReport hit = ModHost.Hits(() =>
             {
                 ModHost.Press(SkillSlot.Primary);
                 UnityEngine.EngineHost.Advance(1f);
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= Seen;
-            }
-            Assert.NotNull(hit);
+            }).First();
             Assert.Equal(zabuza, hit.attackerBody);
             Assert.Equal(monster, hit.victimBody);
             Assert.Equal(26.4f, hit.damageDealt, 2);

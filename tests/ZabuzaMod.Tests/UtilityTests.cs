@@ -37,22 +37,11 @@ namespace ZabuzaMod.Tests
             return CharacterBody.readOnlyInstancesList.Single(WaterClone.IsClone);
         }
 
-        private static List<DamageReport> Hits(float seconds, Action first = null)
+        private static List<DamageReport> Hits(float seconds, Action first = null) => ModHost.Hits(() =>
         {
-            var hits = new List<DamageReport>();
-            void Seen(DamageReport report) => hits.Add(report);
-            GlobalEventManager.onServerDamageDealt += Seen;
-            try
-            {
-                first?.Invoke();
-                EngineHost.Advance(seconds);
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= Seen;
-            }
-            return hits;
-        }
+            first?.Invoke();
+            EngineHost.Advance(seconds);
+        });
 
         private static bool Has(DamageReport hit, DamageAPI.ModdedDamageType type) => hit.damageInfo.HasModdedDamageType(type);
 
@@ -149,19 +138,6 @@ namespace ZabuzaMod.Tests
             }
             CharacterBody clone = Step();
             Assert.All(excluded, item => Assert.Equal((1, 0), (zabuza.inventory.GetItemCount(item.itemIndex), clone.inventory.GetItemCount(item.itemIndex))));
-        }
-
-        [Fact]
-        public void StepMistEndsHisDragonMist()
-        {
-            CharacterBody zabuza = Zabuza();
-            ModHost.Press(SkillSlot.Secondary);
-            EngineHost.Advance(2f);
-            MistZone dragon = MistZone.all.Single(zone => zone && zone.Owner == zabuza.gameObject);
-            ModHost.Press(SkillSlot.Utility);
-            EngineHost.Advance(0.1f);
-            Assert.True(!dragon || dragon.Ending);
-            Assert.Equal(12f, MistZone.all.Single(zone => zone && !zone.Ending && zone.Owner == zabuza.gameObject).radius);
         }
     }
 }

@@ -17,15 +17,15 @@ namespace ZabuzaMod.Modules.BaseStates
 
         protected DamageTypeCombo damageType;
         protected float damageCoefficient;
-        protected float procCoefficient = 1f;
+        protected float procCoefficient;
         protected float pushForce;
         protected Vector3 bonusForce;
-        protected float baseDuration = 1f;
+        protected float baseDuration;
 
         // Fractions of the duration.
         protected float attackStartPercentTime;
         protected float attackEndPercentTime;
-        protected float earlyExitPercentTime = 1f;
+        protected float earlyExitPercentTime;
 
         protected float hitStopDuration;
         protected float attackRecoil;
@@ -35,7 +35,7 @@ namespace ZabuzaMod.Modules.BaseStates
         protected string hitSoundString;
         protected string playbackRateParam;
         protected GameObject hitEffectPrefab;
-        protected NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
+        protected NetworkSoundEventIndex impactSound;
 
         protected float duration;
         protected float stopwatch;
@@ -113,10 +113,7 @@ namespace ZabuzaMod.Modules.BaseStates
             if (stopwatch >= duration * attackStartPercentTime && !swung)
             {
                 swung = true;
-                if (!string.IsNullOrEmpty(swingSoundString))
-                {
-                    Util.PlayAttackSpeedSound(swingSoundString, gameObject, attackSpeedStat);
-                }
+                Util.PlayAttackSpeedSound(swingSoundString, gameObject, attackSpeedStat);
                 PlaySwingEffect();
                 if (isAuthority)
                 {
@@ -161,7 +158,7 @@ namespace ZabuzaMod.Modules.BaseStates
                     pausedVelocity = characterMotor.velocity;
                 }
                 // The rate was set to fit the clip to the duration, so it is put back as it was.
-                if (animator && !string.IsNullOrEmpty(playbackRateParam))
+                if (animator)
                 {
                     pausedRate = animator.GetFloat(playbackRateParam);
                     animator.SetFloat(playbackRateParam, 0f);
@@ -176,7 +173,7 @@ namespace ZabuzaMod.Modules.BaseStates
             {
                 characterMotor.velocity = pausedVelocity;
             }
-            if (animator && !string.IsNullOrEmpty(playbackRateParam))
+            if (animator)
             {
                 animator.SetFloat(playbackRateParam, pausedRate);
             }

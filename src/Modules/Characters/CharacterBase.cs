@@ -88,19 +88,19 @@ namespace ZabuzaMod.Modules.Characters
         public string subtitleNameToken;
 
         public Texture characterPortrait;
-        public Color bodyColor = Color.white;
-        public float sortPosition = 100f;
+        public Color bodyColor;
+        public float sortPosition;
 
         public GameObject crosshair;
         // Null: the survivor starts a stage without a drop pod.
         public GameObject podPrefab;
 
-        public float maxHealth = 100f;
-        public float healthRegen = 1f;
+        public float maxHealth;
+        public float healthRegen;
         public float armor;
-        public float damage = 12f;
-        public float moveSpeed = 7f;
-        public int jumpCount = 1;
+        public float damage;
+        public float moveSpeed;
+        public int jumpCount;
     }
 
     // A renderer of the model, named by its ChildLocator child, and the material it wears.

@@ -13,10 +13,8 @@ namespace EntityStates
         Any,
         Skill,
         PrioritySkill,
-        Pain,
         Stun,
         Frozen,
-        Vehicle,
         Death
     }
 
@@ -28,8 +26,6 @@ namespace EntityStates
         {
             this.stateType = stateType;
         }
-
-        public string typeName => stateType != null ? stateType.FullName : "";
 
         internal EntityState Instantiate() =>
             stateType != null && typeof(EntityState).IsAssignableFrom(stateType) ? (EntityState)Activator.CreateInstance(stateType) : null;
@@ -120,11 +116,6 @@ namespace EntityStates
             GameHost.Note("anim " + Util.GetBestBodyName(gameObject) + " " + layerName + " " + animationStateName +
                           (duration > 0f ? " " + duration.ToString("0.##") + "s" : ""));
         }
-
-        protected static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
-            UnityEngine.Object.Instantiate(original, position, rotation);
-
-        protected static T Instantiate<T>(T original) where T : UnityEngine.Object => UnityEngine.Object.Instantiate(original);
 
         protected static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
     }
