@@ -367,6 +367,8 @@ namespace RoR2
             EntityStateMachine weapon = root.AddComponent<EntityStateMachine>();
             weapon.customName = "Weapon";
             weapon.initialStateType = weapon.mainStateType = new SerializableEntityStateType(typeof(Idle));
+            // stuns and freezes take the body's state as the game's bodies let them
+            root.AddComponent<SetStateOnHurt>();
             CharacterDeathBehavior death = root.AddComponent<CharacterDeathBehavior>();
             death.deathStateMachine = main;
             death.idleStateMachine = new[] { weapon };
