@@ -226,6 +226,7 @@ public static class Program
   language NAME | token TOKEN     en, es-ES, es-419, ...; print a token
   combo NAME #TARGET #PARTNER...  start a Kizuna combo for Zabuza
   partner check KEY #ID on|off | count KEY #ID N | signal KEY #ID [#OTHER] | react KEY #ID RADIUS   stand in for a partner mod
+  partner share KEY | places KEY #ID | published #ID NAME   share a blank effect; read back what the mod gives partner mods
   mist NAMES on|off               show or hide the named parts of every mist cloud (Ground,Banks,Air,Wind,Curls,Haze)";
 
     // The lobby's loadout offers a skin only once the user has its unlockable; the host has no loadout, so the choice
@@ -371,11 +372,22 @@ public static class Program
             case "check": KizunaHost.SetCheck(w[2], Body(w[3]), w[4] == "on"); break;
             case "count": KizunaHost.SetCount(w[2], Body(w[3]), (int)Number(w[4])); break;
             case "react": KizunaHost.React(w[2], Body(w[3]), Number(w[4])); break;
+            case "share":
+                // a blank effect of the partner mod's, kept as a prefab the mod can spawn
+                GameObject plain = new GameObject(w[2]);
+                KizunaHost.Share(w[2], plain.InstantiateClone(w[2], false));
+                UnityEngine.Object.Destroy(plain);
+                break;
+            case "places": Console.WriteLine("  " + string.Join(", ", KizunaHost.Places(w[2], Body(w[3])))); break;
+            case "published":
+                Transform published = KizunaHost.Published(Body(w[2]).gameObject, w[3]);
+                Console.WriteLine("  " + (published ? published.name + " at " + published.position : "nothing published"));
+                break;
             case "signal":
                 CharacterBody source = Body(w[3]);
                 KizunaHost.Raise(w[2], source, w.Length > 4 ? Body(w[4]) : null, source.corePosition);
                 break;
-            default: throw new ArgumentException("partner check|count|signal|react");
+            default: throw new ArgumentException("partner check|count|signal|react|share|places|published");
         }
     }
 

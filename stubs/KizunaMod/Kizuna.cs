@@ -18,9 +18,12 @@ namespace KizunaMod
 
         internal static readonly Dictionary<string, GameObject> chargeEffects = new Dictionary<string, GameObject>();
         internal static readonly Dictionary<(string combo, string body), Func<KizunaPart>> parts = new Dictionary<(string, string), Func<KizunaPart>>();
+        internal static readonly Dictionary<string, List<Func<CharacterBody, List<Vector3>>>> places = new Dictionary<string, List<Func<CharacterBody, List<Vector3>>>>();
         internal static readonly Dictionary<string, List<Func<CharacterBody, bool>>> checks = new Dictionary<string, List<Func<CharacterBody, bool>>>();
         internal static readonly Dictionary<string, Dictionary<CharacterBody, int>> counts = new Dictionary<string, Dictionary<CharacterBody, int>>();
+        internal static readonly Dictionary<string, GameObject> shared = new Dictionary<string, GameObject>();
         internal static readonly Dictionary<string, List<Action<Signal>>> handlers = new Dictionary<string, List<Action<Signal>>>();
+        internal static readonly Dictionary<(GameObject owner, string name), Transform> published = new Dictionary<(GameObject, string), Transform>();
         private static readonly List<(float left, Action action)> later = new List<(float, Action)>();
         private static bool ticking;
 
@@ -34,9 +37,9 @@ namespace KizunaMod
             parts[(combo, body)] = () => new T();
         }
 
-        // Only partner mods read places, and none runs in this host.
         public static void RegisterPlaces(string key, Func<CharacterBody, List<Vector3>> find)
         {
+            AddOnce(places, key, find);
         }
 
         // Several mods may answer the same check; any true answer counts.
@@ -96,8 +99,10 @@ namespace KizunaMod
             return body && counts.TryGetValue(key, out var table) && table.TryGetValue(body, out var n) ? n : 0;
         }
 
-        // No partner mod runs in this host to share an effect.
-        public static GameObject Shared(string key) => null;
+        public static GameObject Shared(string key)
+        {
+            return shared.TryGetValue(key, out var effect) && effect ? effect : null;
+        }
 
         // The name of the prefab the body was spawned from: a partner body cloned from another prefab keeps the
         // catalog index it was copied with, but not its name.
@@ -229,9 +234,24 @@ namespace KizunaMod
                 LayerIndex.world.mask, QueryTriggerInteraction.Ignore) ? hit.point : point;
         }
 
-        // Only partner mods read published transforms, and none runs in this host.
         public static void Publish(GameObject owner, string name, Transform t)
         {
+            var gone = new List<(GameObject, string)>();
+            foreach (var key in published.Keys)
+            {
+                if (!key.owner)
+                {
+                    gone.Add(key);
+                }
+            }
+            foreach (var key in gone)
+            {
+                published.Remove(key);
+            }
+            if (owner)
+            {
+                published[(owner, name)] = t;
+            }
         }
     }
 }

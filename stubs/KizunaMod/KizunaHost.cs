@@ -1,5 +1,5 @@
 // Stand-in for what KizunaMod and the partner mods would do around the project: start a combo between bodies on a
-// target, and play a partner mod (its checks, counts, reacting bodies and signals). Host entry only.
+// target, and play a partner mod (its checks, counts, shared effects, reacting bodies and signals). Host entry only.
 using System.Collections.Generic;
 using EntityStates;
 using RoR2;
@@ -86,6 +86,11 @@ namespace KizunaMod
             table[body] = count;
         }
 
+        public static void Share(string key, GameObject effect)
+        {
+            Kizuna.shared[key] = effect;
+        }
+
         // A reacting body answers KizunaReactions.Touch for the key within radius of its core while it lives.
         public static void React(string key, CharacterBody body, float radius)
         {
@@ -103,6 +108,25 @@ namespace KizunaMod
         public static void Raise(string key, CharacterBody source, CharacterBody other, Vector3 point)
         {
             Kizuna.Raise(key, new Kizuna.Signal { source = source, other = other, point = point });
+        }
+
+        // What a partner mod would read back from the project.
+        public static List<Vector3> Places(string key, CharacterBody body)
+        {
+            var found = new List<Vector3>();
+            if (body && Kizuna.places.TryGetValue(key, out var list))
+            {
+                foreach (var find in list)
+                {
+                    found.AddRange(find(body) ?? new List<Vector3>());
+                }
+            }
+            return found;
+        }
+
+        public static Transform Published(GameObject owner, string name)
+        {
+            return owner && Kizuna.published.TryGetValue((owner, name), out var t) && t ? t : null;
         }
 
         public static KizunaSkillKey[] Skills(string bodyName)

@@ -77,6 +77,28 @@ namespace ZabuzaMod.Tests
         }
 
         [Fact]
+        public void PartnerModsReadHisMistsHisDragonAndLendTheirEffects()
+        {
+            CharacterBody zabuza = ModHost.Stage();
+            CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 8f), 1e6f);
+            CharacterBody naruto = Partner("NarutoSixPathsBody", 3f);
+            Assert.Empty(KizunaHost.Places("Zabuza.Mists", zabuza));
+            GameObject orb = PrefabAPI.InstantiateClone(new GameObject("OrbBurst"), "NarutoSixPaths.OrbBurst", false);
+            KizunaHost.Share("NarutoSixPaths.OrbBurst", orb);
+            GameHost.Record.Clear();
+            Assert.True(KizunaHost.StartCombo("IceDragon", zabuza, new[] { naruto }, monster));
+            EngineHost.Advance(1.2f);
+            Assert.NotNull(KizunaHost.Published(zabuza.gameObject, "Dragon"));
+            EngineHost.Advance(7f);
+            Assert.True(KizunaHost.StartCombo("TruthCleaver", zabuza, new[] { naruto }, monster));
+            EngineHost.Advance(5f);
+            Assert.Contains(GameHost.Record, line => line.StartsWith("effect NarutoSixPaths.OrbBurst"));
+            ModHost.Press(SkillSlot.Utility);
+            EngineHost.Advance(0.5f);
+            Assert.NotEmpty(KizunaHost.Places("Zabuza.Mists", zabuza));
+        }
+
+        [Fact]
         public void HakuHidesInHisMistAndHisChillDoublesIronOnlyWithAPartner()
         {
             Kizuna.On("Zabuza.ChilledCut", chilledCuts.Add);
