@@ -33,7 +33,10 @@ namespace RoR2
     {
         public EffectDef(GameObject prefab)
         {
+            this.prefab = prefab;
         }
+
+        public GameObject prefab { get; }
     }
 
     public class NetworkSoundEventDef : ScriptableObject

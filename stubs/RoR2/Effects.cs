@@ -16,10 +16,11 @@ namespace RoR2
         public uint genericUInt;
         public GameObject rootObject;
 
-        // Nothing here reads the reference back: it only lets a networked client find the object.
-        public void SetNetworkedObjectReference(GameObject networkedObject)
-        {
-        }
+        private GameObject networkedObject;
+
+        // One machine: the reference is the object itself, held for whoever resolves it.
+        public void SetNetworkedObjectReference(GameObject networkedObject) => this.networkedObject = networkedObject;
+        public GameObject ResolveNetworkedObjectReference() => networkedObject;
 
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }

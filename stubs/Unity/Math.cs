@@ -344,8 +344,14 @@ namespace UnityEngine
     // Nothing samples a texture's pixels here (see Texture2D), so a pixel colour keeps nothing.
     public struct Color32
     {
+        public byte r, g, b, a;
+
         public Color32(byte r, byte g, byte b, byte a)
         {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
         }
     }
 
@@ -491,15 +497,24 @@ namespace UnityEngine
     // Nothing evaluates a curve here (trails draw nothing), so the keys are not kept.
     public struct Keyframe
     {
+        public float time;
+        public float value;
+
         public Keyframe(float time, float value)
         {
+            this.time = time;
+            this.value = value;
         }
     }
 
+    // A curve only holds its keys; nothing is drawn along it here.
     public class AnimationCurve
     {
+        public Keyframe[] keys;
+
         public AnimationCurve(params Keyframe[] keys)
         {
+            this.keys = keys;
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's old networking layer (UnityEngine.Networking): one machine is the server, the host and the only
-// player, so every authority test passes. No state crosses a network, so nothing runs the states' serialisers: the
-// writer keeps nothing and the reader has nothing to read.
-using System;
+// player, so every authority test passes. No state crosses a network: a writer keeps what it is given, in order,
+// and a reader made from it reads that back.
+using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
@@ -17,20 +17,22 @@ namespace UnityEngine.Networking
 
     public class NetworkWriter
     {
-        public void Write(int value)
-        {
-        }
+        internal readonly List<object> values = new List<object>();
 
-        public void Write(Vector3 value)
-        {
-        }
+        public void Write(int value) => values.Add(value);
+        public void Write(Vector3 value) => values.Add(value);
     }
 
     public class NetworkReader
     {
-        private const string Empty = "No state crosses a network here, so there is nothing to read.";
+        private readonly Queue<object> values;
 
-        public int ReadInt32() => throw new InvalidOperationException(Empty);
-        public Vector3 ReadVector3() => throw new InvalidOperationException(Empty);
+        public NetworkReader(NetworkWriter writer)
+        {
+            values = new Queue<object>(writer.values);
+        }
+
+        public int ReadInt32() => (int)values.Dequeue();
+        public Vector3 ReadVector3() => (Vector3)values.Dequeue();
     }
 }

@@ -68,8 +68,8 @@ namespace UnityEngine
     {
         private Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-        // Nothing reads a float back (no shader), only that the material has it.
-        private HashSet<int> floats = new HashSet<int>();
+        private Dictionary<int, float> floats = new Dictionary<int, float>();
+        private HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -82,46 +82,50 @@ namespace UnityEngine
             name = source.name;
             colors = new Dictionary<int, Color>(source.colors);
             textures = new Dictionary<int, Texture>(source.textures);
-            floats = new HashSet<int>(source.floats);
+            floats = new Dictionary<int, float>(source.floats);
+            keywords = new HashSet<string>(source.keywords);
         }
 
         public Shader shader { get; set; }
 
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        // No shader is compiled here, so nothing reads a keyword back.
-        public void EnableKeyword(string keyword)
-        {
-        }
+        // No shader is compiled here: a keyword is only held.
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public bool HasProperty(int id) => colors.ContainsKey(id) || textures.ContainsKey(id) || floats.Contains(id);
+        public bool HasProperty(int id) => colors.ContainsKey(id) || textures.ContainsKey(id) || floats.ContainsKey(id);
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int id, Color value) => colors[id] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : default;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int id, float value) => floats.Add(id);
+        public void SetFloat(int id, float value) => floats[id] = value;
+        public float GetFloat(string name) => floats.TryGetValue(Shader.PropertyToID(name), out float f) ? f : 0f;
         public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int id, Texture value) => textures[id] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(Shader.PropertyToID(name), out Texture t) ? t : null;
     }
 
-    // Nothing reads a block's values back (nothing is drawn), so neither the block nor a renderer keeps them.
+    // Nothing is drawn: a block only holds the values set on it, and a renderer holds a copy of its block.
     public sealed class MaterialPropertyBlock
     {
-        public void SetColor(string name, Color value)
-        {
-        }
+        internal Dictionary<int, Color> colors = new Dictionary<int, Color>();
+        internal Dictionary<int, float> floats = new Dictionary<int, float>();
 
-        public void SetColor(int id, Color value)
-        {
-        }
+        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(int id, Color value) => colors[id] = value;
+        public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : default;
+        public void SetFloat(int id, float value) => floats[id] = value;
+        public float GetFloat(int id) => floats.TryGetValue(id, out float f) ? f : 0f;
 
-        public void SetFloat(int id, float value)
+        internal void CopyTo(MaterialPropertyBlock to)
         {
+            to.colors = new Dictionary<int, Color>(colors);
+            to.floats = new Dictionary<int, float>(floats);
         }
     }
 
@@ -130,18 +134,25 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
     }
 
-    // Nothing samples a texture here, so the pixels it is given are not kept.
+    // Nothing samples a texture here: its pixels are only held.
     public class Texture2D : Texture
     {
         private static Texture2D white;
+        private readonly Color[] pixels;
 
-        public Texture2D(int width, int height)
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
         }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[Math.Max(0, width * height)];
         }
+
+        public int width { get; }
+        public int height { get; }
 
         public static Texture2D whiteTexture
         {
@@ -157,12 +168,20 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color)
         {
+            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
+
+        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         public void SetPixels32(Color32[] colors)
         {
+            for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++)
+            {
+                pixels[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
+            }
         }
 
+        // There is no GPU copy to upload to; the pixels are already where readers find them.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
         }
@@ -170,7 +189,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture ? texture.name : "" };
+        public Texture2D texture { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture ? texture.name : "" };
     }
 
     // No mesh here carries vertices (the placeholder art has none), so a mesh is its box and its one sub-mesh.
@@ -189,6 +210,7 @@ namespace UnityEngine
     {
         private bool enabledFlag = true;
         private Material[] materials = new Material[0];
+        private MaterialPropertyBlock block = new MaterialPropertyBlock();
 
         public bool enabled
         {
@@ -223,13 +245,9 @@ namespace UnityEngine
             set => materials = (Material[])(value ?? new Material[0]).Clone();
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
-        {
-        }
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => block.CopyTo(properties);
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(block);
 
         internal virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
 
@@ -332,13 +350,23 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
-        // Nothing emits here, so playing changes nothing a caller can read; only a clearing stop empties the particles.
+        public bool isPlaying { get; private set; }
+
+        // Nothing emits here: playing and stopping only hold the state, and a clearing stop empties the particles.
         public void Play(bool withChildren)
         {
+            foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
+            {
+                system.isPlaying = true;
+            }
         }
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
+            foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
+            {
+                system.isPlaying = false;
+            }
             if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
             {
                 foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
