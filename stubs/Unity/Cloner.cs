@@ -97,10 +97,8 @@ namespace UnityEngine
                     continue;
                 }
                 var made = (Component)Activator.CreateInstance(c.GetType(), true);
-                if (c is Behaviour b)
-                {
-                    ((Behaviour)made).enabledFlag = b.enabledFlag;
-                }
+                // switched off before it is attached, so a disabled original's copy gets no OnEnable
+                made.isOn = c.isOn;
                 copy.Attach(made);
                 map[c] = made;
             }

@@ -29,7 +29,16 @@ namespace UnityEngine
         }
 
         // Whether the scene loop treats the component as switched on; only Behaviours, colliders and renderers can be off.
-        internal virtual bool isOn => true;
+        internal bool isOn = true;
+
+        internal void SetOn(bool value)
+        {
+            if (isOn != value)
+            {
+                isOn = value;
+                Scene.Sync(this);
+            }
+        }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
         public T[] GetComponents<T>() => owner.GetComponents<T>();
@@ -41,24 +50,13 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool enabledFlag = true;
-
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag != value)
-                {
-                    enabledFlag = value;
-                    Scene.Sync(this);
-                }
-            }
+            get => isOn;
+            set => SetOn(value);
         }
 
-        internal override bool isOn => enabledFlag;
-
-        public bool isActiveAndEnabled => enabledFlag && owner != null && owner.activeInHierarchy && !destroyed;
+        public bool isActiveAndEnabled => isOn && owner != null && owner.activeInHierarchy && !destroyed;
     }
 
     public class MonoBehaviour : Behaviour

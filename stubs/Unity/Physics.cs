@@ -214,22 +214,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        private bool enabledFlag = true;
-
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag != value)
-                {
-                    enabledFlag = value;
-                    Scene.Sync(this);
-                }
-            }
+            get => isOn;
+            set => SetOn(value);
         }
-
-        internal override bool isOn => enabledFlag;
 
         public Vector3 ClosestPoint(Vector3 position)
         {

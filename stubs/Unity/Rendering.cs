@@ -208,24 +208,14 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private bool enabledFlag = true;
         private Material[] materials = new Material[0];
         private MaterialPropertyBlock block = new MaterialPropertyBlock();
 
         public bool enabled
         {
-            get => enabledFlag;
-            set
-            {
-                if (enabledFlag != value)
-                {
-                    enabledFlag = value;
-                    Scene.Sync(this);
-                }
-            }
+            get => isOn;
+            set => SetOn(value);
         }
-
-        internal override bool isOn => enabledFlag;
 
         public ShadowCastingMode shadowCastingMode { get; set; }
         public bool receiveShadows { get; set; }
