@@ -3,7 +3,7 @@ using BepInEx.Logging;
 namespace ZabuzaMod.Modules
 {
     // The mod's one logger, handed over by the plug-in on Awake. Messages that come before it
-    // (or from a test that never loads the plug-in) are dropped rather than thrown.
+    // are dropped rather than thrown.
     public static class Log
     {
         private static ManualLogSource logSource;

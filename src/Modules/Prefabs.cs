@@ -61,16 +61,11 @@ namespace ZabuzaMod.Modules
         }
 
         // Every hurt box of the model belongs to the body's health; the one named MainHurtbox is
-        // the one aimed at and targeted, or the first box when none is, so a body can always be
-        // targeted.
+        // the one aimed at and targeted.
         private static void SetupHurtBoxes(GameObject bodyPrefab, GameObject model)
         {
             HurtBox[] hurtBoxes = model.GetComponentsInChildren<HurtBox>(true);
             HurtBox main = Array.Find(hurtBoxes, box => box.name == "MainHurtbox");
-            if (!main && hurtBoxes.Length > 0)
-            {
-                main = hurtBoxes[0];
-            }
             HurtBoxGroup group = model.GetComponent<HurtBoxGroup>();
             if (!group)
             {
@@ -97,15 +92,7 @@ namespace ZabuzaMod.Modules
         internal static CharacterModel SetupCharacterModel(GameObject model, CharacterBody body, CustomRendererInfo[] rendererInfos)
         {
             ChildLocator childLocator = model.GetComponent<ChildLocator>();
-            if (!childLocator)
-            {
-                childLocator = model.AddComponent<ChildLocator>();
-            }
             CharacterModel characterModel = model.GetComponent<CharacterModel>();
-            if (!characterModel)
-            {
-                characterModel = model.AddComponent<CharacterModel>();
-            }
             characterModel.body = body;
 
             List<CharacterModel.RendererInfo> infos = new List<CharacterModel.RendererInfo>();

@@ -79,16 +79,9 @@ namespace KizunaMod
             }
             foreach (var check in list.ToArray())
             {
-                try
+                if (check(body))
                 {
-                    if (check(body))
-                    {
-                        return true;
-                    }
-                }
-                catch (Exception e)
-                {
-                    Debug.LogError("Kizuna check " + key + ": " + e);
+                    return true;
                 }
             }
             return false;
@@ -151,14 +144,7 @@ namespace KizunaMod
             }
             foreach (var handler in list.ToArray())
             {
-                try
-                {
-                    handler(signal);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogError("Kizuna signal " + key + ": " + e);
-                }
+                handler(signal);
             }
         }
 
@@ -205,14 +191,7 @@ namespace KizunaMod
             }
             foreach (var action in due)
             {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogError("Kizuna later: " + e);
-                }
+                action();
             }
         }
 

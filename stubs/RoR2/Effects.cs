@@ -18,9 +18,8 @@ namespace RoR2
 
         private GameObject networkedObject;
 
-        // One machine: the reference is the object itself, held for whoever resolves it.
+        // One machine: the reference is the object itself, held as it is given.
         public void SetNetworkedObjectReference(GameObject networkedObject) => this.networkedObject = networkedObject;
-        public GameObject ResolveNetworkedObjectReference() => networkedObject;
 
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }

@@ -113,8 +113,6 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeStunned = true;
-        public bool canBeFrozen = true;
 
         internal void OnTakeDamageServer(DamageReport report)
         {
@@ -123,11 +121,11 @@ namespace RoR2
             {
                 return;
             }
-            if ((type & DamageType.Freeze2s) != 0 && canBeFrozen)
+            if ((type & DamageType.Freeze2s) != 0)
             {
                 Set(new FrozenState { duration = 2f }, InterruptPriority.Frozen);
             }
-            else if ((type & DamageType.Stun1s) != 0 && canBeStunned)
+            else if ((type & DamageType.Stun1s) != 0)
             {
                 Set(new StunState { duration = 1f }, InterruptPriority.Stun);
             }

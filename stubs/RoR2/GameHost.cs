@@ -197,7 +197,7 @@ namespace RoR2
 
         public static void SetKey(KeyCode key, bool down) => EngineHost.SetKey(key, down);
 
-        // A win is the main ending; a run that is not won is obliterated or lost.
+        // A win is the main ending; otherwise the run is obliterated, which the game also counts as a win, or lost.
         public static void EndRun(bool win, bool obliterate = false)
         {
             Run run = Run.instance;

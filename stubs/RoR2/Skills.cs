@@ -239,7 +239,7 @@ namespace RoR2.Skills
     }
 
     // A combo: each execution hands the state its step, then moves to the next; the step goes back to 0 once the
-    // machine has sat in its main state longer than stepGraceDuration.
+    // machine has been out of the activation state longer than stepGraceDuration.
     public class SteppedSkillDef : SkillDef
     {
         public interface IStepSetter
@@ -286,7 +286,7 @@ namespace RoR2.Skills
                 return;
             }
             EntityStateMachine machine = skillSlot.stateMachine;
-            if (machine && !machine.IsInMainState())
+            if (machine && machine.state != null && machine.state.GetType() == activationState.stateType)
             {
                 data.stepResetTimer = 0f;
                 return;

@@ -92,7 +92,6 @@ namespace UnityEngine
 
         // No shader is compiled here: a keyword is only held.
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int id) => colors.ContainsKey(id) || textures.ContainsKey(id) || floats.ContainsKey(id);
@@ -170,8 +169,6 @@ namespace UnityEngine
         {
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
-
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         public void SetPixels32(Color32[] colors)
         {

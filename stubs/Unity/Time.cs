@@ -53,25 +53,26 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> released = new HashSet<KeyCode>();
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => released.Contains(key);
 
         internal static void Set(KeyCode key, bool down)
         {
-            if (down ? held.Add(key) : held.Remove(key))
+            if (!down)
             {
-                (down ? pressed : released).Add(key);
+                held.Remove(key);
+            }
+            else if (held.Add(key))
+            {
+                pressed.Add(key);
             }
         }
 
-        // A press or release is seen for the one frame that follows it.
+        // A press is seen for the one frame that follows it.
         internal static void EndFrame()
         {
             pressed.Clear();
-            released.Clear();
         }
 
         internal static void Reset()

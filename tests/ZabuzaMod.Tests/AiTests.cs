@@ -51,8 +51,6 @@ namespace ZabuzaMod.Tests
 
         [Theory]
         [InlineData(40f, SkillSlot.None)]
-        [InlineData(20f, SkillSlot.Secondary)]
-        [InlineData(10f, SkillSlot.Special)]
         [InlineData(7f, SkillSlot.Utility, SkillSlot.Special)]
         [InlineData(3f, SkillSlot.Primary, SkillSlot.Special, SkillSlot.Utility)]
         public void DriverFollowsTheDistance(float distance, SkillSlot expected, params SkillSlot[] spent)

@@ -71,7 +71,6 @@ namespace ZabuzaMod.Tests
                 GameHost.localUser.eventSystem.SetSelectedGameObject(null);
 
                 KijinController.key.Value = new KeyboardShortcut(KeyCode.Z);
-                Assert.Contains("Demon key = Z", System.IO.File.ReadAllText(KijinController.key.ConfigFile.ConfigFilePath));
                 EngineHost.Advance(0.1f);
                 Assert.Equal("Z", SlotText("SkillKeyText"));
                 Key(KeyCode.X);

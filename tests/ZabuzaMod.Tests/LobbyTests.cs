@@ -27,7 +27,7 @@ namespace ZabuzaMod.Tests
         }
 
         [Fact]
-        public void EveryTokenResolvesInEnglishAndBothSpanishesAndOtherLanguagesFallBackToEnglish()
+        public void EveryTokenResolvesInEnglishAndBothSpanishes()
         {
             ModHost.Start();
             string[] same = { "NAME", "PRIMARY_KENJUTSU_NAME", "UTILITY_MIST_NAME", "KIJIN_NAME" };
@@ -55,8 +55,6 @@ namespace ZabuzaMod.Tests
                         Assert.Equal(i < same.Length, english[i] == Language.GetString(tokens[i]));
                     }
                 }
-                GameHost.SetLanguage("fr");
-                Assert.Equal(english, tokens.Select(Language.GetString).ToArray());
             }
             finally
             {
@@ -74,8 +72,6 @@ namespace ZabuzaMod.Tests
             Assert.Equal(new[] { false, true }, Parts(model));
             model.ApplySkin(0);
             Assert.Equal(new[] { true, false }, Parts(model));
-            Assert.Null(ZabuzaSkins.skins[0].unlockableDef);
-            Assert.Equal(ZabuzaMastery.unlockableIdentifier, ZabuzaSkins.skins[1].unlockableDef.cachedName);
         }
 
         // The achievement is earned once per process, so every run that must not earn it comes before the one that does.

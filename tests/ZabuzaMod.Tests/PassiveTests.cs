@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using R2API;
 using RoR2;
 using RoR2.CharacterAI;
@@ -163,6 +164,24 @@ namespace ZabuzaMod.Tests
             Assert.Equal(1, Passive.Iron(zabuza));
             EngineHost.Advance(5.1f);
             Assert.Equal(0, Passive.Iron(zabuza));
+        }
+
+        [Fact]
+        public void HisCutStopsTheVictimsAnimationForAMomentAndHisClonesDoesNot()
+        {
+            CharacterBody zabuza = ModHost.Stage();
+            CharacterBody monster = ModHost.Monster(new Vector3(0f, 0f, 20f));
+            Animator animator = monster.modelLocator.modelTransform.GetComponent<Animator>();
+            Hit(zabuza, monster, 10f, DamageType.Generic, ZabuzaDamage.cut);
+            EngineHost.Advance(0.05f);
+            Assert.Equal(0f, animator.speed);
+            EngineHost.Advance(0.05f);
+            Assert.Equal(1f, animator.speed);
+            ModHost.Press(SkillSlot.Utility);
+            EngineHost.Advance(Time.fixedDeltaTime);
+            CharacterBody clone = CharacterBody.readOnlyInstancesList.Single(WaterClone.IsClone);
+            Hit(clone, monster, 10f, DamageType.Generic, ZabuzaDamage.cut, ZabuzaDamage.clone);
+            Assert.Equal(1f, animator.speed);
         }
     }
 }

@@ -29,12 +29,8 @@ namespace ZabuzaMod.Modules.Achievements
 
         private void OnClientGameOverGlobal(Run run, RunReport runReport)
         {
-            if (!meetsBodyRequirement || !runReport.gameEnding)
-            {
-                return;
-            }
-            // obliteration is not a win, but it ends the run as the final stage does
-            if (!runReport.gameEnding.isWin && runReport.gameEnding != RoR2Content.GameEndings.ObliterationEnding)
+            // obliteration is a win ending too
+            if (!meetsBodyRequirement || !runReport.gameEnding || !runReport.gameEnding.isWin)
             {
                 return;
             }

@@ -33,10 +33,6 @@ namespace ZabuzaMod.Modules.Characters
             assetBundle = Asset.LoadAssetBundle(assetBundleName);
 
             GameObject modelPrefab = assetBundle.LoadAsset<GameObject>(modelPrefabName);
-            if (!modelPrefab)
-            {
-                Log.ErrorAssetBundle(modelPrefabName, assetBundleName);
-            }
             bodyPrefab = Prefabs.CreateBodyPrefab(modelPrefab, bodyInfo);
             prefabCharacterBody = bodyPrefab.GetComponent<CharacterBody>();
             characterModelObject = bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
