@@ -1,10 +1,7 @@
 using System.Linq;
 using RoR2;
-using RoR2.Projectile;
 using UnityEngine;
 using Xunit;
-using ZabuzaMod.Survivors.Zabuza;
-using ZabuzaMod.Survivors.Zabuza.Components;
 
 namespace ZabuzaMod.Tests
 {
@@ -28,6 +25,5 @@ namespace ZabuzaMod.Tests
             Near(new Vector3(6.5f, 5f, 5f), air.lossyScale);
             Near(new Vector3(0f, 0.6f, 2f), air.position - model.position);
         }
-
     }
 }
