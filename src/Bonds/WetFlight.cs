@@ -189,9 +189,10 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         private void Update()
         {
             age += Time.deltaTime;
-            if (age <= fall)
+            // The first frame past the fall still sets the blade down on its landing spot.
+            if (age - Time.deltaTime <= fall)
             {
-                Place(age / fall);
+                Place(Mathf.Min(1f, age / fall));
                 return;
             }
             // After landing the blade holds still for 0.6 seconds, then sinks 3 units per second

@@ -311,7 +311,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                 {
                     var skill = KijinController.SkillOf(body);
                     // Stocks are not granted once the skill is full.
-                    if (skill && skill.stock < skill.maxStock) skill.RunRecharge(count - seen);
+                    if (skill && skill.stock < skill.maxStock) skill.stock = Mathf.Min(skill.maxStock, skill.stock + count - seen);
                 }
                 kunaiSeen[body] = count;
             }

@@ -19,7 +19,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         /// point meets the leap's end.
         /// </summary>
         protected const float slamFrame = 0.45f;
-        private readonly List<GameObject> things = new List<GameObject>();
+        private readonly List<UnityEngine.Object> things = new List<UnityEngine.Object>();
         private GameObject mist;
         private Transform bladeBone;
         private bool swordHidden;
@@ -261,9 +261,10 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                 {
                     continue;
                 }
-                // A new mesh per baked renderer.
+                // A new mesh per baked renderer, kept so that OnExit destroys it with the clone.
                 Mesh baked = new Mesh();
                 source.BakeMesh(baked, true);
+                things.Add(baked);
                 GameObject part = new GameObject(source.name);
                 part.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
                 part.transform.SetParent(copy.transform, true);
@@ -472,7 +473,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         public override void OnExit()
         {
             ClearMist();
-            foreach (GameObject thing in things)
+            foreach (UnityEngine.Object thing in things)
             {
                 if (thing)
                 {

@@ -32,6 +32,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			}
 		}
 
+		// The copy is his alone, so it goes with him.
+		private void OnDestroy()
+		{
+			if (blade) Destroy(blade);
+		}
+
 		private void Update()
 		{
 			var body = model ? model.body : null;

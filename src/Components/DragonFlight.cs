@@ -399,7 +399,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             }
             if (hider)
             {
-                Destroy(hider);
+                // At once, so its LateUpdate cannot shrink the blade again this frame.
+                DestroyImmediate(hider);
                 // Restores the blade to a scale of one, not to whatever scale it had before.
                 if (blade) blade.localScale = Vector3.one;
             }

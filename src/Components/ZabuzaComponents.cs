@@ -24,6 +24,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private float normalAirControl;
 
+		private bool ownFallImmunity;
+
 		private float age;
 
 		private bool airborne;
@@ -56,6 +58,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		{
 			body = GetComponent<CharacterBody>();
 			motor = GetComponent<CharacterMotor>();
+			ownFallImmunity = (bool)body && (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
 			if ((bool)motor)
 			{
 				normalAirControl = motor.airControl;
@@ -78,11 +81,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		}
 
 		/// <summary>
-		/// Undoing the flag and the air control here covers both normal expiry and outside removal.
+		/// Undoing the flag and the air control here covers both normal expiry and outside removal. A
+		/// body that had the flag before the launch keeps it.
 		/// </summary>
 		private void OnDestroy()
 		{
-			if ((bool)body)
+			if ((bool)body && !ownFallImmunity)
 			{
 				body.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
 			}

@@ -273,7 +273,8 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             attack.Fire();
         }
 
-        /// <summary>Leaves the mist where the run ends.</summary>
+        /// <summary>Leaves the mist once the run ends, laid as a line from the start of the course
+        /// toward its end.</summary>
         private void Mist(Vector3 direction)
         {
             if (!ZabuzaAssets.dragonMistProjectile)

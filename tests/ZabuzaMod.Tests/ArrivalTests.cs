@@ -62,8 +62,9 @@ namespace ZabuzaMod.Tests
             Assert.IsType<ZabuzaMain>(Body(zabuza));
             Assert.False(zabuza.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
             Assert.False(rig.hasOverride);
-            // the tree dissolves, the sword is gone at once
+            // the tree dissolves, the sword is gone at once and his own blade is back at full size
             Assert.False(GameObject.Find("ZabuzaSwordProp(Clone)"));
+            Assert.Equal(Vector3.one, zabuza.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("Blade").localScale);
             Assert.True(GameObject.Find("ZabuzaTree(Clone)"));
             EngineHost.Advance(0.85f);
             Assert.False(GameObject.Find("ZabuzaTree(Clone)"));

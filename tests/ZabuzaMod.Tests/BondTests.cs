@@ -156,9 +156,13 @@ namespace ZabuzaMod.Tests
             EngineHost.Advance(0.5f);
             Assert.Contains(MistZone.all, mist => mist && mist.extra && mist.Owner == zabuza.gameObject);
             CharacterBody prey = ModHost.Monster(new Vector3(0f, 0f, 3f), 10f);
+            KijinController.SkillOf(zabuza).stock = 0;
             prey.healthComponent.TakeDamage(Blow(naruto, prey, 100f));
             Assert.Equal(1, zabuza.GetBuffCount(Enumerable.Range(0, BuffCatalog.buffCount)
                 .Select(i => BuffCatalog.GetBuffDef((BuffIndex)i)).Single(buff => buff.name == "ZabuzaNarutoKunai")));
+            // The stack is a whole stock of the demon's 60 s skill, not a second of its cooldown.
+            EngineHost.Advance(0.1f);
+            Assert.Equal(1, KijinController.SkillOf(zabuza).stock);
         }
 
         [Fact]

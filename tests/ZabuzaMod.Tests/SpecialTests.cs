@@ -91,6 +91,8 @@ namespace ZabuzaMod.Tests
             Vector3 flat = new Vector3(3f, 0f, 4f).normalized;
             // A raised aim still dashes along the ground.
             GameHost.SetAim(flat + Vector3.up * 0.6f);
+            // an immunity to fall damage he had before the throw outlasts it
+            zabuza.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
             ModHost.Press(SkillSlot.Special);
             EngineHost.Advance(1f);
             Vector3 moved = zabuza.footPosition - start;
@@ -99,6 +101,8 @@ namespace ZabuzaMod.Tests
             // the throw aims 9 m ahead; the air's drag on the reduced control takes a little off the landing
             Assert.InRange(moved.magnitude, 8f, 9.5f);
             Assert.IsType<ZabuzaMain>(EntityStateMachine.FindByCustomName(zabuza.gameObject, "Body").state);
+            Assert.False(zabuza.GetComponent<LaunchFlight>());
+            Assert.NotEqual(0, (int)(zabuza.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage));
         }
     }
 }
