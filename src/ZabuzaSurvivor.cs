@@ -170,10 +170,10 @@ namespace ZabuzaMod.Survivors.Zabuza
             base.InitializeCharacter();
 
             //slightly larger than life, in game and in the lobby
-            characterModelObject.transform.localScale = Vector3.one * 1.17f;
+            characterModelObject.transform.localScale = Vector3.one * ZabuzaStaticValues.modelScale;
             if (displayPrefab)
             {
-                displayPrefab.transform.localScale = Vector3.one * 1.17f;
+                displayPrefab.transform.localScale = Vector3.one * ZabuzaStaticValues.modelScale;
             }
             StormVoice.Init(new[]
             {

@@ -28,7 +28,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
 
             Arrive(Frame(combo["zabuzaSide"], -combo["standDistance"], 0f));
 
-            normalLength = ZabuzaKizunaPart.PropLength() * 1.17f;
+            normalLength = ZabuzaKizunaPart.PropLength() * ZabuzaStaticValues.modelScale;
         }
 
         public override void FixedUpdate()

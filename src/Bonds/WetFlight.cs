@@ -146,7 +146,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             // themselves.
             GameObject prop = Instantiate(ZabuzaAssets.swordPropPrefab, transform);
             blade = prop.transform;
-            blade.localScale = Vector3.one * 1.17f * 1.6f;
+            blade.localScale = Vector3.one * ZabuzaStaticValues.modelScale * 1.6f;
             Renderer renderer = prop.GetComponent<Renderer>();
             Material skin = null;
             // Takes the owner's current sword material when the root object is a body with a

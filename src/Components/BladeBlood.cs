@@ -48,7 +48,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			shown = count;
 			// At 15 stacks heat is 0.5, so the colour is 42.5 percent of the way to red and
 			// emission is 0.7 times the base emission colour.
-			float heat = Mathf.Clamp01(count / 30f);
+			float heat = Mathf.Clamp01(count / (float)ZabuzaStaticValues.ironFullRed);
 			if (blade.HasProperty("_Color"))
 			{
 				blade.SetColor("_Color", Color.Lerp(baseColor, new Color(1f, 0.32f, 0.30f), heat * 0.85f));

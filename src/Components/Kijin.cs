@@ -48,8 +48,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             // Summoning again restarts the run, so both the 12s hold and the 24s cap count from
             // the new summon.
             kijin.startedAt = Time.fixedTime;
-            kijin.endsAt = Time.fixedTime + 12f;
-            body.AddTimedBuff(ZabuzaBuffs.kijinBuff, 12f);
+            kijin.endsAt = Time.fixedTime + ZabuzaStaticValues.kijinDuration;
+            body.AddTimedBuff(ZabuzaBuffs.kijinBuff, ZabuzaStaticValues.kijinDuration);
 
             // A harmless mist at his feet where he summons the demon.
             if (ZabuzaAssets.demonMistProjectile)
@@ -103,7 +103,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
             // Worked numbers: summoned at 0s, endsAt is 12. A kill at 5s moves it to 13, so the
             // buff is re-added for 8s. Repeated kills stop adding time once endsAt reaches 24.
-            endsAt = Mathf.Min(endsAt + 1f, startedAt + 24f);
+            endsAt = Mathf.Min(endsAt + ZabuzaStaticValues.kijinKillExtension, startedAt + ZabuzaStaticValues.kijinMaxDuration);
             float remaining = endsAt - Time.fixedTime;
             // Once the run's end has passed, the buff is left alone rather than given a zero or
             // negative duration.
@@ -117,13 +117,13 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 return;
 
             if (sender.HasBuff(ZabuzaBuffs.kijinBuff))
-                args.attackSpeedMultAdd += 0.3f;
+                args.attackSpeedMultAdd += ZabuzaStaticValues.kijinAttackSpeed;
 
             if (sender.HasBuff(ZabuzaBuffs.vanishBuff))
-                args.moveSpeedMultAdd += 0.3f;
+                args.moveSpeedMultAdd += ZabuzaStaticValues.invisibleSpeedBonus;
 
             if (sender.HasBuff(ZabuzaBuffs.mistRushBuff))
-                args.moveSpeedMultAdd += 0.4f;
+                args.moveSpeedMultAdd += ZabuzaStaticValues.mistRushSpeed;
         }
 
         // The closer to death Zabuza's body is, the keener the hunger his demon
@@ -137,7 +137,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             // InverseLerp clamps, so the bonus is 0 at full health and 1 at or below a quarter.
             // Example: a fraction of 0.625 gives 0.5, a fury of 0.25 and damage multiplied by
             // 1.25.
-            float closeness = Mathf.InverseLerp(1f, 0.25f, body.healthComponent.combinedHealthFraction);
+            float closeness = Mathf.InverseLerp(1f, ZabuzaStaticValues.kijinLowHealthFrom, body.healthComponent.combinedHealthFraction);
             return furyMax * closeness;
         }
 
@@ -170,7 +170,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
             // 15% of the damage actually dealt, so a 200 damage hit heals 30. The hit's proc chain
             // mask is passed along with the heal.
-            owner.healthComponent.Heal(report.damageDealt * 0.15f, report.damageInfo.procChainMask, true);
+            owner.healthComponent.Heal(report.damageDealt * ZabuzaStaticValues.kijinLifesteal, report.damageInfo.procChainMask, true);
         }
     }
 

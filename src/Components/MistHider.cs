@@ -22,13 +22,13 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		public bool SilentKill(HealthComponent victim)
 		{
 			if (!current || !victim) return false;
-			bool cutting = body.HasBuff(ZabuzaBuffs.kijinBuff);
-			bool mimed = ZabuzaKizuna.BlindedByTaka(body, victim.body);
+			bool demon = body.HasBuff(ZabuzaBuffs.kijinBuff);
+			bool blinded = ZabuzaKizuna.BlindedByTaka(body, victim.body);
 			if (cut.TryGetValue(victim, out var done))
 			{
 				// With Kijin or a blinded victim the repeat rule is a three second cooldown across
 				// clouds; otherwise a victim counts again only in a different cloud.
-				if (cutting || mimed ? Time.fixedTime - done.time < 3f : done.zone == current) return false;
+				if (demon || blinded ? Time.fixedTime - done.time < ZabuzaStaticValues.kijinSilentKillRefresh : done.zone == current) return false;
 			}
 			cut[victim] = (current, Time.fixedTime);
 			// Above 256 entries, dead or destroyed victims are dropped; live ones stay however
@@ -54,7 +54,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			if (!body || !body.teamComponent) return;
 			var owner = body.gameObject;
 			// Squared distance for 10 units; closer enemies keep tracking unless blinded.
-			float near = 10f * 10f;
+			float near = ZabuzaStaticValues.hiddenRange * ZabuzaStaticValues.hiddenRange;
 			foreach (var master in CharacterMaster.readOnlyInstancesList)
 			{
 				if (!master || master.teamIndex == body.teamComponent.teamIndex) continue;
@@ -93,7 +93,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 				{
 					body.AddBuff(ZabuzaBuffs.hiddenBuff);
 					// Entering the cloud also grants a short Mist Rush buff.
-					body.AddTimedBuff(ZabuzaBuffs.mistRushBuff, 1.5f);
+					body.AddTimedBuff(ZabuzaBuffs.mistRushBuff, ZabuzaStaticValues.mistRushDuration);
 				}
 				else body.RemoveBuff(ZabuzaBuffs.hiddenBuff);
 			}

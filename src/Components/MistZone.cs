@@ -133,16 +133,16 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		private GameObject Piece(Vector3 at)
 		{
 			if (!ZabuzaAssets.mistVisual) return null;
-			var obj = Instantiate(ZabuzaAssets.mistVisual, at, Quaternion.identity);
-			obj.transform.localScale = Vector3.one * radius;
-			if (line) Thin(obj, lineDensity);
+			var puff = Instantiate(ZabuzaAssets.mistVisual, at, Quaternion.identity);
+			puff.transform.localScale = Vector3.one * radius;
+			if (line) Thin(puff, lineDensity);
 			// Other players' clouds are sparser and fainter; a following cloud
 			// is a little of both for its own player.
-			if (!IsLocal(Owner)) Faint(obj);
-			else if (follow) Faint(obj, followDensity, followAlpha);
-			var view = obj.GetComponent<MistVisual>();
+			if (!IsLocal(Owner)) Faint(puff);
+			else if (follow) Faint(puff, followDensity, followAlpha);
+			var view = puff.GetComponent<MistVisual>();
 			if (view) view.Begin(radius);
-			return obj;
+			return puff;
 		}
 
 		private static void Thin(GameObject piece, float density)
@@ -214,9 +214,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			var targets = new List<Vector3>();
 			// With lineBehind 3 and radius 10, this adds one point 3 back; a zero lineBehind adds
 			// none.
-			for (float back0 = lineBehind; back0 > 0.01f; back0 -= step)
+			for (float behind = lineBehind; behind > 0.01f; behind -= step)
 			{
-				targets.Add(at - back * back0);
+				targets.Add(at - back * behind);
 			}
 			for (float travelled = 0f; travelled < run + 0.01f; travelled += step)
 			{
@@ -237,7 +237,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 				spots.Add(hit.point);
 				// Puffs are shown only about 0.97 radius apart or more (0.95 of the squared
 				// radius); closer ground points still join the hide area.
-				if (last.HasValue && (hit.point - last.Value).sqrMagnitude < radius * 1f * radius * 1f * 0.95f) continue;
+				if (last.HasValue && (hit.point - last.Value).sqrMagnitude < radius * lineVisualGap * radius * lineVisualGap * 0.95f) continue;
 				last = hit.point;
 				var piece = Piece(hit.point);
 				if (piece) visuals.Add(piece);

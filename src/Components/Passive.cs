@@ -112,7 +112,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 if (mist && mist.SilentKill(victim))
                 {
                     damageInfo.crit = true;
-                    AddIron(attacker, 2);
+                    AddIron(attacker, ZabuzaStaticValues.silentKillIron);
                     if (ZabuzaAssets.silentKillEffect)
                     {
                         EffectManager.SpawnEffect(ZabuzaAssets.silentKillEffect,
@@ -144,14 +144,14 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             if (ZabuzaDamage.Is(di, ZabuzaDamage.cut))
             {
                 bool spread = ZabuzaKizuna.ChilledByPartner(attacker, report.victimBody);
-                AddIron(attacker, wet || spread ? 2 : 1);
+                AddIron(attacker, wet || spread ? ZabuzaStaticValues.ironPerWetCut : ZabuzaStaticValues.ironPerCut);
                 if (spread) ZabuzaKizuna.ChilledCut(attacker, report.victimBody);
                 ZabuzaKizuna.Cut(report.victimBody);
             }
             // Wet is only applied to a victim still alive after the hit, and lasts 5 seconds.
             if (ZabuzaDamage.Is(di, ZabuzaDamage.water) && report.victim && report.victim.alive)
             {
-                report.victimBody.AddTimedBuff(ZabuzaBuffs.wetBuff, 5f);
+                report.victimBody.AddTimedBuff(ZabuzaBuffs.wetBuff, ZabuzaStaticValues.wetDuration);
             }
             if (ZabuzaDamage.Is(di, ZabuzaDamage.decapitation))
             {
@@ -176,7 +176,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             if (!NetworkServer.active || !body || !ZabuzaBuffs.ironBuff) return;
             for (int i = 0; i < count; i++)
             {
-                body.AddTimedBuff(ZabuzaBuffs.ironBuff, 10f);
+                body.AddTimedBuff(ZabuzaBuffs.ironBuff, ZabuzaStaticValues.ironLifetime);
             }
         }
 

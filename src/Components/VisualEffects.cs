@@ -1,6 +1,5 @@
 using RoR2;
 using RoR2.UI;
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -42,44 +41,44 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		{
 			// Re-resolve the body only when the HUD's target changes; a new target resets flash
 			// and rim so effects never carry over between bodies.
-			var gameObject = (bool)hud ? hud.targetBodyObject : null;
-			if (gameObject != lastTarget)
+			var targetObject = hud ? hud.targetBodyObject : null;
+			if (targetObject != lastTarget)
 			{
-				lastTarget = gameObject;
-				targetBody = (bool)gameObject ? gameObject.GetComponent<CharacterBody>() : null;
+				lastTarget = targetObject;
+				targetBody = targetObject ? targetObject.GetComponent<CharacterBody>() : null;
 				// Seeding wasActive from the current buff state stops a target switch onto a body
 				// already in Kijin from firing the entry flash.
-				wasActive = (bool)targetBody && targetBody.HasBuff(ZabuzaBuffs.kijinBuff);
+				wasActive = targetBody && targetBody.HasBuff(ZabuzaBuffs.kijinBuff);
 				flash = 0f;
 				rim = 0f;
 			}
 			// The effect counts as active only while the buff is present and the body is alive, so
 			// a dead body fades out even if the buff lingers.
-			var flag = (bool)targetBody && targetBody.HasBuff(ZabuzaBuffs.kijinBuff) && (bool)targetBody.healthComponent && targetBody.healthComponent.alive;
-			if (flag && !wasActive)
+			var active = targetBody && targetBody.HasBuff(ZabuzaBuffs.kijinBuff) && targetBody.healthComponent && targetBody.healthComponent.alive;
+			if (active && !wasActive)
 			{
 				flash = 1f;
 			}
-			wasActive = flag;
+			wasActive = active;
 			// The flash decays linearly from 1 to 0 over flashTime, i.e. 0.9 s.
 			flash = Mathf.Max(0f, flash - Time.deltaTime / flashTime);
 			// Fury is normalised so a FuryBonus of 0.5 or more gives full strength; 0.25 gives
 			// 0.5.
-			var num = flag ? Mathf.Clamp01(Kijin.FuryBonus(targetBody) / 0.5f) : 0f;
+			var fury = active ? Mathf.Clamp01(Kijin.FuryBonus(targetBody) / Kijin.furyMax) : 0f;
 			// Breathing factor swings between 0.64 and 1.0 about 1.1 times per second.
-			var num2 = 0.82f + 0.18f * Mathf.Sin(Time.time * breathRate * 2f * (float)Math.PI);
+			var breath = 0.82f + 0.18f * Mathf.Sin(Time.time * breathRate * 2f * Mathf.PI);
 			// Rim target runs from 0.12 to 0.32 as fury rises, scaled by the breath; at full fury
 			// and breath peak it is 0.32.
-			var target = flag ? Mathf.Lerp(0.12f, 0.32f, num) * num2 : 0f;
+			var target = active ? Mathf.Lerp(rimRest, rimFury, fury) * breath : 0f;
 			// Frame-rate independent easing: each second closes about 98% of the gap (1 - e^-4).
-			rim = Mathf.Lerp(rim, target, 1f - Mathf.Exp(-4f * Time.deltaTime));
+			rim = Mathf.Lerp(rim, target, 1f - Mathf.Exp(-rimEase * Time.deltaTime));
 			// Squaring the flash makes it fall off faster than linear; right at entry the alpha is
 			// 0.95, above any rim value.
-			var num3 = Mathf.Max(rim, 0.95f * flash * flash);
+			var alpha = Mathf.Max(rim, flashPeak * flash * flash);
 			// Below this alpha the image is disabled rather than drawn nearly invisible.
-			if (num3 <= 0.005f)
+			if (alpha <= 0.005f)
 			{
-				if ((bool)image)
+				if (image)
 				{
 					image.enabled = false;
 				}
@@ -92,30 +91,30 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 				return;
 			}
 			image.enabled = true;
-			image.color = new Color(red.r, red.g, red.b, num3);
+			image.color = new Color(red.r, red.g, red.b, alpha);
 		}
 
 		private bool Build()
 		{
-			var transform = (bool)hud && (bool)hud.mainContainer ? hud.mainContainer.transform : null;
-			if (!transform)
+			var container = hud && hud.mainContainer ? hud.mainContainer.transform : null;
+			if (!container)
 			{
 				return false;
 			}
-			var gameObject = new GameObject("ZabuzaKijinScreen", typeof(RectTransform));
-			gameObject.layer = transform.gameObject.layer;
-			var obj = (RectTransform)gameObject.transform;
-			obj.SetParent(transform, false);
-			obj.anchorMin = Vector2.zero;
-			obj.anchorMax = Vector2.one;
-			obj.offsetMin = Vector2.zero;
-			obj.offsetMax = Vector2.zero;
+			var overlay = new GameObject("ZabuzaKijinScreen", typeof(RectTransform));
+			overlay.layer = container.gameObject.layer;
+			var rect = (RectTransform)overlay.transform;
+			rect.SetParent(container, false);
+			rect.anchorMin = Vector2.zero;
+			rect.anchorMax = Vector2.one;
+			rect.offsetMin = Vector2.zero;
+			rect.offsetMax = Vector2.zero;
 			// First sibling draws the overlay behind the other HUD elements.
-			obj.SetAsFirstSibling();
+			rect.SetAsFirstSibling();
 			// Ignoring layout keeps any layout group on the container from resizing the
 			// full-screen stretch.
-			gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-			image = gameObject.AddComponent<RawImage>();
+			overlay.AddComponent<LayoutElement>().ignoreLayout = true;
+			image = overlay.AddComponent<RawImage>();
 			image.texture = Vignette();
 			// Not a raycast target, so the overlay never blocks clicks on the HUD.
 			image.raycastTarget = false;
@@ -129,34 +128,33 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		/// </summary>
 		private static Texture2D Vignette()
 		{
-			if ((bool)vignette)
+			if (vignette)
 			{
 				return vignette;
 			}
-			var num = 256;
-			var num2 = 144;
-			var result = new Texture2D(num, num2, TextureFormat.RGBA32, mipChain: false);
-			result.wrapMode = TextureWrapMode.Clamp;
-			result.name = "texZabuzaKijinVignette";
-			vignette = result;
-			var array = new Color32[num * num2];
-			for (var i = 0; i < num2; i++)
+			var width = 256;
+			var height = 144;
+			vignette = new Texture2D(width, height, TextureFormat.RGBA32, mipChain: false);
+			vignette.wrapMode = TextureWrapMode.Clamp;
+			vignette.name = "texZabuzaKijinVignette";
+			var pixels = new Color32[width * height];
+			for (var i = 0; i < height; i++)
 			{
-				for (var j = 0; j < num; j++)
+				for (var j = 0; j < width; j++)
 				{
-					var num3 = ((float)j + 0.5f) / (float)num * 2f - 1f;
-					var num4 = ((float)i + 0.5f) / (float)num2 * 2f - 1f;
+					var x = (j + 0.5f) / width * 2f - 1f;
+					var y = (i + 0.5f) / height * 2f - 1f;
 					// A cubic superellipse distance gives a rounded-rectangle border instead of a
 					// circle; the corners reach about 1.26.
-					var num5 = Mathf.Pow(Mathf.Pow(Mathf.Abs(num3), 3f) + Mathf.Pow(Mathf.Abs(num4), 3f), 1f / 3f);
+					var distance = Mathf.Pow(Mathf.Pow(Mathf.Abs(x), 3f) + Mathf.Pow(Mathf.Abs(y), 3f), 1f / 3f);
 					// Transparent inside distance 0.6, fully opaque from 1.05 outward,
 					// smoothstepped between.
-					var num6 = Mathf.Clamp01((num5 - 0.6f) / 0.45f);
-					num6 = num6 * num6 * (3f - 2f * num6);
-					array[i * num + j] = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, (byte)Mathf.RoundToInt(num6 * 255f));
+					var edge = Mathf.Clamp01((distance - 0.6f) / 0.45f);
+					edge = edge * edge * (3f - 2f * edge);
+					pixels[i * width + j] = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, (byte)Mathf.RoundToInt(edge * 255f));
 				}
 			}
-			vignette.SetPixels32(array);
+			vignette.SetPixels32(pixels);
 			// Pixel data is discarded from CPU memory after upload, so the texture cannot be
 			// edited again.
 			vignette.Apply(updateMipmaps: false, makeNoLongerReadable: true);
@@ -191,22 +189,22 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private void Update()
 		{
-			var gameObject = (bool)hud ? hud.targetBodyObject : null;
-			if (gameObject != lastTarget)
+			var targetObject = hud ? hud.targetBodyObject : null;
+			if (targetObject != lastTarget)
 			{
-				lastTarget = gameObject;
-				targetBody = (bool)gameObject ? gameObject.GetComponent<CharacterBody>() : null;
+				lastTarget = targetObject;
+				targetBody = targetObject ? targetObject.GetComponent<CharacterBody>() : null;
 				alpha = 0f;
 			}
 			// Mist shows only while hidden with a MistHider present and the body alive; it is
 			// thinner (0.1 vs 0.24) during Kijin.
-			var num = (bool)targetBody && (bool)ZabuzaBuffs.hiddenBuff && targetBody.HasBuff(ZabuzaBuffs.hiddenBuff) && (bool)targetBody.GetComponent<MistHider>() && (bool)targetBody.healthComponent && targetBody.healthComponent.alive ? (targetBody.HasBuff(ZabuzaBuffs.kijinBuff) ? 0.1f : 0.24f) : 0f;
-			num *= 0.88f + 0.12f * Mathf.Sin(Time.time * 0.35f * 2f * (float)Math.PI);
+			var target = targetBody && ZabuzaBuffs.hiddenBuff && targetBody.HasBuff(ZabuzaBuffs.hiddenBuff) && targetBody.GetComponent<MistHider>() && targetBody.healthComponent && targetBody.healthComponent.alive ? (targetBody.HasBuff(ZabuzaBuffs.kijinBuff) ? insideDemon : inside) : 0f;
+			target *= 0.88f + 0.12f * Mathf.Sin(Time.time * breathRate * 2f * Mathf.PI);
 			// Fades in faster (rate 3) than out (rate 2).
-			alpha = Mathf.Lerp(alpha, num, 1f - Mathf.Exp((0f - ((num > alpha) ? 3f : 2f)) * Time.deltaTime));
+			alpha = Mathf.Lerp(alpha, target, 1f - Mathf.Exp(-(target > alpha ? easeIn : easeOut) * Time.deltaTime));
 			if (alpha <= 0.005f)
 			{
-				if ((bool)image)
+				if (image)
 				{
 					image.enabled = false;
 				}
@@ -224,22 +222,22 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private bool Build()
 		{
-			var transform = (bool)hud && (bool)hud.mainContainer ? hud.mainContainer.transform : null;
-			if (!transform)
+			var container = hud && hud.mainContainer ? hud.mainContainer.transform : null;
+			if (!container)
 			{
 				return false;
 			}
-			var gameObject = new GameObject("ZabuzaMistScreen", typeof(RectTransform));
-			gameObject.layer = transform.gameObject.layer;
-			var obj = (RectTransform)gameObject.transform;
-			obj.SetParent(transform, false);
-			obj.anchorMin = Vector2.zero;
-			obj.anchorMax = Vector2.one;
-			obj.offsetMin = Vector2.zero;
-			obj.offsetMax = Vector2.zero;
-			obj.SetAsFirstSibling();
-			gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
-			image = gameObject.AddComponent<RawImage>();
+			var overlay = new GameObject("ZabuzaMistScreen", typeof(RectTransform));
+			overlay.layer = container.gameObject.layer;
+			var rect = (RectTransform)overlay.transform;
+			rect.SetParent(container, false);
+			rect.anchorMin = Vector2.zero;
+			rect.anchorMax = Vector2.one;
+			rect.offsetMin = Vector2.zero;
+			rect.offsetMax = Vector2.zero;
+			rect.SetAsFirstSibling();
+			overlay.AddComponent<LayoutElement>().ignoreLayout = true;
+			image = overlay.AddComponent<RawImage>();
 			image.texture = Fog();
 			image.raycastTarget = false;
 			image.enabled = false;
@@ -248,7 +246,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private static Texture2D Fog()
 		{
-			if ((bool)fog)
+			if (fog)
 			{
 				return fog;
 			}
@@ -266,40 +264,39 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			{
 				// Cells are clamped to 0..15 so the +1 neighbour stays inside the 17x17 lattice;
 				// inputs stay within 0..15 here.
-				var num7 = Mathf.Clamp((int)x, 0, 15);
-				var num8 = Mathf.Clamp((int)y, 0, 15);
-				var t = x - (float)num7;
-				var t2 = y - (float)num8;
-				t = t * t * (3f - 2f * t);
-				t2 = t2 * t2 * (3f - 2f * t2);
-				return Mathf.Lerp(Mathf.Lerp(lattice[num7, num8], lattice[num7 + 1, num8], t), Mathf.Lerp(lattice[num7, num8 + 1], lattice[num7 + 1, num8 + 1], t), t2);
+				var cellX = Mathf.Clamp((int)x, 0, 15);
+				var cellY = Mathf.Clamp((int)y, 0, 15);
+				var tx = x - cellX;
+				var ty = y - cellY;
+				tx = tx * tx * (3f - 2f * tx);
+				ty = ty * ty * (3f - 2f * ty);
+				return Mathf.Lerp(Mathf.Lerp(lattice[cellX, cellY], lattice[cellX + 1, cellY], tx), Mathf.Lerp(lattice[cellX, cellY + 1], lattice[cellX + 1, cellY + 1], tx), ty);
 			}
-			var num2 = 256;
-			var num3 = 144;
-			var result = new Texture2D(num2, num3, TextureFormat.RGBA32, mipChain: false);
-			result.wrapMode = TextureWrapMode.Clamp;
-			result.name = "texZabuzaMistScreen";
-			fog = result;
-			var array = new Color32[num2 * num3];
-			for (var k = 0; k < num3; k++)
+			var width = 256;
+			var height = 144;
+			fog = new Texture2D(width, height, TextureFormat.RGBA32, mipChain: false);
+			fog.wrapMode = TextureWrapMode.Clamp;
+			fog.name = "texZabuzaMistScreen";
+			var pixels = new Color32[width * height];
+			for (var k = 0; k < height; k++)
 			{
-				for (var l = 0; l < num2; l++)
+				for (var l = 0; l < width; l++)
 				{
-					var num4 = ((float)l + 0.5f) / (float)num2 * 2f - 1f;
-					var num5 = ((float)k + 0.5f) / (float)num3 * 2f - 1f;
+					var u = (l + 0.5f) / width * 2f - 1f;
+					var v = (k + 0.5f) / height * 2f - 1f;
 					// Exponent 2.5 with the y stretch gives a softer, slightly taller-weighted
 					// border than the Kijin vignette.
-					var num6 = Mathf.Pow(Mathf.Pow(Mathf.Abs(num4), 2.5f) + Mathf.Pow(Mathf.Abs(num5 * 1.15f), 2.5f), 0.4f);
-					var num7 = 0.6f * Noise((num4 + 1f) * 4f, (num5 + 1f) * 2.5f) + 0.4f * Noise((num4 + 1f) * 7.5f, (num5 + 1f) * 5f);
-					var num8 = Mathf.Clamp01((num6 - 0.45f + 0.25f * (num7 - 0.5f)) / 0.75f);
-					num8 = num8 * num8 * (3f - 2f * num8);
+					var distance = Mathf.Pow(Mathf.Pow(Mathf.Abs(u), 2.5f) + Mathf.Pow(Mathf.Abs(v * 1.15f), 2.5f), 0.4f);
+					var noise = 0.6f * Noise((u + 1f) * 4f, (v + 1f) * 2.5f) + 0.4f * Noise((u + 1f) * 7.5f, (v + 1f) * 5f);
+					var edge = Mathf.Clamp01((distance - 0.45f + 0.25f * (noise - 0.5f)) / 0.75f);
+					edge = edge * edge * (3f - 2f * edge);
 					// Alpha is scaled from 1.0 at the first row to 0.55 at the last.
-					var num9 = Mathf.Lerp(1f, 0.55f, ((float)k + 0.5f) / (float)num3);
-					var a = Mathf.Clamp01(0.3f + 0.7f * num8) * (0.75f + 0.25f * num7) * num9;
-					array[k * num2 + l] = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, (byte)Mathf.RoundToInt(a * 255f));
+					var fade = Mathf.Lerp(1f, 0.55f, (k + 0.5f) / height);
+					var a = Mathf.Clamp01(0.3f + 0.7f * edge) * (0.75f + 0.25f * noise) * fade;
+					pixels[k * width + l] = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, (byte)Mathf.RoundToInt(a * 255f));
 				}
 			}
-			fog.SetPixels32(array);
+			fog.SetPixels32(pixels);
 			fog.Apply(updateMipmaps: false, makeNoLongerReadable: true);
 			return fog;
 		}

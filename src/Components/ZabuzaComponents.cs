@@ -48,9 +48,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			body.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
 			// A freshly added component already has motor set, since Awake runs inside
 			// AddComponent; the original air control is captured there only once.
-			if ((bool)flight.motor && !keepControl)
+			if (flight.motor && !keepControl)
 			{
-				flight.motor.airControl = 0.1f;
+				flight.motor.airControl = airControl;
 			}
 		}
 
@@ -58,8 +58,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		{
 			body = GetComponent<CharacterBody>();
 			motor = GetComponent<CharacterMotor>();
-			ownFallImmunity = (bool)body && (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
-			if ((bool)motor)
+			ownFallImmunity = body && (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
+			if (motor)
 			{
 				normalAirControl = motor.airControl;
 			}
@@ -68,13 +68,13 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		private void FixedUpdate()
 		{
 			age += Time.fixedDeltaTime;
-			if ((bool)motor && !motor.isGrounded)
+			if (motor && !motor.isGrounded)
 			{
 				airborne = true;
 			}
 			// A landing ends flight only after first leaving the ground and after 0.2 s, so a
 			// launch starting on the ground is not cancelled immediately.
-			if ((airborne && (bool)motor && motor.isGrounded && age > 0.2f) || age > 6f)
+			if ((airborne && motor && motor.isGrounded && age > minAirTime) || age > maxDuration)
 			{
 				Destroy(this);
 			}
@@ -86,11 +86,11 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		/// </summary>
 		private void OnDestroy()
 		{
-			if ((bool)body && !ownFallImmunity)
+			if (body && !ownFallImmunity)
 			{
 				body.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
 			}
-			if ((bool)motor)
+			if (motor)
 			{
 				motor.airControl = normalAirControl;
 			}
@@ -119,7 +119,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		{
 			// A near-zero aim counts as not looking down; at 30 degrees, normalised y must be at
 			// most -0.5.
-			return aim.sqrMagnitude > 0.0001f && aim.normalized.y <= 0f - Mathf.Sin(degrees * ((float)Math.PI / 180f));
+			return aim.sqrMagnitude > 0.0001f && aim.normalized.y <= -Mathf.Sin(degrees * Mathf.Deg2Rad);
 		}
 
 		private void Awake()
@@ -129,7 +129,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private void FixedUpdate()
 		{
-			if ((bool)motor && motor.isGrounded)
+			if (motor && motor.isGrounded)
 			{
 				spent = false;
 			}
@@ -153,13 +153,13 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 	{
 		public static bool EnemyNear(GameObject self, TeamIndex team, Vector3 point, float radius)
 		{
-			var own = (bool)self ? self.GetComponent<HealthComponent>() : null;
-			foreach (var item in Physics.OverlapSphere(point, radius, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide))
+			var own = self ? self.GetComponent<HealthComponent>() : null;
+			foreach (var collider in Physics.OverlapSphere(point, radius, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide))
 			{
-				var component = item.GetComponent<HurtBox>();
+				var hurtBox = collider.GetComponent<HurtBox>();
 				// Skips the caller's own health component and anything friendly-fire rules forbid
 				// hitting.
-				if ((bool)component && (bool)component.healthComponent && component.healthComponent.alive && !(component.healthComponent == own) && FriendlyFireManager.ShouldDirectHitProceed(component.healthComponent, team))
+				if (hurtBox && hurtBox.healthComponent && hurtBox.healthComponent.alive && hurtBox.healthComponent != own && FriendlyFireManager.ShouldDirectHitProceed(hurtBox.healthComponent, team))
 				{
 					return true;
 				}
@@ -183,7 +183,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			bullseyeSearch.FilterOutGameObject(self);
 			foreach (var result in bullseyeSearch.GetResults())
 			{
-				if ((bool)result && (bool)result.healthComponent && result.healthComponent.alive && (bool)result.healthComponent.body)
+				if (result && result.healthComponent && result.healthComponent.alive && result.healthComponent.body)
 				{
 					return result;
 				}
@@ -208,16 +208,16 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 				maxAngleFilter = 180f
 			};
 			bullseyeSearch.RefreshCandidates();
-			var list = new List<HurtBox>();
-			var hashSet = new HashSet<HealthComponent>();
+			var found = new List<HurtBox>();
+			var seen = new HashSet<HealthComponent>();
 			foreach (var result in bullseyeSearch.GetResults())
 			{
-				if ((bool)result && (bool)result.healthComponent && result.healthComponent.alive && hashSet.Add(result.healthComponent))
+				if (result && result.healthComponent && result.healthComponent.alive && seen.Add(result.healthComponent))
 				{
-					list.Add(result);
+					found.Add(result);
 				}
 			}
-			return list;
+			return found;
 		}
 
 		public static HurtBox Nearest(TeamIndex team, Vector3 point, float radius)
@@ -372,7 +372,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		private void OnEnable()
 		{
 			age = 0f;
-			if ((bool)lightSource)
+			if (lightSource)
 			{
 				lightSource.intensity = intensity;
 			}
@@ -381,7 +381,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		private void Update()
 		{
 			age += Time.deltaTime;
-			if ((bool)lightSource)
+			if (lightSource)
 			{
 				// Linear fade to zero over duration; a zero duration gives zero at once.
 				lightSource.intensity = intensity * Mathf.Clamp01(1f - age / duration);
@@ -394,8 +394,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 			{
 				return;
 			}
-			var componentsInChildren = prefab.GetComponentsInChildren<Light>(includeInactive: true);
-			foreach (var light in componentsInChildren)
+			foreach (var light in prefab.GetComponentsInChildren<Light>(includeInactive: true))
 			{
 				// Every light in the prefab, inactive ones included, gets its own fader.
 				light.gameObject.AddComponent<LightFade>().duration = duration;
@@ -417,7 +416,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 		private void Awake()
 		{
 			// Captures the authored scale, which is the end of the animation.
-			fullScale = base.transform.localScale;
+			fullScale = transform.localScale;
 		}
 
 		private void OnEnable()
@@ -437,10 +436,10 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
 		private void Apply()
 		{
-			var num = Mathf.Clamp01((age - delay) / duration);
+			var progress = Mathf.Clamp01((age - delay) / duration);
 			// Ease-out quadratic: at half the duration the scale is 0.35 + 0.65 * 0.75, about 0.84
 			// of full size.
-			transform.localScale = fullScale * Mathf.Lerp(startScale, 1f, 1f - (1f - num) * (1f - num));
+			transform.localScale = fullScale * Mathf.Lerp(startScale, 1f, 1f - (1f - progress) * (1f - progress));
 		}
 	}
 }

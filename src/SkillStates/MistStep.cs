@@ -33,14 +33,14 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates {
             // Buffs and the clone are created only on the server; the effect and mist projectile
             // follow authority instead.
             if (NetworkServer.active) {
-                characterBody.AddTimedBuff(RoR2Content.Buffs.Cloak, 2f);
-                characterBody.AddTimedBuff(ZabuzaBuffs.vanishBuff, 2f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.Cloak, ZabuzaStaticValues.invisibleDuration);
+                characterBody.AddTimedBuff(ZabuzaBuffs.vanishBuff, ZabuzaStaticValues.invisibleDuration);
 				// The clone faces his flat forward, falling back on world forward when that is
 				// near vertical.
-				Vector3 watchpoint = characterDirection ? characterDirection.forward : transform.forward;
-					watchpoint.y = 0f;
+				Vector3 facing = characterDirection ? characterDirection.forward : transform.forward;
+					facing.y = 0f;
 					WaterClone.Summon(characterBody, where,
-						Quaternion.LookRotation(watchpoint.sqrMagnitude > 0.01f ? watchpoint.normalized : Vector3.forward));
+						Quaternion.LookRotation(facing.sqrMagnitude > 0.01f ? facing.normalized : Vector3.forward));
             }
         }
 

@@ -21,8 +21,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         private const float shinHeight = 0.35f;
 
         /// <summary>
-        /// Used twice: the largest vertical part of a hit normal that still counts as a wall, and
-        /// extra ray length past the capsule radius.
+        /// The largest vertical part of a hit normal that still counts as a wall.
         /// </summary>
         private const float maxWallNormalUp = 0.6f;
 
@@ -229,7 +228,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 // hop of at least 9 up plus a forward push carries the body over the ledge.
                 if (turbo && climbingUp && FindWall(shinHeight, facing, out _))
                 {
-                    float push = Mathf.Max(9f, ClimbSpeed());
+                    float push = Mathf.Max(ZabuzaStaticValues.climbLedgeBoost, ClimbSpeed());
                     characterMotor.velocity = Vector3.up * push
                         + facing * characterBody.moveSpeed * ledgeForwardCoefficient;
                 }
@@ -277,7 +276,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         {
             if (!characterBody)
             {
-                return moveSpeedStat * 1.25f;
+                return moveSpeedStat * ZabuzaStaticValues.climbSpeedCoefficient;
             }
             float speed = characterBody.moveSpeed;
             // Climbing always uses sprint speed: sprint is applied if not already sprinting, then
@@ -286,7 +285,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             {
                 speed *= characterBody.sprintingSpeedMultiplier;
             }
-            return speed * 1.25f;
+            return speed * ZabuzaStaticValues.climbSpeedCoefficient;
         }
 
         private void StopClimbing()
@@ -420,7 +419,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             }
             Vector3 origin = characterBody.footPosition + Vector3.up * height;
             // The ray reaches 0.6 beyond the capsule edge.
-            float distance = characterMotor.capsuleRadius + maxWallNormalUp;
+            float distance = characterMotor.capsuleRadius + ZabuzaStaticValues.climbWallDistance;
             return Physics.Raycast(origin, direction.normalized, out hit, distance,
                     LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                 && Mathf.Abs(hit.normal.y) < maxWallNormalUp;
