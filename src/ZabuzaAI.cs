@@ -23,9 +23,9 @@ namespace ZabuzaMod.Survivors.Zabuza
 
             // Special is checked first, so whenever it is ready and a target in line of sight is
             // within 14 units it takes precedence over everything else.
-            AISkillDriver suiryudan = AddDriver(master, "Use Special Decapitation", SkillSlot.Special,
+            AISkillDriver decapitation = AddDriver(master, "Use Special Decapitation", SkillSlot.Special,
                 0f, 14f, true);
-            suiryudan.buttonPressType = AISkillDriver.ButtonPressType.TapContinuous;
+            decapitation.buttonPressType = AISkillDriver.ButtonPressType.TapContinuous;
             // Utility needs no line of sight, so it can fire at a target within 8 units even when
             // that target is behind cover.
             AISkillDriver kirigakure = AddDriver(master, "Use Utility Kirigakure", SkillSlot.Utility,
@@ -33,9 +33,9 @@ namespace ZabuzaMod.Survivors.Zabuza
             kirigakure.buttonPressType = AISkillDriver.ButtonPressType.TapContinuous;
             // Its minimum range of 6 keeps the secondary from firing point-blank. Inside 6 units,
             // selection falls through to the primary.
-            AISkillDriver suiton = AddDriver(master, "Use Secondary Suiryudan", SkillSlot.Secondary,
+            AISkillDriver suiryudan = AddDriver(master, "Use Secondary Suiryudan", SkillSlot.Secondary,
                 6f, 28f, true);
-            suiton.buttonPressType = AISkillDriver.ButtonPressType.TapContinuous;
+            suiryudan.buttonPressType = AISkillDriver.ButtonPressType.TapContinuous;
             // The primary passes requireSkillReady false, so it stays selectable during its own
             // cooldown and acts as the melee fallback inside 5 units.
             AddDriver(master, "Use Primary Kenjutsu", SkillSlot.Primary,

@@ -150,24 +150,22 @@ namespace ZabuzaMod.Survivors.Zabuza
         {
             // Arguments are radius, duration and follow. The dragon mist is laid out as a line up
             // to 33 units long, at least 6 units long, and starting 3 units behind.
-            dragonMistProjectile = MistProjectile("ZabuzaDragonMist", 5f, 5f, false);
+            dragonMistProjectile = MistProjectile("ZabuzaDragonMist", ZabuzaStaticValues.dragonMistRadius, ZabuzaStaticValues.dragonMistDuration, false);
             MistZone dragonMist = dragonMistProjectile ? dragonMistProjectile.GetComponent<MistZone>() : null;
             if (dragonMist)
             {
                 dragonMist.line = true;
-                dragonMist.lineLength = 33f;
-                dragonMist.lineMinLength = 6f;
-                dragonMist.lineBehind = 3f;
+                dragonMist.lineLength = ZabuzaStaticValues.dragonLength;
+                dragonMist.lineMinLength = ZabuzaStaticValues.dragonMinLength;
+                dragonMist.lineBehind = ZabuzaStaticValues.dragonMistBehind;
             }
 
-            stepMistProjectile = MistProjectile("ZabuzaStepMist", 12f, 8f, false);
+            stepMistProjectile = MistProjectile("ZabuzaStepMist", ZabuzaStaticValues.mistStepRadius, ZabuzaStaticValues.mistStepMistDuration, false);
             // The demon mist is the only one with follow set, and at 26 seconds it is the
             // longest-lived.
-            demonMistProjectile = MistProjectile("ZabuzaDemonMist", 10f, 26f, true);
+            demonMistProjectile = MistProjectile("ZabuzaDemonMist", ZabuzaStaticValues.kijinMistRadius, 26f, true);
 
-            // Radius 8 and duration 5 match windMistRadius and windMistDuration. If you change
-            // one, change the other to keep them in step.
-            windMistProjectile = MistProjectile("ZabuzaWindMist", 8f, 5f, false);
+            windMistProjectile = MistProjectile("ZabuzaWindMist", windMistRadius, windMistDuration, false);
             MistZone windMist = windMistProjectile ? windMistProjectile.GetComponent<MistZone>() : null;
             if (windMist)
             {
@@ -281,12 +279,12 @@ namespace ZabuzaMod.Survivors.Zabuza
 
         internal static GameObject LoadPrefab(string name)
         {
-            GameObject obj = bundle.LoadAsset<GameObject>(name);
-            if (!obj)
+            GameObject prefab = bundle.LoadAsset<GameObject>(name);
+            if (!prefab)
             {
                 Log.ErrorAssetBundle(name, bundle.name);
             }
-            return obj;
+            return prefab;
         }
 
         internal static Material LoadMaterial(string name)
@@ -305,25 +303,25 @@ namespace ZabuzaMod.Survivors.Zabuza
         /// </summary>
         internal static GameObject LoadEffect(string name, float lifetime, bool parentToTransform = false, string sound = "")
         {
-            GameObject obj = Modules.Asset.LoadEffect(bundle, name, sound, parentToTransform);
-            if (obj)
+            GameObject effect = Modules.Asset.LoadEffect(bundle, name, sound, parentToTransform);
+            if (effect)
             {
-                obj.GetComponent<DestroyOnTimer>().duration = lifetime;
-                obj.GetComponent<VFXAttributes>().DoNotPool = true;
+                effect.GetComponent<DestroyOnTimer>().duration = lifetime;
+                effect.GetComponent<VFXAttributes>().DoNotPool = true;
             }
-            return obj;
+            return effect;
         }
 
         // Loads an effect that applies the scale given in its spawn data.
         internal static GameObject LoadScaledEffect(string name, float lifetime, string sound = "")
         {
-            GameObject obj = LoadEffect(name, lifetime, false, sound);
-            if (obj)
+            GameObject effect = LoadEffect(name, lifetime, false, sound);
+            if (effect)
             {
                 // With this set, the scale passed in EffectData resizes the effect.
-                obj.GetComponent<EffectComponent>().applyScale = true;
+                effect.GetComponent<EffectComponent>().applyScale = true;
             }
-            return obj;
+            return effect;
         }
 
         // Loads an asset from the game's addressables.

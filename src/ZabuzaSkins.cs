@@ -57,7 +57,7 @@ namespace ZabuzaMod.Survivors.Zabuza
             lookup.children = model.GetComponent<ChildLocator>();
 
             // Default: his own body shown, the Kirigakure body hidden.
-            SkinDef skinDefaultSkin = Skins.CreateSkinDef("DEFAULT_SKIN", defaultIcon,
+            SkinDef defaultSkin = Skins.CreateSkinDef("DEFAULT_SKIN", defaultIcon,
                 model.baseRendererInfos, model.gameObject, FindParts(own, ref lookup), FindParts(kiri, ref lookup), null);
 
             // Kirigakure: the Kirigakure body shown, his own hidden. Unlocked by mastery.
@@ -71,25 +71,25 @@ namespace ZabuzaMod.Survivors.Zabuza
                 new Color(0.88f, 0.88f, 0.86f));
             // The shown and hidden lists are the reverse of the default skin's, so each skin hides
             // the other body; the unlockable is built from the same token and icon.
-            SkinDef skinKiriSkin = Skins.CreateSkinDef(kiriToken, kiriSkinIcon,
+            SkinDef kiriSkin = Skins.CreateSkinDef(kiriToken, kiriSkinIcon,
                 model.baseRendererInfos, model.gameObject,
                 FindParts(kiri, ref lookup), FindParts(own, ref lookup), ZabuzaMastery.Unlockable(kiriToken, kiriSkinIcon));
 
-            skins = new SkinDef[] { skinDefaultSkin, skinKiriSkin };
+            skins = new SkinDef[] { defaultSkin, kiriSkin };
             // The model and the display share one array, so the skin index chosen in the lobby
             // matches the index in play.
             model.gameObject.AddComponent<ModelSkinController>().skins = skins;
 
             if (display)
             {
-                ModelSkinController c = display.GetComponent<ModelSkinController>();
+                ModelSkinController controller = display.GetComponent<ModelSkinController>();
                 // The display's existing controller is reused when there is one, so a second
                 // controller is never added.
-                if (!c)
+                if (!controller)
                 {
-                    c = display.AddComponent<ModelSkinController>();
+                    controller = display.AddComponent<ModelSkinController>();
                 }
-                c.skins = skins;
+                controller.skins = skins;
             }
         }
     }

@@ -68,7 +68,7 @@ namespace ZabuzaMod.Survivors.Zabuza
             ramp.name = "texZabuzaRim";
             rimRamp = ramp;
             Color metal = new Color(0.45f, 0.52f, 0.6f);
-            Color hidden = new Color(0.85f, 0.9f, 0.95f);
+            Color pale = new Color(0.85f, 0.9f, 0.95f);
             for (int x = 0; x < 64; x++)
             {
                 // t runs 0 to 1 across the 64 columns: black up to 0.45, easing into metal by
@@ -77,7 +77,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 // halfway between black and metal
                 float t = x / 63f;
                 Color c = Color.Lerp(Color.black, metal, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.45f, 0.82f, t)));
-                c = Color.Lerp(c, hidden, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.85f, 1f, t)));
+                c = Color.Lerp(c, pale, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.85f, 1f, t)));
                 // all 4 rows are identical, since the ramp only varies along x
                 for (int y = 0; y < 4; y++)
                 {
@@ -177,8 +177,8 @@ namespace ZabuzaMod.Survivors.Zabuza
             }
             StormVoice.Init(new[]
             {
-                "Zabuza_Voices.bnk",
-                "Zabuza_Sfx.bnk"
+                ZabuzaVoiceLines.resource,
+                ZabuzaSfx.resource
             });
 
             ZabuzaDamage.Init();
@@ -237,7 +237,7 @@ namespace ZabuzaMod.Survivors.Zabuza
             // slash: 7.5 wide, 3.4 tall, 5 deep, centred 2.5 ahead, so it reaches from the body to
             // 5 in front. air slash: 6.5 wide, 5 tall, 5 deep, centred 2 ahead, so it reaches from
             // 0.5 behind to 4.5 in front, and extends lower and higher
-            const float range = 5f;
+            const float range = ZabuzaStaticValues.slashReach;
             Prefabs.SetupHitBoxGroup(characterModelObject, "SlashGroup", new[]
             {
                 CreateHitboxTransform("SlashHitbox", new Vector3(0f, 1.2f, range * 0.5f), new Vector3(range * 1.5f, 3.4f, range))
@@ -321,7 +321,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 activationState = new SerializableEntityStateType(typeof(WaterDragon)),
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 8f,
+                baseRechargeInterval = ZabuzaStaticValues.dragonCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -342,7 +342,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 activationState = new SerializableEntityStateType(typeof(MistStep)),
                 activationStateMachineName = "Slide",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 10f,
+                baseRechargeInterval = ZabuzaStaticValues.mistStepCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -365,7 +365,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 activationState = new SerializableEntityStateType(typeof(Decapitation)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 8f,
+                baseRechargeInterval = ZabuzaStaticValues.decapitationCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -408,7 +408,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 activationState = new SerializableEntityStateType(typeof(KijinAwaken)),
                 activationStateMachineName = "Kijin",
                 interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 60f,
+                baseRechargeInterval = ZabuzaStaticValues.kijinCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,

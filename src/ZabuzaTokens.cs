@@ -30,7 +30,7 @@ namespace ZabuzaMod.Survivors.Zabuza
         {
             // Every key starts with this prefix, and the skin's token in ZabuzaSkins has to match
             // it.
-            string prefix = "QUANENIA_ZABUZA_";
+            string prefix = ZabuzaSurvivor.ZABUZA_PREFIX;
             string n = Environment.NewLine;
 
             // The color tag opens before the tips and is never closed, so the tips and the text
@@ -101,7 +101,7 @@ namespace ZabuzaMod.Survivors.Zabuza
 
         private static void AddSpanish()
         {
-            string prefix = "QUANENIA_ZABUZA_";
+            string prefix = ZabuzaSurvivor.ZABUZA_PREFIX;
             string n = Environment.NewLine;
 
             string desc = "Zabuza es un espadachín pesado que caza dentro de su niebla, sin ser visto, y alimenta su espada con sangre." +

@@ -44,21 +44,21 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
         void Start()
         {
-            float volume = 20f;
+            float lineLength = 20f;
             float fallTime = 0.7f;
             Vector3 lineStart = transform.position + transform.forward * 3f;
 
-            EffectComponent stroke = GetComponent<EffectComponent>();
-            if (stroke && stroke.effectData != null)
+            EffectComponent effect = GetComponent<EffectComponent>();
+            if (effect && effect.effectData != null)
             {
-                if (stroke.effectData.scale > 0f) volume = stroke.effectData.scale;
-                if (stroke.effectData.genericFloat > 0f) fallTime = stroke.effectData.genericFloat;
-                if (stroke.effectData.start != Vector3.zero) lineStart = stroke.effectData.start;
+                if (effect.effectData.scale > 0f) lineLength = effect.effectData.scale;
+                if (effect.effectData.genericFloat > 0f) fallTime = effect.effectData.genericFloat;
+                if (effect.effectData.start != Vector3.zero) lineStart = effect.effectData.start;
             }
 
             massCenter = transform.position;
             Vector3 direction = transform.forward;
-            lineEnd = lineStart + direction * volume;
+            lineEnd = lineStart + direction * lineLength;
             Vector3 flat = new Vector3(direction.x, 0f, direction.z);
             // A near-vertical direction has no usable horizontal part, so fall back to the
             // pool-to-line heading. If that is also degenerate, use world forward.
@@ -81,7 +81,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             Transform dripPrefab = transform.Find("Dragon/Drip");
             if (dripPrefab)
             {
-                float[] trailsAt = { massShrinkTime, 0.55f, 0.8f };
+                float[] trailsAt = { 0.3f, 0.55f, 0.8f };
                 foreach (float f in trailsAt)
                 {
                     // Extra drips are copies of the prefab, placed at fractions of the body length
@@ -158,9 +158,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 int last = path.Count - 1;
                 tangent = (path[last] - path[last - 1]).normalized;
                 // Past the end the point keeps going along the last tangent, capped at sinkLength
-                // and scaled by massShrinkTime. For example, 5 units past the end gives min(5,
+                // and scaled by 0.3. For example, 5 units past the end gives min(5,
                 // 1.8) * 0.3 = 0.54 units beyond the last point.
-                point = path[last] + tangent * Mathf.Min(s - pathLength, sinkLength) * massShrinkTime;
+                point = path[last] + tangent * Mathf.Min(s - pathLength, sinkLength) * 0.3f;
                 return;
             }
 
@@ -295,9 +295,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 float sb = headAt - b.behind;
                 At(sb, out Vector3 p, out Vector3 tangent);
 
-                Vector3 right = Vector3.Cross(tangent, this.right);
-                if (right.sqrMagnitude < 0.0001f) right = Vector3.up;
-                right.Normalize();
+                Vector3 up = Vector3.Cross(tangent, right);
+                if (up.sqrMagnitude < 0.0001f) up = Vector3.up;
+                up.Normalize();
 
                 // The wave is zero at the head and within 3 units of either end of the path, so
                 // the body enters and leaves straight.
@@ -305,7 +305,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                     * Mathf.Clamp01(sb / 3f)
                     * Mathf.Clamp01((pathLength - sb) / 3f);
                 float wave = b.behind * waveDensity * 2f * Mathf.PI * 0.25f - age * waveSpeed;
-                p += (this.right * Mathf.Sin(wave) + right * (waveSize * Mathf.Cos(wave))) * (waveSize * undulation);
+                p += (right * Mathf.Sin(wave) + up * (waveSize * Mathf.Cos(wave))) * (waveSize * undulation);
 
                 // Bones shrink over sinkLength before the start or after the end. The 0.02 floor
                 // keeps the scale from reaching zero.
@@ -314,7 +314,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                            : 1f;
 
                 b.frame.position = p;
-                b.frame.rotation = Quaternion.LookRotation(tangent, right) * b.restInverse;
+                b.frame.rotation = Quaternion.LookRotation(tangent, up) * b.restInverse;
                 b.frame.localScale = b.restScale * Mathf.Max(0.02f, fade);
             }
 

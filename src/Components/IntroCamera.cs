@@ -80,7 +80,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         readonly Shot[] shots;
         readonly float scale;
         const float scaledUpTo = 4f;
-        const float framedScale = 10f;
+        const float unscaledFrom = 10f;
         CameraRigController rig;
         Stand stand;
         bool released;
@@ -152,7 +152,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             Shot shot = Sample(time);
             // Below 4 units of distance, offsets are scaled by the model's height scale. By 10
             // units, the smoothstep has brought the scale to 1.
-            float size = unscaled ? 1f : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
+            float size = unscaled ? 1f : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (unscaledFrom - scaledUpTo)));
             Vector3 side = Vector3.Cross(Vector3.up, forward);
             Vector3 anchor = feet + (forward * shot.ahead + side * shot.aside) * size;
             Vector3 point = anchor + Vector3.up * (shot.look * size);

@@ -200,7 +200,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         public float attackScale = 0.55f;
         public float attackHold = 0.7f;
         public float shiftRate = 4f;
-        private float lastHit = -99f;
+        private float lastAttack = -99f;
         private bool shown;
         private bool centered;
         private Vector3 oniRestScale;
@@ -218,7 +218,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         private const float fadeTime = 1.5f;
         private const float riseTime = 0.45f;
         private const float riseDepth = 1.6f;
-        private const float wholeTime = 0.7f;
+        private const float holdTime = 0.7f;
         private const float settleTime = 0.6f;
         private const float sinkTime = 0.6f;
         private const float ownPresence = 0.85f;
@@ -318,11 +318,11 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         {
             float rise = Mathf.Clamp01(age / riseTime);
             // For the first 1.15s (rise plus hold), strength only follows the rise.
-            if (age < riseTime + wholeTime)
+            if (age < riseTime + holdTime)
                 return rise;
 
             float rest = OwnView() ? Mathf.Lerp(ownPresence, ownPresenceFury, Fury()) : othersPresence;
-            float settle = Mathf.Clamp01((age - riseTime - wholeTime) / settleTime);
+            float settle = Mathf.Clamp01((age - riseTime - holdTime) / settleTime);
             // Smoothstep ease from full strength to the resting presence over settleTime.
             return Mathf.Lerp(1f, rest, settle * settle * (3f - 2f * settle));
         }
@@ -380,12 +380,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             if (own && bank)
             {
                 if (bank.skill1.down || bank.skill2.down || bank.skill4.down)
-                    lastHit = Time.time;
+                    lastAttack = Time.time;
             }
 
             // Shrinking happens only in the owner's own view, for attackHold seconds after
             // primary, secondary or special is held, and never while sinking.
-            float target = own && Time.time - lastHit < attackHold && sinking < 0f ? 1f : 0f;
+            float target = own && Time.time - lastAttack < attackHold && sinking < 0f ? 1f : 0f;
             // At a rate of 4, a full shift in either direction takes 0.25s. The smoothstep is
             // applied afterwards.
             shiftNow = Mathf.MoveTowards(shiftNow, target, shiftRate * Time.deltaTime);
@@ -413,8 +413,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             Camera cam = Camera.main;
             if (cam && oniModel)
             {
-                // The 3.5 matches oniCenter.y, scaled to world height.
-                Vector3 center = oni.transform.position + Vector3.up * oni.transform.lossyScale.y * 3.5f;
+                // oniCenter's height, scaled to world height.
+                Vector3 center = oni.transform.position + Vector3.up * oni.transform.lossyScale.y * oniCenter.y;
                 // Inside 2.5 units the demon is fully hidden. Beyond 6 units it is unaffected. The
                 // change between them is smoothed.
                 strength *= Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(cameraNear, cameraFar, Vector3.Distance(cam.transform.position, center)));
@@ -422,7 +422,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
 
             // The center fade applies only in the owner's view. It grows in over the settle period
             // and reaches centerFadeMost.
-            float fade = own ? centerFadeMost * Mathf.Clamp01((age - riseTime - wholeTime) / settleTime) : 0f;
+            float fade = own ? centerFadeMost * Mathf.Clamp01((age - riseTime - holdTime) / settleTime) : 0f;
 
             foreach (Renderer renderer in oniRenderers)
             {
@@ -627,12 +627,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             string desc = RoR2.Language.GetString("QUANENIA_ZABUZA_KIJIN_DESCRIPTION");
             // DamageScale minus 1 gives the percent shown, so level 10 shows +40%.
             int damage = Mathf.RoundToInt(100f * (DamageScale(body) - 1f));
-            int demon = Mathf.RoundToInt(100f * (RechargeScale(body) - 1f));
+            int recharge = Mathf.RoundToInt(100f * (RechargeScale(body) - 1f));
             string progress = spanish
                 ? string.Format("<style=cIsUtility>Maestría {0}/{1}</style>: <style=cIsDamage>+{2}% de daño</style> en todo tu kit y el demonio se recarga un {3}% más rápido. Sube con el daño que haces en la partida.",
-                    level, maxLevel, damage, demon)
+                    level, maxLevel, damage, recharge)
                 : string.Format("<style=cIsUtility>Mastery {0}/{1}</style>: <style=cIsDamage>+{2}% damage</style> in your whole kit and the demon recharges {3}% faster. It grows with the damage you deal this run.",
-                    level, maxLevel, damage, demon);
+                    level, maxLevel, damage, recharge);
             return desc + "\n\n" + progress;
         }
     }

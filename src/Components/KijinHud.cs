@@ -169,28 +169,28 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 fit = slot.AddComponent<LayoutElement>();
             }
             fit.ignoreLayout = true;
-            SkillIcon take = slot.GetComponent<SkillIcon>();
-            if (!take)
+            SkillIcon copiedIcon = slot.GetComponent<SkillIcon>();
+            if (!copiedIcon)
             {
                 UnityEngine.Object.Destroy(slot);
                 return false;
             }
             root = (RectTransform)slot.transform;
-            picture = take.iconImage;
-            sweep = take.cooldownRemapPanel;
-            cooldownText = take.cooldownText;
-            readyPanel = take.isReadyPanelObject;
-            flashPanel = take.flashPanelObject;
-            tooltip = take.tooltipProvider ? take.tooltipProvider : slot.GetComponentInChildren<TooltipProvider>(true);
-            if (take.stockText)
+            picture = copiedIcon.iconImage;
+            sweep = copiedIcon.cooldownRemapPanel;
+            cooldownText = copiedIcon.cooldownText;
+            readyPanel = copiedIcon.isReadyPanelObject;
+            flashPanel = copiedIcon.flashPanelObject;
+            tooltip = copiedIcon.tooltipProvider ? copiedIcon.tooltipProvider : slot.GetComponentInChildren<TooltipProvider>(true);
+            if (copiedIcon.stockText)
             {
-                take.stockText.gameObject.SetActive(false);
+                copiedIcon.stockText.gameObject.SetActive(false);
             }
             // The copied SkillIcon is detached and destroyed so it does not keep drawing the
             // special skill over this slot. The binding displays are removed for the same reason,
             // keeping only their text.
-            take.targetSkill = null;
-            UnityEngine.Object.Destroy(take);
+            copiedIcon.targetSkill = null;
+            UnityEngine.Object.Destroy(copiedIcon);
             foreach (InputBindingDisplayController bound
                 in slot.GetComponentsInChildren<InputBindingDisplayController>(true))
             {
@@ -254,15 +254,14 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             Transform home = item.parent;
             PictureBounds(source, panel, out Vector3 iconLow, out _);
             Vector3 apply(Vector3 v) { return panel.TransformPoint(v); }
-            Vector3 wLow = apply(iconLow);
             // The move is worked out in the panel's space and then turned into the parent's local
             // offset, so scaling or rotation between the two does not skew the slot.
-            Vector3 lowLow = home.InverseTransformPoint(wLow);
-            Vector3 lowHigh = home.InverseTransformPoint(apply(
+            Vector3 iconLowLocal = home.InverseTransformPoint(apply(iconLow));
+            Vector3 raisedLowLocal = home.InverseTransformPoint(apply(
                 new Vector3(iconLow.x, above, iconLow.z)));
             root.localRotation = item.localRotation;
             root.localScale = item.localScale;
-            root.localPosition = item.localPosition + (lowHigh - lowLow);
+            root.localPosition = item.localPosition + (raisedLowLocal - iconLowLocal);
             return true;
         }
     }

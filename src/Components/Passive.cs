@@ -134,26 +134,26 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         private static void OnServerDamageDealt(DamageReport report)
         {
             if (!NetworkServer.active || report == null || report.damageInfo == null || !report.victimBody) return;
-            DamageInfo di = report.damageInfo;
+            DamageInfo damageInfo = report.damageInfo;
             CharacterBody attacker = Owner(report.attackerBody);
             if (!attacker || attacker == report.victimBody) return;
             // DoT ticks are ignored here too, so bleeds and burns never build stacks.
-            if ((di.damageType.damageType & DamageType.DoT) != 0) return;
+            if ((damageInfo.damageType.damageType & DamageType.DoT) != 0) return;
             bool wet = report.victimBody.HasBuff(ZabuzaBuffs.wetBuff);
             // A cut on a wet or partner-chilled target grants 2 stacks instead of 1.
-            if (ZabuzaDamage.Is(di, ZabuzaDamage.cut))
+            if (ZabuzaDamage.Is(damageInfo, ZabuzaDamage.cut))
             {
-                bool spread = ZabuzaKizuna.ChilledByPartner(attacker, report.victimBody);
-                AddIron(attacker, wet || spread ? ZabuzaStaticValues.ironPerWetCut : ZabuzaStaticValues.ironPerCut);
-                if (spread) ZabuzaKizuna.ChilledCut(attacker, report.victimBody);
+                bool chilled = ZabuzaKizuna.ChilledByPartner(attacker, report.victimBody);
+                AddIron(attacker, wet || chilled ? ZabuzaStaticValues.ironPerWetCut : ZabuzaStaticValues.ironPerCut);
+                if (chilled) ZabuzaKizuna.ChilledCut(attacker, report.victimBody);
                 ZabuzaKizuna.Cut(report.victimBody);
             }
             // Wet is only applied to a victim still alive after the hit, and lasts 5 seconds.
-            if (ZabuzaDamage.Is(di, ZabuzaDamage.water) && report.victim && report.victim.alive)
+            if (ZabuzaDamage.Is(damageInfo, ZabuzaDamage.water) && report.victim && report.victim.alive)
             {
                 report.victimBody.AddTimedBuff(ZabuzaBuffs.wetBuff, ZabuzaStaticValues.wetDuration);
             }
-            if (ZabuzaDamage.Is(di, ZabuzaDamage.decapitation))
+            if (ZabuzaDamage.Is(damageInfo, ZabuzaDamage.decapitation))
             {
                 // Executes non-boss targets whose remaining health fraction falls below the
                 // threshold, killing them outright and crediting the swordsman.
@@ -278,16 +278,16 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         private void Update()
         {
             if (!trail) return;
-            bool go = Time.time < until;
+            bool emit = Time.time < until;
             // Assigned only on change, so emission isn't reset every frame.
-            if (go != trail.emitting) trail.emitting = go;
-            if (!go) return;
+            if (emit != trail.emitting) trail.emitting = emit;
+            if (!emit) return;
             CharacterBody body = model ? model.body : null;
             // Redness scales linearly with iron stacks and is full at 30. For example, 15 stacks
             // give 0.5.
-            float demon = body ? Mathf.Clamp01(Passive.Iron(body) / 30f) : 0f;
-            Color start = Color.Lerp(new Color(0.85f, 0.92f, 1f, 0.75f), new Color(1f, 0.25f, 0.2f, 0.8f), demon);
-            Color end = Color.Lerp(new Color(0.6f, 0.75f, 0.9f, 0.0f), new Color(0.6f, 0.05f, 0.05f, 0f), demon);
+            float redness = body ? Mathf.Clamp01(Passive.Iron(body) / (float)ZabuzaStaticValues.ironFullRed) : 0f;
+            Color start = Color.Lerp(new Color(0.85f, 0.92f, 1f, 0.75f), new Color(1f, 0.25f, 0.2f, 0.8f), redness);
+            Color end = Color.Lerp(new Color(0.6f, 0.75f, 0.9f, 0.0f), new Color(0.6f, 0.05f, 0.05f, 0f), redness);
             trail.startColor = start;
             trail.endColor = end;
         }

@@ -20,7 +20,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         /// -1 marks an unresolved index until the catalog loads, so IsClone matches nothing before
         /// then.
         /// </summary>
-        private static BodyIndex cloneBodyIndex = (BodyIndex)(-1);
+        private static BodyIndex cloneBodyIndex = BodyIndex.None;
         private static readonly HashSet<ItemIndex> notCopied = new HashSet<ItemIndex>();
 
         public static void Init(GameObject zabuzaBodyPrefab)
@@ -144,12 +144,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
             slashTimer -= Time.fixedDeltaTime;
             if (slashTimer <= 0f)
             {
-                slashTimer = 0.6f;
+                slashTimer = ZabuzaStaticValues.cloneSlashGap;
                 Slash();
             }
             // Lives 3 seconds and then dies on the server, which triggers the burst. That gives
             // about five swings.
-            if (NetworkServer.active && base.fixedAge >= 3f && healthComponent && healthComponent.alive)
+            if (NetworkServer.active && base.fixedAge >= ZabuzaStaticValues.cloneLifetime && healthComponent && healthComponent.alive)
             {
                 base.healthComponent.Suicide();
             }
@@ -159,7 +159,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
         {
             // Animation and sound play even without a target; damage needs both the server and a
             // target within 9 units.
-            HurtBox target = Targets.Nearest(GetTeam(), base.characterBody.corePosition, 9f);
+            HurtBox target = Targets.Nearest(GetTeam(), base.characterBody.corePosition, ZabuzaStaticValues.cloneSearchRadius);
             if (target && characterDirection)
             {
                 Vector3 to = target.transform.position - transform.position;
@@ -179,9 +179,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = base.characterBody.corePosition + dir * 2.4f + Vector3.up * 0.5f,
-                radius = 4f,
+                radius = ZabuzaStaticValues.cloneSlashRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 1.5f * damageStat,
+                baseDamage = ZabuzaStaticValues.cloneSlashDamage * damageStat,
                 baseForce = 200f,
                 crit = base.RollCrit(),
                 damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility),
@@ -229,9 +229,9 @@ namespace ZabuzaMod.Survivors.Zabuza.Components
                 teamIndex = characterBody ? characterBody.teamComponent.teamIndex : TeamIndex.Player,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = position,
-                radius = 5f,
+                radius = ZabuzaStaticValues.cloneBurstRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 2.5f * (characterBody ? characterBody.damage : 12f),
+                baseDamage = ZabuzaStaticValues.cloneBurstDamage * (characterBody ? characterBody.damage : 12f),
                 baseForce = 600f,
                 crit = characterBody && characterBody.RollCrit(),
                 damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility),
