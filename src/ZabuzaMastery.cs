@@ -30,7 +30,7 @@ namespace ZabuzaMod.Survivors.Zabuza
                 return unlockable;
             }
 
-            unlockable = Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
+            unlockable = Content.CreateAndAddUnlockableDef(unlockableIdentifier, skinNameToken, icon);
             // The token is built from the identifier in upper case, so renaming the identifier
             // also renames the token.
             string token = "ACHIEVEMENT_" + identifier.ToUpperInvariant();

@@ -423,7 +423,7 @@ namespace ZabuzaMod.Survivors.Zabuza
 
             KijinController.icon = kijinDef.icon;
             // defaults to X and can be rebound from the config
-            KijinController.key = Modules.Config.BindAndOptions(
+            KijinController.key = Modules.Config.Bind(
                 "Kijin", "Demon key", new KeyboardShortcut(KeyCode.X),
                 "Awakens the demon of the Hidden Mist (Kirigakure no Kijin)");
             bodyPrefab.AddComponent<KijinController>();

@@ -24,7 +24,7 @@ namespace ZabuzaMod.Modules
 
         // There is no in-game options menu in this build, so the file is the only place to change
         // an entry.
-        public static ConfigEntry<T> BindAndOptions<T>(string section, string name, T defaultValue, string description)
+        public static ConfigEntry<T> Bind<T>(string section, string name, T defaultValue, string description)
         {
             return configFile.Bind(section, name, defaultValue, description);
         }

@@ -39,17 +39,17 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             // Only the authority picks the branch; other clients get the chosen state through the
             // state machine.
             var chain = AirChain.Get(gameObject);
-            var body = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            var bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
             // The dive needs the "Body" machine to exist, an unspent air chain and an aim at least
             // 35 degrees downward; any of these missing falls back to an air slash.
-            if (!chain.spent && body && AirChain.LookingDown(GetAimRay().direction, 35f))
+            if (!chain.spent && bodyMachine && AirChain.LookingDown(GetAimRay().direction, ZabuzaStaticValues.diveAimAngle))
             {
                 // Marked spent before the dive starts, so a second downward press in the same
                 // airtime gives a normal air slash.
                 chain.spent = true;
                 // The dive runs on the body machine at Skill priority while this weapon state
                 // returns to main, so the primary does not hold the dive.
-                body.SetInterruptState(new DiveCut(), InterruptPriority.Skill);
+                bodyMachine.SetInterruptState(new DiveCut(), InterruptPriority.Skill);
                 outer.SetNextStateToMain();
                 return;
             }
@@ -99,7 +99,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         public override void OnEnter()
         {
             hitboxGroupName = "SlashGroup";
-            state = ZabuzaAnimator.SlashStates[step];
+            animationState = ZabuzaAnimator.SlashStates[step];
             windowStarts = starts[step];
             windowEnds = ends[step];
             windowRoll = rolls[step];
@@ -134,15 +134,15 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         public override void OnEnter()
         {
             hitboxGroupName = "AirSlashGroup";
-            state = ZabuzaAnimator.AirSlashStates[step];
+            animationState = ZabuzaAnimator.AirSlashStates[step];
             windowStarts = starts[step];
             windowEnds = ends[step];
             windowRoll = rolls[step];
-            windowDamage = new float[] { 1.8f };
+            windowDamage = new float[] { ZabuzaStaticValues.airSlashDamage };
             procCoefficient = 1f;
             pushForce = 0f;
             bonusForce = Vector3.zero;
-            baseDuration = 0.55f;
+            baseDuration = ZabuzaStaticValues.airSlashDuration;
             earlyExitPercentTime = 0.65f;
             hitStopDuration = 0.05f;
             attackRecoil = 0.5f;
@@ -228,11 +228,11 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             }
 
             // Speed is set again every tick, so nothing can slow the plunge.
-            characterMotor.velocity = direction * 40f;
+            characterMotor.velocity = direction * ZabuzaStaticValues.diveSpeed;
 
             // The short delay stops the ground still under the feet at takeoff from counting as a
             // landing; the 2.5 s cap ends a dive that never touches anything.
-            if (grounded && fixedAge > 0.27f || Targets.EnemyNear(gameObject, GetTeam(), characterBody.footPosition, contactRadius) || fixedAge > 2.5f)
+            if (grounded && fixedAge > 0.27f || Targets.EnemyNear(gameObject, GetTeam(), characterBody.footPosition, contactRadius) || fixedAge > ZabuzaStaticValues.diveMaxDuration)
                 Land();
         }
 
@@ -249,9 +249,9 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = pos,
-                radius = 6f,
+                radius = ZabuzaStaticValues.diveRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 4.5f * damageStat,
+                baseDamage = ZabuzaStaticValues.diveDamageCoefficient * damageStat,
                 baseForce = 600f,
                 bonusForce = Vector3.up * 300f,
                 crit = RollCrit(),
@@ -280,7 +280,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
         public override void OnExit()
         {
-            if (!landed) PlayCrossfade("FullBody, Override", "BufferEmpty", minimumRecover);
+            if (!landed) PlayCrossfade("FullBody, Override", "BufferEmpty", 0.15f);
             SwordTrail.Stop(gameObject);
             base.OnExit();
         }

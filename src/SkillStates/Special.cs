@@ -25,7 +25,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         // the last point is where Zabuza goes if it slips away mid-air.
         private CharacterBody chased;
         private Vector3 lastTo;
-        private bool inTheAir;
+        private bool targetAirborne;
 
         public override void OnEnter()
         {
@@ -44,8 +44,8 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             var ray = GetAimRay();
             // The cone widens from 30 to 90 degrees; only when both cones find nothing does a
             // sealed target serve as the fallback.
-            var target = Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 30f, sight: true)
-                      ?? Targets.UnderCrosshair(gameObject, GetTeam(), ray, 25f, 90f, sight: true)
+            var target = Targets.UnderCrosshair(gameObject, GetTeam(), ray, ZabuzaStaticValues.decapitationRange, ZabuzaStaticValues.decapitationCone, sight: true)
+                      ?? Targets.UnderCrosshair(gameObject, GetTeam(), ray, ZabuzaStaticValues.decapitationRange, ZabuzaStaticValues.decapitationWideCone, sight: true)
                       ?? ZabuzaKizuna.SealedTarget(characterBody, ray);
             var from = characterBody.footPosition;
             if (target && target.healthComponent && target.healthComponent.body)
@@ -60,11 +60,11 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 aim.y = 0f;
                 // A 9 m dash along the flattened aim, snapped to the ground; a straight up or down
                 // aim falls back to the transform's facing.
-                lastTo = Targets.Ground(from + (aim.sqrMagnitude > 0.001f ? aim.normalized : transform.forward) * 9f, 10f);
+                lastTo = Targets.Ground(from + (aim.sqrMagnitude > 0.001f ? aim.normalized : transform.forward) * ZabuzaStaticValues.decapitationBlindLeap, 10f);
             }
             // An aerial target is aimed at its core, well above the feet; against one the
             // slam fires at the slam frame instead of waiting for the ground.
-            inTheAir = chased && IsAirborne(chased);
+            targetAirborne = chased && IsAirborne(chased);
             // Forces the body off the ground, or the character motor would keep it grounded and
             // cancel the upward part of the throw.
             if (characterMotor) characterMotor.Motor.ForceUnground();
@@ -91,7 +91,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         {
             var core = enemy.corePosition;
             // Counts as airborne when the core is more than 3 m above the ground found below it.
-            return core.y - Targets.Ground(core, 25f).y > 3f;
+            return core.y - Targets.Ground(core, 25f).y > ZabuzaStaticValues.decapitationAirHeight;
         }
 
         private void Throw(float remaining)
@@ -119,7 +119,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             if (landed)
             {
                 landAge += Time.fixedDeltaTime;
-                if (isAuthority && landAge >= 0.4f) outer.SetNextStateToMain();
+                if (isAuthority && landAge >= ZabuzaStaticValues.decapitationRecover) outer.SetNextStateToMain();
                 return;
             }
             if (!isAuthority)
@@ -142,7 +142,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             var landedEarly = fixedAge >= 0.27f && isGrounded
                 && (!chased || Vector3.Distance(characterBody.footPosition, lastTo) < 3f);
             // The cap just under 0.8 s is when the slam fires, whatever the state of the throw.
-            if (landedEarly || (inTheAir && fixedAge >= slamFrame) || fixedAge >= 0.79999995f) Slam();
+            if (landedEarly || (targetAirborne && fixedAge >= slamFrame) || fixedAge >= 0.79999995f) Slam();
         }
 
         private void Slam()
@@ -158,9 +158,9 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = pos + aim * 1.2f,
-                radius = 7f,
+                radius = ZabuzaStaticValues.decapitationRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = (6f + 0.5f * iron) * damageStat,
+                baseDamage = (ZabuzaStaticValues.decapitationDamageCoefficient + ZabuzaStaticValues.decapitationIronDamage * iron) * damageStat,
                 baseForce = 500f,
                 bonusForce = Vector3.up * 200f,
                 crit = RollCrit(),
@@ -194,8 +194,8 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 if (iron > 0 && healthComponent)
                 {
                     // Heals 0.5% of max health per stack; 20 stacks heal 10%.
-                    healthComponent.HealFraction(iron * 0.005f, default);
-                    ZabuzaKizuna.YangHeal(characterBody, iron * 0.005f);
+                    healthComponent.HealFraction(iron * ZabuzaStaticValues.decapitationIronHeal, default);
+                    ZabuzaKizuna.YangHeal(characterBody, iron * ZabuzaStaticValues.decapitationIronHeal);
                 }
                 // Spent after the heal, and whether or not any stacks were stored.
                 Passive.SpendIron(characterBody);
@@ -240,7 +240,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (isAuthority && fixedAge >= 0.8f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= ZabuzaStaticValues.kijinAwakenDuration) outer.SetNextStateToMain();
         }
 
         public override void OnExit()

@@ -16,7 +16,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
     // hitbox; the rest are extra overlaps of the same hitbox group at their own strength.
     public abstract class Sweep : BaseMeleeAttack
     {
-        protected string state;
+        protected string animationState;
         protected float[] windowStarts = new float[0];
         protected float[] windowEnds = new float[0];
         protected float[] windowDamage = new float[0];
@@ -92,7 +92,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
         protected override void PlayAttackAnimation()
         {
-            PlayCrossfade("FullBody, Override", state, "Roll.playbackRate", duration, 0.05f);
+            PlayCrossfade("FullBody, Override", animationState, "Roll.playbackRate", duration, 0.05f);
         }
 
         // The flashes are spawned per window in ShowCut instead.

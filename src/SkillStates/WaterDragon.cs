@@ -41,7 +41,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         private float headSpeed;
         private bool crit;
         private uint tag;
-        private readonly HashSet<HealthComponent> hit = new HashSet<HealthComponent>();
+        private readonly HashSet<HealthComponent> caught = new HashSet<HealthComponent>();
         #endregion
 
         #region Frozen
@@ -182,10 +182,10 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
             Vector3 aim = Targets.AimPoint(base.gameObject, ray, 38f) + Vector3.up * 0.8f;
             HurtBox target = Targets.UnderCrosshair(base.gameObject, GetTeam(), ray, 38f, lockAngle, true);
-            CharacterBody assassinated = target && target.healthComponent ? target.healthComponent.body : null;
-            if (assassinated)
+            CharacterBody lockedTarget = target && target.healthComponent ? target.healthComponent.body : null;
+            if (lockedTarget)
             {
-                aim = assassinated.corePosition;
+                aim = lockedTarget.corePosition;
             }
             Vector3 toward = aim - start;
             // aim points closer than 2 metres would give an unstable direction, so the raw aim ray
@@ -195,15 +195,15 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 toward = ray.direction;
             }
             Vector3 direction = toward.normalized;
-            float reach = 33f;
+            float reach = ZabuzaStaticValues.dragonLength;
             // without a lock, the course stops at the first wall but never shortens below 6; a
             // locked run keeps the full 33
-            if (!assassinated && Physics.Raycast(start, direction, out RaycastHit hit, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (!lockedTarget && Physics.Raycast(start, direction, out RaycastHit hit, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
-                reach = Mathf.Max(6f, hit.distance);
+                reach = Mathf.Max(ZabuzaStaticValues.dragonMinLength, hit.distance);
             }
             lineDirection = direction;
-            course = new DragonCourse(start, direction, reach, assassinated);
+            course = new DragonCourse(start, direction, reach, lockedTarget);
             // the mass rises behind the body, to its right and above its head, and curves down
             // onto the start of the line
             mass = base.characterBody.footPosition - level * massBack + Vector3.Cross(Vector3.up, level) * massAside + Vector3.up * massHeight;
@@ -227,9 +227,9 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                     genericFloat = runDuration,
                     genericUInt = tag
                 };
-                if (assassinated)
+                if (lockedTarget)
                 {
-                    effect.SetNetworkedObjectReference(assassinated.gameObject);
+                    effect.SetNetworkedObjectReference(lockedTarget.gameObject);
                 }
                 EffectManager.SpawnEffect(ZabuzaAssets.dragonEffect, effect, true);
             }
@@ -253,12 +253,12 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 bulletCount = 1u
             };
             // 9x damage, or 13.5x once frozen
-            attack.damage = 9f * this.damageStat * (frozen ? frozenDamage : 1f);
+            attack.damage = ZabuzaStaticValues.dragonDamageCoefficient * this.damageStat * (frozen ? frozenDamage : 1f);
             attack.procCoefficient = 1f;
             attack.force = 1600f;
             attack.falloffModel = BulletAttack.FalloffModel.None;
             attack.maxDistance = distance;
-            attack.radius = 2f;
+            attack.radius = ZabuzaStaticValues.dragonRadius;
             attack.smartCollision = false;
             // with an empty stopper mask the 2 metre wide bullet passes through every body and
             // wall for its whole distance
@@ -298,16 +298,16 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             HealthComponent victim = hitInfo.hitHurtBox ? hitInfo.hitHurtBox.healthComponent : null;
             // the default filter still applies; on top of it, a body already caught by an earlier
             // stretch is skipped
-            return BulletAttack.defaultFilterCallback.Invoke(attack, ref hitInfo) && (!victim || !hit.Contains(victim));
+            return BulletAttack.defaultFilterCallback.Invoke(attack, ref hitInfo) && (!victim || !caught.Contains(victim));
         }
 
         /// <summary>Marks what the mass cut through: the splash, nothing else.</summary>
         private bool Hit(BulletAttack attack, ref BulletAttack.BulletHit hitInfo)
         {
             HealthComponent victim = hitInfo.hitHurtBox ? hitInfo.hitHurtBox.healthComponent : null;
-            // hit.Add runs before the friendly fire check, so a body the run passes through is
+            // caught.Add runs before the friendly fire check, so a body the run passes through is
             // recorded once either way; the default callback below still handles every hit
-            if (victim && victim.alive && hit.Add(victim) && FriendlyFireManager.ShouldDirectHitProceed(victim, GetTeam()))
+            if (victim && victim.alive && caught.Add(victim) && FriendlyFireManager.ShouldDirectHitProceed(victim, GetTeam()))
             {
                 if (ZabuzaAssets.splashEffect)
                 {

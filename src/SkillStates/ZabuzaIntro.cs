@@ -108,12 +108,12 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             base.OnEnter();
             feet = characterBody.footPosition;
 
-            Vector3 away = characterDirection ? characterDirection.forward : transform.forward;
-            away.y = 0f;
-            away = away.sqrMagnitude > 0.001f ? away.normalized : Vector3.forward;
+            Vector3 facing = characterDirection ? characterDirection.forward : transform.forward;
+            facing.y = 0f;
+            facing = facing.sqrMagnitude > 0.001f ? facing.normalized : Vector3.forward;
             // forward points from the tree to the player; he starts facing -forward, away from the
             // player.
-            forward = AwayFromTree(away);
+            forward = AwayFromTree(facing);
             right = Vector3.Cross(Vector3.up, forward).normalized;
 
             model = GetModelTransform();
@@ -169,15 +169,15 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 // 0-1 the sword flies and cuts into the trunk
                 new IntroCamera.Shot(0f, -62f, 7f, trunkHeight + 5.0f, trunkHeight + 0f, 58f, -trunkDist, trunkAcross),
                 // 1-1.3 the sword in the trunk
-                new IntroCamera.Shot(1f, -70f, 6.5f, trunkHeight + turnAt, trunkHeight + 0.2f, 52f, -trunkDist, trunkAcross),
+                new IntroCamera.Shot(1f, -70f, 6.5f, trunkHeight + 2.5f, trunkHeight + 0.2f, 52f, -trunkDist, trunkAcross),
                 // 1.3-2.5 eye level as he appears
-                new IntroCamera.Shot(1.3f, -24f, 2.8f, standUp - standBack - 0.8f, standUp + 1.8f, 60f, -standDist, 0f),
+                new IntroCamera.Shot(1.3f, -24f, 2.8f, standUp - 1.5f - 0.8f, standUp + 1.8f, 60f, -standDist, 0f),
                 // 2.5-3.05 the turn
-                new IntroCamera.Shot(turnAt, -18f, 2.6f, standUp - standBack - 0.7f, standUp + 1.9f, 58f, -standDist, 0f),
+                new IntroCamera.Shot(turnAt, -18f, 2.6f, standUp - 1.5f - 0.7f, standUp + 1.9f, 58f, -standDist, 0f),
                 // 3.05-3.35 up close before the jump
-                new IntroCamera.Shot(jumpAt-0.3f, -14f, 3.2f, standUp - 1.6f, standUp + flightTime, 55f, -standDist, 0f),
+                new IntroCamera.Shot(jumpAt-0.3f, -14f, 3.2f, standUp - 1.6f, standUp + 0.9f, 55f, -standDist, 0f),
                 // the jump
-                new IntroCamera.Shot(jumpAt, -10f, 3.0f, standUp - standBack, standUp + 1f, 52f, -standDist, 0f),
+                new IntroCamera.Shot(jumpAt, -10f, 3.0f, standUp - 1.5f, standUp + 1f, 52f, -standDist, 0f),
                 // landing - low, looking up at him
                 new IntroCamera.Shot(landAt, 20f, 6.5f, 1.6f, 1.6f - 0.2f, 55f, -standDist * 0.4f, 0f),
                 // pulls back
@@ -210,9 +210,9 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             {
                 Vector3 away = Quaternion.AngleAxis(turn, Vector3.up) * facing;
                 Vector3 to = Vector3.Cross(Vector3.up, away).normalized;
-                // Cast from standBack above the feet so low ground clutter does not block the
+                // Cast from 1.5 above the feet so low ground clutter does not block the
                 // check.
-                Vector3 at = feet + Vector3.up * standBack;
+                Vector3 at = feet + Vector3.up * 1.5f;
                 Vector3 goal = -away * standBack + to * trunkAside;
 
                 bool trunkClear = !Physics.Raycast(at, goal.normalized, goal.magnitude + 1f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
@@ -240,7 +240,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             trunk = standOn + Vector3.up * 2.80f;
 
             // radius of the trunk where the sword goes in
-            float spotPole = 0.5f;
+            float trunkRadius = 0.5f;
             if (ZabuzaAssets.treePrefab)
             {
                 tree = UnityEngine.Object.Instantiate(ZabuzaAssets.treePrefab, standOn, Quaternion.LookRotation(forward));
@@ -249,7 +249,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 if (bladeSpot)
                 {
                     // The spot's x scale stands for the trunk's radius there.
-                    spotPole = bladeSpot.localScale.x * treeScale;
+                    trunkRadius = bladeSpot.localScale.x * treeScale;
 
                     // moved so the sword spot sits straight over where the tree was placed
                     Vector3 anchor = bladeSpot.position - standOn;
@@ -261,12 +261,10 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 }
             }
 
-            Quaternion turned = Quaternion.LookRotation(right, Vector3.up);
-
-            swordTurn = turned;
-            float bladheLarge = 0.16f;
+            swordTurn = Quaternion.LookRotation(right, Vector3.up);
+            float bladeHalfWidth = 0.16f;
             float bladeLength = 1.64f;
-            var bladeAt = new Vector3(0f, 0f, -0.42f);
+            var gripAt = new Vector3(0f, 0f, -0.42f);
 
             swordMiddle = new Vector3(0f, 0f, 0.5f);
             if (ZabuzaAssets.swordPropPrefab)
@@ -292,13 +290,13 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 }
                 if (grip)
                 {
-                    bladeAt = grip.localPosition * treeScale;
+                    gripAt = grip.localPosition * treeScale;
                 }
                 if (mesh && mesh.sharedMesh)
                 {
-                    Bounds size = mesh.sharedMesh.bounds;
-                    bladheLarge = size.max.x * treeScale;
-                    swordMiddle = new Vector3(0f, 0f, size.center.z * treeScale);
+                    Bounds bounds = mesh.sharedMesh.bounds;
+                    bladeHalfWidth = bounds.max.x * treeScale;
+                    swordMiddle = new Vector3(0f, 0f, bounds.center.z * treeScale);
                 }
 
                 // Kept inactive until the scene starts, so it is not seen during the wait.
@@ -306,25 +304,24 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             }
 
             // the sword enters the trunk this far in front of its axis
-            float enter = Mathf.Max(0f, bladheLarge -  cutPast);
+            float enter = Mathf.Max(0f, bladeHalfWidth -  cutPast);
             Vector3 axis = trunk + forward * enter;
             // The square root is the half-chord of the trunk's circle at depth enter; e.g. radius
             // 0.5 and enter 0.1 give about 0.49. The floor of 0.01 keeps the root real when enter
             // exceeds the radius, so the chord never drops below 0.1.
-            float crossed = Mathf.Sqrt(Mathf.Max(0.01f, spotPole * spotPole - enter * enter));
+            float crossed = Mathf.Sqrt(Mathf.Max(0.01f, trunkRadius * trunkRadius - enter * enter));
             // the tip comes out just past the trunk's far side
             Vector3 tipThrough = axis + right * (crossed + tipOut);
             // The sword's pivot sits a blade length back from the tip along right, so the tip
             // lands tipOut past the far side of the trunk.
             swordAt = tipThrough - right * bladeLength;
-            impactAt = trunk + forward * spotPole;
+            impactAt = trunk + forward * trunkRadius;
 
             // where he has to stand to hold it by the grip
-            Quaternion gripOut = swordTurn;
             // His spot is built from the resting sword, so moving the tree or changing the sword's
             // size moves him with it.
             standAt = swordAt
-                + gripOut * bladeAt
+                + swordTurn * gripAt
                 + right * feetTowardBlade
                 + Vector3.up * cutPast;
             swordFrom = swordAt + forward * flightFrom + Vector3.up * 0.6f;
@@ -336,10 +333,10 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
             // The model and camera move every frame from render time (age), while events are
             // triggered from fixedAge in FixedUpdate.
-            float showing = this.showing ? age - showStart : 0f;
-            FlySword(showing);
-            PlaceHim(showing);
-            introCamera.Update(showing);
+            float showTime = showing ? age - showStart : 0f;
+            FlySword(showTime);
+            PlaceHim(showTime);
+            introCamera.Update(showTime);
         }
 
         public override void FixedUpdate()
@@ -540,13 +537,13 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
             MeasureFeet();
 
-            Vector3 feet;
+            Vector3 feetAt;
             Vector3 facing;
             float weight = 1f;
 
             if (!jumped)
             {
-                feet = standAt;
+                feetAt = standAt;
                 float t0 = Mathf.Clamp01((t - turnAt) / turnTime);
                 // Starts facing away (180 degrees from forward) and eases round to face forward
                 // over turnTime after turnAt.
@@ -557,7 +554,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 float j = Mathf.Clamp01((t - jumpAt) / jumpTime);
                 // 4.8·j·(1−j) peaks at 1.2 m at j = 0.5, matching jumpHeight, and is zero at both
                 // ends so he leaves standAt and lands on the player's spot.
-                feet = Vector3.Lerp(standAt, this.feet, j) + Vector3.up * (4.8f * j * (1f - j));
+                feetAt = Vector3.Lerp(standAt, feet, j) + Vector3.up * (4.8f * j * (1f - j));
                 facing = forward;
                 // The feet correction fades out over the jump, so by landing the body sits on its
                 // own pivot again.
@@ -576,7 +573,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 return;
             }
 
-            Vector3 aim = Vector3.zero;
+            Vector3 feetOffset = Vector3.zero;
             if (feetKnown)
             {
                 Vector3 across = Quaternion.LookRotation(facing) * feetLine;
@@ -591,15 +588,15 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 }
 
                 // and keeps the middle of his feet, not his body's centre, on the spot
-                aim = Quaternion.LookRotation(facing) * feetMiddle;
-                aim.y = 0f;
-                aim *= weight;
+                feetOffset = Quaternion.LookRotation(facing) * feetMiddle;
+                feetOffset.y = 0f;
+                feetOffset *= weight;
             }
 
             Vector3 bodyAt = modelBase.parent ? modelBase.parent.TransformPoint(baseLocalPosition): baseLocalPosition;
             // Keeps the offset between the body's rest point and the capsule's foot position, so
             // the model base moves by feet alone.
-            modelBase.position = feet + (bodyAt - characterBody.footPosition) - aim;
+            modelBase.position = feetAt + (bodyAt - characterBody.footPosition) - feetOffset;
 
             if (characterDirection)
             {
@@ -621,11 +618,11 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             // Feet are measured in the space of the last facing used, so that turning him later
             // with the same feet gives the same result.
             Quaternion inverse = Quaternion.Inverse(Quaternion.LookRotation(lastFacing));
-            Vector3 left = inverse * (footL.position - model.position);
-            Vector3 right = inverse * (footR.position - model.position);
+            Vector3 leftFoot = inverse * (footL.position - model.position);
+            Vector3 rightFoot = inverse * (footR.position - model.position);
 
-            feetMiddle = (left + right) * 0.5f;
-            feetLine = right - left;
+            feetMiddle = (leftFoot + rightFoot) * 0.5f;
+            feetLine = rightFoot - leftFoot;
             feetKnown = true;
         }
 

@@ -207,10 +207,10 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 return;
             }
 
-            bool turbo = inputBank.jump.down
+            bool jumpHeldInAir = inputBank.jump.down
                 && !characterMotor.isGrounded;
             RaycastHit wall = default;
-            bool holding = turbo
+            bool holding = jumpHeldInAir
                 && FindWall(chestHeight, WallDirection(), out wall);
             // The resume direction only serves the first tick after entry.
             resumeWall = Vector3.zero;
@@ -226,7 +226,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
                 StopClimbing();
                 // Climbing up off the top: the chest ray misses but the shin ray still hits, so a
                 // hop of at least 9 up plus a forward push carries the body over the ledge.
-                if (turbo && climbingUp && FindWall(shinHeight, facing, out _))
+                if (jumpHeldInAir && climbingUp && FindWall(shinHeight, facing, out _))
                 {
                     float push = Mathf.Max(ZabuzaStaticValues.climbLedgeBoost, ClimbSpeed());
                     characterMotor.velocity = Vector3.up * push
@@ -261,10 +261,10 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             }
             // Stick input into the wall becomes upward climbing, and the sideways part slides
             // along the wall. Pulling away gives a negative value, which climbs down.
-            float into01 = Vector3.Dot(move, intoWall);
-            Vector3 along = move - intoWall * into01;
+            float intoAmount = Vector3.Dot(move, intoWall);
+            Vector3 along = move - intoWall * intoAmount;
 
-            Vector3 desired = (Vector3.up * into01 + along) * ClimbSpeed();
+            Vector3 desired = (Vector3.up * intoAmount + along) * ClimbSpeed();
             // 90 units/s² caps the change, so 0→10 speed takes about 0.11 s.
             wallVelocity = Vector3.MoveTowards(wallVelocity, desired, wallAcceleration * Time.fixedDeltaTime);
 
@@ -371,28 +371,28 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
 
         private void UpdateRemoteClimbing(bool winged)
         {
-            bool was = climbing;
+            bool wasClimbing = climbing;
             climbing = false;
             // Once climbing, a proxy may fall at up to climb speed plus 1.5 before it is let go,
             // so brief downward moves keep the pose.
-            float stickSpeed = was ? ClimbSpeed() + remoteFallMargin : remoteStickSpeed;
+            float maxFallSpeed = wasClimbing ? ClimbSpeed() + remoteFallMargin : remoteStickSpeed;
             if (!winged && hasCharacterMotor && !characterMotor.isGrounded
-                && estimatedVelocity.y >= -stickSpeed)
+                && estimatedVelocity.y >= -maxFallSpeed)
             {
-                Vector3 along = was ? intoWall
+                Vector3 along = wasClimbing ? intoWall
                     : hasCharacterDirection ? characterDirection.forward : transform.forward;
                 if (FindWall(chestHeight, along, out RaycastHit wall))
                 {
                     climbing = true;
                     Vector3 into = WallInto(wall);
-                    intoWall = was
+                    intoWall = wasClimbing
                         ? Vector3.Slerp(intoWall, into, 1f - Mathf.Exp(-wallTurnRate * Time.fixedDeltaTime)).normalized
                         : into;
                     // Only the part of the estimated velocity along the wall plane is kept to
                     // drive the animation.
                     wallVelocity = estimatedVelocity - intoWall
                         * Vector3.Dot(estimatedVelocity, intoWall);
-                    if (!was)
+                    if (!wasClimbing)
                     {
                         targetHeading = 0;
                         snapHeading = true;
@@ -402,7 +402,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             if (!climbing)
             {
                 wallVelocity = Vector3.zero;
-                if (was)
+                if (wasClimbing)
                 {
                     ReleaseFacing();
                 }
@@ -475,7 +475,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         private void UpdateWallAnimation()
         {
             Animator animator = modelAnimator;
-            bool moving = wallVelocity.magnitude > 0.5f;
+            bool moving = wallVelocity.magnitude > stillSpeed;
             string state = null;
             if (climbing)
             {
@@ -500,7 +500,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             {
                 float full = Mathf.Max(1f, ClimbSpeed());
                 // Playback rate is the share of full climb speed, clamped between 0.3 and 1.5.
-                animator.SetFloat(wallRunRate, Mathf.Clamp(wallVelocity.magnitude / full, 0.3f, remoteFallMargin));
+                animator.SetFloat(wallRunRate, Mathf.Clamp(wallVelocity.magnitude / full, 0.3f, 1.5f));
             }
         }
 
