@@ -119,7 +119,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         {
             if (behind)
             {
-                var feet = Kizuna.Ground(Frame(combo["sasukeSide"], -combo["standDistance"], 0f), leapHeight, 8f);
+                var feet = Kizuna.Ground(Frame(combo["sasukeSide"], -combo["standDistance"], 0f), 3f, 8f);
 
                 behind.transform.SetPositionAndRotation(feet, Quaternion.LookRotation(forward));
                 bursting.Add((behind, fixedAge + burstAfter + 0.1f));
@@ -130,8 +130,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
 
             var away = characterBody.footPosition - target;
             away.y = 0f;
-            var short_ = target + (away.sqrMagnitude > 0.01f ? away.normalized * landShort : Vector3.zero);
-            var landing = Kizuna.Ground(short_, leapHeight, 8f);
+            var shortOfTarget = target + (away.sqrMagnitude > 0.01f ? away.normalized * landShort : Vector3.zero);
+            var landing = Kizuna.Ground(shortOfTarget, 3f, 8f);
 
             leaping = true;
 

@@ -110,7 +110,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
 
             DecapitationBurst(target, forward, combo.radius * 0.5f);
             Shake(target, 6f, 0.6f);
-            LastBlow(Vector3.up * tumble, false);
+            LastBlow(Vector3.up * 900f, false);
         }
 
         /// <summary>Where the thrown blade is at a given time: flying out to the mark, hanging there, riding each hop's line, then tumbling from the last hop's end to the catch point.</summary>
@@ -118,21 +118,21 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         {
             tumbling = false;
 
-            var generic = KizunaCombos.FlashMarkPoint(combo, target, forward);
-            var declared = KizunaCombos.FlashHopTime(combo, 0);
+            var markPoint = KizunaCombos.FlashMarkPoint(combo, target, forward);
+            var firstHopTime = KizunaCombos.FlashHopTime(combo, 0);
 
             if (time < combo["marked"])
             {
                 // out of his hand to the mark, arcing up
                 var k = Mathf.Clamp01((time - combo["throw"] - letGo) / Mathf.Max(0.05f, combo["marked"] - combo["throw"] - letGo));
 
-                return Vector3.Lerp(thrownFrom, generic, k) + Vector3.up * (0.8f * Mathf.Sin(k * Mathf.PI));
+                return Vector3.Lerp(thrownFrom, markPoint, k) + Vector3.up * (0.8f * Mathf.Sin(k * Mathf.PI));
             }
 
-            if (time < declared)
+            if (time < firstHopTime)
             {
                 // hanging at the mark
-                return generic + Vector3.up * (0.15f * Mathf.Sin(time * 9f));
+                return markPoint + Vector3.up * (0.15f * Mathf.Sin(time * 9f));
             }
 
             var count = KizunaCombos.FlashHopCount(combo);
@@ -140,7 +140,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             if (time < combo["toss"])
             {
                 // riding along the current hop's line
-                var k = Mathf.Min(count - 1, Mathf.FloorToInt((time - declared) / combo["hopGap"]));
+                var k = Mathf.Min(count - 1, Mathf.FloorToInt((time - firstHopTime) / combo["hopGap"]));
 
                 Vector3 a = default, b = default;
                 KizunaCombos.FlashHop(combo, target, forward, k, ref a, ref b);

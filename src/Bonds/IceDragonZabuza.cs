@@ -102,10 +102,10 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             var away = (end - start).normalized; // straight at them
             lineLength = Vector3.Distance(start, end); // end to end of the dive
 
-            var over = DragonFlight.CurveLength(hands, start, away);
-            var part = Mathf.Max(0.1f, combo["freeze"] - combo["dragon"] - 0.35f); // arrives a beat before they're frozen
+            var curveLength = DragonFlight.CurveLength(hands, start, away);
+            var riseTime = Mathf.Max(0.1f, combo["freeze"] - combo["dragon"] - 0.35f); // arrives a beat before they're frozen
 
-            dragonSpeed = over / part;
+            dragonSpeed = curveLength / riseTime;
 
             dragon = Object.Instantiate(ZabuzaAssets.dragonEffect, hands, Quaternion.LookRotation(away));
 
@@ -118,12 +118,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                     start = start,
                     rotation = Quaternion.LookRotation(away),
                     scale = lineLength,
-                    genericFloat = (over + lineLength) / dragonSpeed
+                    genericFloat = (curveLength + lineLength) / dragonSpeed
                 };
             }
 
-            var promised = dragon.GetComponent<DestroyOnTimer>();
-            if (promised) promised.duration = combo.duration;
+            var timer = dragon.GetComponent<DestroyOnTimer>();
+            if (timer) timer.duration = combo.duration;
 
             flight = dragon.GetComponent<DragonFlight>();
             if (flight) flight.quiet = true; // its growls are played from here

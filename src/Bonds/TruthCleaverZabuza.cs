@@ -39,7 +39,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       if (Passed("fall"))
       {
         // The playback rate stretches the clip over the time from fall to impact; with a slamFrame
-        // of 0.5 and a 1 second gap the rate is 2.
+        // of 0.45 and a 0.9 second gap the rate is 2.
         PlayCrossfade("FullBody, Override", "Decapitation", "Roll.playbackRate",
           (combo["impact"] - combo["fall"]) / slamFrame, 0.05f);
 

@@ -69,21 +69,21 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       // The dive has to land 0.35 seconds early so the effect reaches the boss by impact; it is
       // kept to at least 0.1 seconds so it never reaches zero or goes negative.
       float strikeIn = Mathf.Max(0.1f, combo["impact"] - combo["dragon"] - 0.35f);
-      GameObject line = Keep(Object.Instantiate(ZabuzaAssets.dragonEffect, origin, Quaternion.LookRotation(drop)));
-      EffectComponent effect = line.GetComponent<EffectComponent>();
+      GameObject dragon = Keep(Object.Instantiate(ZabuzaAssets.dragonEffect, origin, Quaternion.LookRotation(drop)));
+      EffectComponent effect = dragon.GetComponent<EffectComponent>();
       if (effect) { effect.effectData = new EffectData { origin = origin, start = crest,
         rotation = Quaternion.LookRotation(drop), scale = Vector3.Distance(crest, spike), genericFloat = strikeIn }; }
 
-      DestroyOnTimer ended = line.GetComponent<DestroyOnTimer>();
+      DestroyOnTimer timer = dragon.GetComponent<DestroyOnTimer>();
       // The effect is kept alive for the whole combo, not for its default lifetime.
-      if (ended) { ended.duration = combo.duration; }
+      if (timer) { timer.duration = combo.duration; }
     }
 
     /// The dragon strikes the boss and raises a mist around it.
     private void Impact()
     {
       Splash(target + Vector3.up * 0.5f, 7f);
-      Shake(target, 4.5f, slamFrame);
+      Shake(target, 4.5f, 0.45f);
       RaiseMist(target, combo["steamRadius"]);
       Util.PlaySound(ZabuzaSounds.splash, gameObject);
       Water(target + Vector3.up, combo["impactRadius"], combo["impactDamage"], 500f, 1f, false);
@@ -92,8 +92,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
     /// The mist takes him and he is hidden.
     private void Vanish()
     {
-      // massBack doubles as the puff size, so both change together.
-      Puff(characterBody.corePosition, massBack);
+      Puff(characterBody.corePosition, 1.2f);
       SetHidden(true);
     }
 
@@ -104,7 +103,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       // He shows again only after Appear has moved him, so he is never seen at the old spot.
       SetHidden(false);
 
-      Puff(spot + Vector3.up * 1.1f, massBack);
+      Puff(spot + Vector3.up * 1.1f, 1.2f);
       StormVoice.Say(gameObject, ZabuzaVoiceLines.Decapitation);
 
       Vector3 gap = spot - target;

@@ -94,23 +94,23 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       lineLength = Vector3.Distance(crest, spike);
 
       // The rise to the apex must be covered by the time the dragon holds.
-      float drawTime = DragonFlight.CurveLength(origin, crest, to);
+      float curveLength = DragonFlight.CurveLength(origin, crest, to);
       // The rise must finish by hold, less the 0.35 second roar lead, and never in less than 0.1
       // seconds.
-      float diveIn = Mathf.Max(0.1f, combo["hold"] - combo["dragon"] - 0.35f);
+      float riseTime = Mathf.Max(0.1f, combo["hold"] - combo["dragon"] - 0.35f);
       // The speed is in curve length per second, so the rise ends exactly at hold at a timeScale
       // of 1.
-      dragonSpeed = drawTime / diveIn;
+      dragonSpeed = curveLength / riseTime;
 
       dragon = Keep(Object.Instantiate(ZabuzaAssets.dragonEffect, origin, Quaternion.LookRotation(to)));
       EffectComponent effect = dragon.GetComponent<EffectComponent>();
       // genericFloat is the time to cover the rise and the dive at base speed.
       if (effect) { effect.effectData = new EffectData { origin = origin, start = crest,   // his body is the origin, the apex the crest
-        rotation = Quaternion.LookRotation(to), scale = lineLength, genericFloat = (drawTime + lineLength) / dragonSpeed }; }
+        rotation = Quaternion.LookRotation(to), scale = lineLength, genericFloat = (curveLength + lineLength) / dragonSpeed }; }
 
       // keep the effect alive for the whole combo
-      DestroyOnTimer ended = dragon.GetComponent<DestroyOnTimer>();
-      if (ended) { ended.duration = combo.duration; }
+      DestroyOnTimer timer = dragon.GetComponent<DestroyOnTimer>();
+      if (timer) { timer.duration = combo.duration; }
 
       flight = dragon.GetComponent<DragonFlight>();
       // The dragon's transform is published so other parts of the bond can follow it.
@@ -121,7 +121,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
     private void Impact()
     {
       Splash(target + Vector3.up * 0.5f, 6f);
-      Shake(target, 4.5f, slamFrame);
+      Shake(target, 4.5f, 0.45f);
       Water(target + Vector3.up, combo["impactRadius"], combo["impactDamage"], 600f, 1f, false);
     }
 
@@ -139,8 +139,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       float reach = Mathf.Lerp(2f, combo["floodRadius"], Mathf.Sqrt(ring));
       Vector3 bearing = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up) * forward;
       Vector3 ground = Kizuna.Ground(target + bearing * reach, 3f, 6f) + Vector3.up * 0.2f;
-      // landShort is also used as the jet size.
-      Splash(ground, landShort);
+      Splash(ground, 1.4f);
     }
 
     /// He leaps in to land just short of the boss.

@@ -16,14 +16,14 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         private CharacterBody sage;
         private Vector3 velocity;
         private float until;
-        private float damage;
+        private float damageCoefficient;
 
         /// <summary>
         /// Reuses an existing flight on the body, so a second fling restarts timer, velocity and
         /// hit list instead of stacking components. Does nothing on clients or when body is
         /// missing.
         /// </summary>
-        public static void Begin(CharacterBody body, CharacterBody sage, Vector3 velocity, float time, float damage)
+        public static void Begin(CharacterBody body, CharacterBody sage, Vector3 velocity, float time, float damageCoefficient)
         {
             if (!NetworkServer.active || !body)
             {
@@ -34,7 +34,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             flight.sage = sage;
             flight.velocity = velocity;
             flight.until = Time.fixedTime + time;
-            flight.damage = damage;
+            flight.damageCoefficient = damageCoefficient;
             flight.struck.Clear();
             // The flung body is put in its own hit list so it can never strike itself.
             flight.struck.Add(body.healthComponent);
@@ -90,7 +90,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                 {
                     attacker = sage.gameObject,
                     inflictor = sage.gameObject,
-                    damage = damage * sage.damage,
+                    damage = damageCoefficient * sage.damage,
                     crit = sage.RollCrit(),
                     procCoefficient = 0.5f,
                     position = other.corePosition,
@@ -136,7 +136,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             ground = data?.origin ?? transform.position;
             if (data != null && data.genericFloat > 0f)
             {
-                fall = (float)data.genericFloat;
+                fall = data.genericFloat;
             }
             if (!ZabuzaAssets.swordPropPrefab)
             {
@@ -180,7 +180,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             }
             // Squaring t makes the drop accelerate: from 14 above ground at t 0, about 10.3 at t
             // 0.5, to 0.6 below at t 1.
-            float drop = Mathf.Lerp(height, -stay, t * t);
+            float drop = Mathf.Lerp(height, -0.6f, t * t);
             blade.rotation = Quaternion.LookRotation(Vector3.down, transform.forward);
             // The 1.521 lift is added on top of the drop height for every frame of the fall.
             blade.position = ground + Vector3.up * (drop + 1.521f);

@@ -80,7 +80,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       // Column runs every tick after the geyser, and columnDone keeps each band from being raised
       // twice.
       if (fixedAge >= combo["geyser"]) { Column(); }
-      if (fixedAge >= combo["geyser"] + slamFrame && fixedAge >= nextRain) { Rain(); }
+      if (fixedAge >= combo["geyser"] + 0.45f && fixedAge >= nextRain) { Rain(); }
     }
 
     /// The water ball closes around the boss, starting tiny and growing in Update.
@@ -138,12 +138,12 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
       // For example a height of 7 with a step of 1.4 gives 5 bands.
       int bands = Mathf.CeilToInt(combo["geyserHeight"] / columnStep);
       float lift = Mathf.Clamp01(Since("geyser") / geyserTime);
-      Vector3 gound = Kizuna.Ground(target, 3f, 6f);
+      Vector3 ground = Kizuna.Ground(target, 3f, 6f);
       // Band 0 fires as soon as the geyser starts, and bands fire all at once if a frame is late.
       while (columnDone < bands && columnDone <= lift * bands)
       {
         // Bands shrink with height, from 3.2 at the ground down by up to one step.
-        Splash(gound + Vector3.up * (columnStep * columnDone), 3.2f - columnStep * columnDone / bands);
+        Splash(ground + Vector3.up * (columnStep * columnDone), 3.2f - columnStep * columnDone / bands);
         columnDone++;
       }
     }

@@ -18,7 +18,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         private const float hideCheckGap = 0.1f;
         private const int forgetEvery = 5;
         private static float hideTimer;
-        private static int ticks;
+        private static int hidePasses;
 
         private const float kunaiRange = 30f;
         private const float splashSpeed = 26f;
@@ -47,7 +47,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         #region Channel wisps
         public static GameObject cleaverEffect;
 
-        private static void RegisterKijinPart<T>(string combo) where T : KizunaPart, new()
+        private static void RegisterBondPart<T>(string combo) where T : KizunaPart, new()
         {
             Kizuna.RegisterPart<T>(combo, "ZabuzaBody");
             Content.AddEntityState(typeof(T));
@@ -71,20 +71,20 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         #endregion
 
         #region Team and partners
-        // Pick the nearest partner of a body by position, within range.
         private static TeamIndex TeamOf(CharacterBody body) =>
             body && body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.Player;
 
+        // Pick the nearest partner of a body by position, within range.
         private static CharacterBody NearestPartner(CharacterBody body, string character, Vector3 point, float range)
         {
             CharacterBody best = null;
             // Starting at range squared means partners beyond range are never chosen. Because the
             // comparison uses <=, the later of equally near partners wins.
             var bestSqr = range * range;
-            foreach (var half in Kizuna.Partners(body, character))
+            foreach (var partner in Kizuna.Partners(body, character))
             {
-                var sqr = (half.corePosition - point).sqrMagnitude;
-                if (sqr <= bestSqr) { bestSqr = sqr; best = half; }
+                var sqr = (partner.corePosition - point).sqrMagnitude;
+                if (sqr <= bestSqr) { bestSqr = sqr; best = partner; }
             }
             return best;
         }
@@ -94,17 +94,17 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         {
             Kizuna.RegisterCharacter("ZabuzaBody", null, CreateChargeEffect());
 
-            RegisterKijinPart<IceDragonZabuza>("IceDragon");
-            RegisterKijinPart<WhirlpoolPrisonZabuza>("WhirlpoolPrison");
-            RegisterKijinPart<MistKumiteZabuza>("MistKumite");
+            RegisterBondPart<IceDragonZabuza>("IceDragon");
+            RegisterBondPart<WhirlpoolPrisonZabuza>("WhirlpoolPrison");
+            RegisterBondPart<MistKumiteZabuza>("MistKumite");
 
-            RegisterKijinPart<WaterKirinZabuza>("WaterKirin");
-            RegisterKijinPart<UnquenchedFlamesZabuza>("UnquenchedFlames");
+            RegisterBondPart<WaterKirinZabuza>("WaterKirin");
+            RegisterBondPart<UnquenchedFlamesZabuza>("UnquenchedFlames");
 
-            RegisterKijinPart<FlashCleaverZabuza>("FlashCleaver");
-            RegisterKijinPart<TruthCleaverZabuza>("TruthCleaver");
+            RegisterBondPart<FlashCleaverZabuza>("FlashCleaver");
+            RegisterBondPart<TruthCleaverZabuza>("TruthCleaver");
 
-            RegisterKijinPart<ExecutionSwapZabuza>("ExecutionSwap");
+            RegisterBondPart<ExecutionSwapZabuza>("ExecutionSwap");
 
             // Haku standing in Zabuza's mist is hidden.
             RoR2Application.onFixedUpdate += HideHaku;
@@ -142,24 +142,24 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
 
         private static void OnKumiteHit(Kizuna.Signal signal)
         {
-            var sakura = signal.source;
+            var sage = signal.source;
             var target = signal.other;
-            if (!sakura || !target || !target.healthComponent || !target.HasBuff(ZabuzaBuffs.wetBuff)) return;
-            var partners = Kizuna.Partners(sakura, "ZabuzaBody");
+            if (!sage || !target || !target.healthComponent || !target.HasBuff(ZabuzaBuffs.wetBuff)) return;
+            var partners = Kizuna.Partners(sage, "ZabuzaBody");
             if (partners.Count == 0
-                || (lastSplash.TryGetValue(target.healthComponent, out var last) && Time.fixedTime - last < 1f))
+                || (lastSplash.TryGetValue(target.healthComponent, out var last) && Time.fixedTime - last < splashGap))
                 return;
             lastSplash[target.healthComponent] = Time.fixedTime;
-            // Out from where she hit him, away along the water.
-            var away = target.corePosition - sakura.corePosition;
+            // Out from where the sage hit him, away along the water.
+            var away = target.corePosition - sage.corePosition;
             away.y = 0f;
-            // When the target is within 0.1 units horizontally of Sakura, the direction is
-            // undefined, so her facing is used instead.
-            away = away.sqrMagnitude > 0.01f ? away.normalized : sakura.transform.forward;
-            WetFlight.Begin(target, sakura, away * 26f + Vector3.up * 6f, 0.7f, 1.5f);
+            // When the target is within 0.1 units horizontally of the sage, the direction is
+            // undefined, so the sage's facing is used instead.
+            away = away.sqrMagnitude > 0.01f ? away.normalized : sage.transform.forward;
+            WetFlight.Begin(target, sage, away * splashSpeed + Vector3.up * 6f, splashTime, splashDamage);
             if (ZabuzaAssets.splashEffect) EffectManager.SpawnEffect(ZabuzaAssets.splashEffect,
                 new EffectData { origin = target.corePosition, scale = 2.5f }, true);
-            Kizuna.Thread(partners[0], sakura);
+            Kizuna.Thread(partners[0], sage);
         }
 
         public static void WaterCloneBurst(CharacterBody zabuza, Vector3 point)
@@ -193,7 +193,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
 
         private static void WindDragsMist(CharacterBody sage, CharacterBody victim)
         {
-            if (!ZabuzaAssets.windMistProjectile || (lastWind.TryGetValue(sage, out var last) && Time.fixedTime - last < 2f)) return;
+            if (!ZabuzaAssets.windMistProjectile || (lastWind.TryGetValue(sage, out var last) && Time.fixedTime - last < windGap)) return;
             foreach (var zabuza in Kizuna.Partners(sage, "ZabuzaBody"))
             {
                 var near = false;
@@ -203,9 +203,8 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                     if (!mist || mist.Ending || mist.extra || mist.Owner != zabuza.gameObject) continue;
                     foreach (var spot in mist.Spots())
                     {
-                        // 900 is 30 squared, so a mist spot within 30 units of the victim counts
-                        // as near.
-                        if ((spot - victim.corePosition).sqrMagnitude <= 900f)   // 30 units— the wind's reach
+                        // A mist spot within the wind's reach of the victim counts as near.
+                        if ((spot - victim.corePosition).sqrMagnitude <= windRange * windRange)
                             { near = true; break; }
                     }
                     if (near) break;
@@ -321,14 +320,14 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         {
             // 0.2 is the base execute fraction. An electrified victim with a SasukeShippuden
             // partner gets 0.3.
-            if (!victim || !Kizuna.Check("SasukeShippuden.Electrified", victim)) return 0.2f;
+            if (!victim || !Kizuna.Check("SasukeShippuden.Electrified", victim)) return ZabuzaStaticValues.executeFraction;
             var partners = Kizuna.Partners(zabuza, "SasukeShippudenBody");
-            if (partners.Count == 0) return 0.2f;
+            if (partners.Count == 0) return ZabuzaStaticValues.executeFraction;
             // The thread is shown only when the victim is already below the raised threshold,
             // meaning this execute depends on the bond.
-            if (victim.healthComponent && victim.healthComponent.combinedHealthFraction < 0.3f)
+            if (victim.healthComponent && victim.healthComponent.combinedHealthFraction < electrifiedExecute)
                 Kizuna.Thread(partners[0], zabuza);
-            return Mathf.Max(0.2f, electrifiedExecute);
+            return Mathf.Max(ZabuzaStaticValues.executeFraction, electrifiedExecute);
         }
         #endregion
 
@@ -516,7 +515,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             hideTimer = hideCheckGap;
             // Passes run every 0.1 s, so with forgetEvery at 5 far enemies lose track of Haku on
             // every fifth pass, about every 0.5 s.
-            var forget = ++ticks % forgetEvery == 0;
+            var forget = ++hidePasses % forgetEvery == 0;
             // Holders is rebuilt from scratch each pass. If one Haku stands in the mists of two
             // Zabuzas, the last Zabuza iterated becomes his holder.
             var holders = new Dictionary<CharacterBody, CharacterBody>();

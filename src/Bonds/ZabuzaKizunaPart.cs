@@ -19,7 +19,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         /// point meets the leap's end.
         /// </summary>
         protected const float slamFrame = 0.45f;
-        private readonly List<UnityEngine.Object> things = new List<UnityEngine.Object>();
+        private readonly List<UnityEngine.Object> kept = new List<UnityEngine.Object>();
         private GameObject mist;
         private Transform bladeBone;
         private bool swordHidden;
@@ -109,7 +109,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         {
             if (thing)
             {
-                things.Add(thing);
+                kept.Add(thing);
             }
             return thing;
         }
@@ -264,7 +264,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
                 // A new mesh per baked renderer, kept so that OnExit destroys it with the clone.
                 Mesh baked = new Mesh();
                 source.BakeMesh(baked, true);
-                things.Add(baked);
+                kept.Add(baked);
                 GameObject part = new GameObject(source.name);
                 part.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
                 part.transform.SetParent(copy.transform, true);
@@ -307,7 +307,7 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
             Splash(clone.transform.position + Vector3.up * 1.1f, 2f);
             Util.PlaySound(ZabuzaSounds.splash, gameObject);
             // Removed from the tracked list so OnExit does not destroy it again.
-            things.Remove(clone);
+            kept.Remove(clone);
             Destroy(clone);
         }
 
@@ -473,14 +473,14 @@ namespace ZabuzaMod.Survivors.Zabuza.Bonds
         public override void OnExit()
         {
             ClearMist();
-            foreach (UnityEngine.Object thing in things)
+            foreach (UnityEngine.Object thing in kept)
             {
                 if (thing)
                 {
                     Destroy(thing);
                 }
             }
-            things.Clear();
+            kept.Clear();
             HideOwnSword(false);
             PlayCrossfade("Gesture, Override", "BufferEmpty", 0.2f);
             PlayCrossfade("FullBody, Override", "BufferEmpty", 0.3f);
