@@ -15,7 +15,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
     // heavy slam; stored iron adds damage, heals, and is spent on landing.
     public class Decapitation : BaseSkillState
     {
-        private const float slamFrame = 0.45f;
+        private const float slamFrame = ZabuzaStaticValues.decapitationLeapTime;
         private const float maxSpeed = 75f;
 
         private bool landed;

@@ -66,7 +66,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
         {
             base.FixedUpdate();
             // the release sound plays on every client; only the authority sweeps and deals damage
-            if (!released && fixedAge >= 0.35f)
+            if (!released && fixedAge >= ZabuzaStaticValues.dragonSealTime)
             {
                 released = true;
                 Util.PlaySound(ZabuzaSounds.dragon, gameObject);
@@ -75,7 +75,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             {
                 Sweep();
             }
-            if (base.isAuthority && swept && fixedAge >= runDuration + 0.35f)
+            if (base.isAuthority && swept && fixedAge >= runDuration + ZabuzaStaticValues.dragonSealTime)
             {
                 outer.SetNextStateToMain();
             }
@@ -93,7 +93,7 @@ namespace ZabuzaMod.Survivors.Zabuza.SkillStates
             // the head starts curveLength behind the start of the line, so travelled reaches 0 as
             // the head reaches the start. with curveLength 6 and reach 30, headSpeed is 80; at
             // 0.5s travelled is 0.15 * 80 - 6 = 6, and at 0.8s it is 30, the full reach
-            float travelled = (fixedAge - 0.35f) * headSpeed - curveLength;
+            float travelled = (fixedAge - ZabuzaStaticValues.dragonSealTime) * headSpeed - curveLength;
             if (travelled <= sweptTo)
             {
                 return;
